@@ -1,0 +1,60 @@
+using System.Windows.Forms;
+using Calteto.EvviRio;
+using Calteto.EvviRio.Admin;
+using Calteto.Diagnostics;
+
+namespace Calteto.EvviRio
+{
+	/// <summary>
+	/// Implementation of an <see cref="CaltetoMenu">CaltetoMenu</see> node
+	/// that launches a printing operation.
+	/// </summary>
+	public class CaltetoMenuCommandPrintNode :
+		CaltetoMenuCommandNode
+	{
+		/// <summary>
+		/// Constructor.
+		/// </summary>
+		/// <param name="DisplayText">Node display caption.</param>
+		/// <param name="ToolTipText">Node tip caption.</param>
+		public CaltetoMenuCommandPrintNode (string DisplayText, string ToolTipText, string[] Params) : base (DisplayText, ToolTipText, Params)
+		{}
+
+		/// <summary>
+		/// Performs all actions necessary before this menu node is
+		/// launched.
+		/// </summary>
+		/// <returns>Returns <code>true</code> if there were no problems or none were detected.</returns>
+		public override bool PreLaunch()
+		{
+			bool ret = false;
+			frmPrintersSelection frmPrintSelection = null;
+			CaltetoDiag.ProgTraceEnter ();
+			try
+			{
+				int number = -1;
+				frmPrintSelection = new frmPrintersSelection (false);
+				if (frmPrintSelection.PrinterDataSource.Printer.Rows.Count == 1)
+					number = 0;
+				else if (frmPrintSelection.ShowDialog() == DialogResult.OK)
+					number = frmPrintSelection.SelectedRow;
+				
+				if (number != -1)
+				{
+					_Params["prP"] = "prP" + number.ToString();
+					ret = base.PreLaunch();
+				}
+			}
+			finally 
+			{
+				if (frmPrintSelection != null)
+				{
+					frmPrintSelection.Dispose();
+					frmPrintSelection = null;
+				}
+				CaltetoDiag.ProgTraceLeave ();
+			}
+			return ret;
+		}
+	}
+}
