@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.IO;
 using Calteto.Diagnostics;
-using Calteto.Local;
 
 namespace Calteto.EvviRio.IO
 {

@@ -3,7 +3,6 @@ using System.Text;
 using System.IO;
 
 using Calteto.Diagnostics;
-using Calteto.Local;
 
 namespace Calteto.EvviRio.IO
 {
