@@ -6,10 +6,8 @@ using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using System.IO;
 using Calteto.EvviRio.IO;
-using ICSharpCode.SharpZipLib.Checksums;
 
 using Calteto;
-using Calteto.Setting;
 using Calteto.Diagnostics;
 
 using ICSharpCode.SharpZipLib.Zip;

@@ -461,7 +461,7 @@ namespace Calteto.EvviRio.Admin
         {
           Point Position = lvFolders.
             PointToClient(new Point(Cursor.Position.X, Cursor.Position.Y));
-          if (Helpers.HitTest(lvFolders.Handle, Position, ref SubItemNo, ref ItemNo))
+          if (Helpers.HitTest(lvFolders.Handle, Position, out SubItemNo, out ItemNo))
           {
             UpdateText();
           }
@@ -526,7 +526,7 @@ namespace Calteto.EvviRio.Admin
       try
       {
         if (Helpers.HitTest(lvFolders.Handle, new Point(e.X, e.Y), 
-          ref ColNum, ref RowNum))
+          out RowNum, out ColNum))
         {
           Text = (string)lvFolders.Items[RowNum].Tag;
         }

@@ -221,17 +221,17 @@ namespace Calteto.EvviRio.Admin
 						ap.Add (bfr.PackagePrefix);
 					}
 					lblBooksProgress.Text = "Refreshing " + bfr.BooksShortTitle;
-					RenameExistingBookFiles(this.BOOKS_MASK + bfr.BooksSuffix);
+					RenameExistingBookFiles(BOOKS_MASK + bfr.BooksSuffix);
 					pbBooksProgress.Value+=1;
 				}
 				foreach (string strPack in ap)
 				{
-					RenameExistingBookFiles (strPack + this.PACKAGE_MASK);
+					RenameExistingBookFiles (strPack + PACKAGE_MASK);
 				}
 
 				foreach (string strPack in ap)
 				{
-					RenameExistingBookFiles (strPack + this.PACKAGE_000_MASK);
+					RenameExistingBookFiles (strPack + PACKAGE_000_MASK);
 				}
 			}
 			finally
