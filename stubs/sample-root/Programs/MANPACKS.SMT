@@ -1,0 +1,1 @@
+NLGNominal Ledger                  SBTBatch Processing                
