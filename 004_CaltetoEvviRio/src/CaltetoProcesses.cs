@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Collections;
 using Calteto.Diagnostics;
-using EvviRio;
 namespace Calteto.EvviRio
 {
 	internal class CaltetoProcesses : Hashtable

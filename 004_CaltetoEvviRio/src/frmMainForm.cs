@@ -199,7 +199,7 @@ namespace Calteto.EvviRio
 				this.SwitchView(CurrentProcess);
 				if (!CurrentProcess.IsCaptionSet)
 				{
-					CaltetoProcesses.SetWindowText(CurrentProcess.ProcessWindow, CurrentProcess.ProcessCaption);
+					CaltetoProcesses.SetWindowText((IntPtr)CurrentProcess.ProcessWindow, CurrentProcess.ProcessCaption);
 					CurrentProcess.RemoveCloseButton();
 				}
 			}
@@ -898,8 +898,8 @@ namespace Calteto.EvviRio
 						if (SelectedNode == p.Node
 								&& _ActivePackage.LastSelectedBooks == p.Books)
 						{
-							CaltetoProcesses.SetForegroundWindow(p.ProcessWindow);
-							CaltetoProcesses.ShowWindow(p.ProcessWindow, CmdShow.SW_SHOWNORMAL);
+							CaltetoProcesses.SetForegroundWindow((IntPtr)p.ProcessWindow);
+							CaltetoProcesses.ShowWindow((IntPtr)p.ProcessWindow, CmdShow.SW_SHOWNORMAL);
 							Found = true;
 							break;
 						}
@@ -1014,7 +1014,7 @@ namespace Calteto.EvviRio
 				this.tabSessions.Text = "Sessions " + _Processes.Count;
 
 				_p.RemoveCloseButton();
-				CaltetoProcesses.ShowWindow(_p.ProcessWindow, CmdShow.SW_SHOW);
+				CaltetoProcesses.ShowWindow((IntPtr)_p.ProcessWindow, CmdShow.SW_SHOW);
 				((frmMDIMain) this.MdiParent).EnableMonitor = true;
 			}
 			finally
@@ -1601,8 +1601,8 @@ namespace Calteto.EvviRio
 				if (lvSessions.SelectedItems.Count > 0)
 				{
 					CaltetoProcess _tp = (CaltetoProcess) lvSessions.SelectedItems[0].Tag;
-					CaltetoProcesses.SetForegroundWindow(_tp.ProcessWindow);
-					CaltetoProcesses.ShowWindow(_tp.ProcessWindow, CmdShow.SW_SHOWNORMAL);
+					CaltetoProcesses.SetForegroundWindow((IntPtr)_tp.ProcessWindow);
+					CaltetoProcesses.ShowWindow((IntPtr)_tp.ProcessWindow, CmdShow.SW_SHOWNORMAL);
 				}
 			}
 			catch (Exception X)
