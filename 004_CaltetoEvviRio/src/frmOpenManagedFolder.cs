@@ -52,11 +52,30 @@ namespace Calteto.EvviRio
 		}
 
 		/// <summary>
+		/// The selected item, read from the items: Mono lists SelectedItems only once the
+		/// list has its handle.
+		/// </summary>
+		private ListViewItem SelectedFolder
+		{
+			get
+			{
+				foreach (ListViewItem Folder in lvFolders.Items)
+				{
+					if (Folder.Selected)
+					{
+						return Folder;
+					}
+				}
+				return null;
+			}
+		}
+
+		/// <summary>
 		/// The folder of the chosen portfolio.
 		/// </summary>
 		public string SelectDataFolderPath
 		{
-			get { return lvFolders.SelectedItems[0].SubItems[1].Text; }
+			get { return SelectedFolder.SubItems[1].Text; }
 		}
 
 		/// <summary>
@@ -64,12 +83,12 @@ namespace Calteto.EvviRio
 		/// </summary>
 		public string SelectedTitle
 		{
-			get { return lvFolders.SelectedItems[0].Text; }
+			get { return SelectedFolder.Text; }
 		}
 
 		private void OnOKClick(object sender, System.EventArgs e)
 		{
-			if (lvFolders.SelectedItems.Count == 1)
+			if (SelectedFolder != null)
 			{
 				DialogResult = DialogResult.OK;
 			}
