@@ -1,0 +1,13 @@
+#!/usr/bin/env bash
+# Starts the program on the sample data root (stubs/sample-root, copied to $CALTETO_ROOT on first use),
+# with the settings that point it at this machine. On $DISPLAY when set, else under Xvfb.
+set -euo pipefail
+cd "$(dirname "$0")"
+root=${CALTETO_ROOT:-$HOME/calteto-sample}
+dotnet build 004_CaltetoEvviRio -nologo -v q
+bash stubs/make-sample.sh "$root"
+echo "Data root: $root"
+export userprofile=$HOME MONO_IOMAP=all
+export USERDOMAIN=${USERDOMAIN:-LOCAL} COMPUTERNAME=${COMPUTERNAME:-$(hostname)} USERNAME=${USERNAME:-$(id -un)}
+exe=004_CaltetoEvviRio/bin/Debug/net48/CaltetoEvviRio.exe
+if [ -n "${DISPLAY:-}" ]; then exec mono "$exe"; else exec xvfb-run -a mono "$exe"; fi
