@@ -1563,7 +1563,6 @@ namespace Calteto.EvviRio
 				else
 				{
 					this.Hide();
-					this.MdiParent = null;
 				}
 			}
 			catch(Exception X)

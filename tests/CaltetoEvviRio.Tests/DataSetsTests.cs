@@ -49,7 +49,7 @@ namespace Calteto.EvviRio.Tests
 
 				ManagedDirectories Copied = (ManagedDirectories)Read.Copy();
 				Copied.Directory.DefaultView.RowFilter = "include=true";
-				Assert.Equal(1, Copied.Directory.DefaultView.Count);
+				Assert.Single(Copied.Directory.DefaultView);
 				Assert.Equal("/data/root/branch", Copied.Directory[1].Path);
 			}
 		}

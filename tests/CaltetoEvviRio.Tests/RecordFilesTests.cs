@@ -160,7 +160,7 @@ namespace Calteto.EvviRio.Tests
 					"<PageLength>66</PageLength><Narrow>W</Narrow><Default>true</Default></Printer></Printers>");
 				Printers Read = new Printers();
 				Read.ReadXml(Folder.Combine("Printers.xml"));
-				Assert.Equal(1, Read.Printer.Rows.Count);
+				Assert.Single(Read.Printer.Rows);
 				Printers.PrinterRow Row = ((Printers.PrinterRow[])Read.Printer.Select("Default = true"))[0];
 				Assert.Equal("lp", Row.PrinterName);
 				Assert.Equal((short)66, Row.PageLength);
