@@ -105,9 +105,6 @@ namespace Calteto.EvviRio.Admin
 				DataGridBoolColumn IncludeColumn = new DataGridBoolColumn();
 				IncludeColumn.MappingName = "Include";
 				IncludeColumn.HeaderText = "Include";
-				// An Include cell with no value shows and reads as unticked instead of the null
-				// state.
-				IncludeColumn.NullValue = false;
 				IncludeColumn.AllowNull = false;
 				GridTableStyle.GridColumnStyles.Add(IncludeColumn);
 
@@ -194,6 +191,7 @@ namespace Calteto.EvviRio.Admin
 						{
 							if (_ManagedFolders.Directory.Select("Path='" + SubFolder.FullName.Replace("'", "''") + "'").Length == 0 &&
 									!IsReservedFolderName(Folder.Name) &&
+									!IsReservedFolderName(SubFolder.Name) &&
 									SubFolder.GetFiles("manbooks.smt").Length > 0)
 							{
 								ManagedDirectories.DirectoryRow	row = _ManagedFolders.Directory.NewDirectoryRow();
@@ -454,6 +452,8 @@ namespace Calteto.EvviRio.Admin
 						cmdUnSelectAll.Enabled = _ManagedFolders.Directory.Rows.Count > 0;
 
 					dgManagedFolders.DataSource = _ManagedFolders.Directory;
+					// Mono paints the first Include cell as edited, unticked, until an edit ends.
+					dgManagedFolders.EndEdit(dgManagedFolders.TableStyles[0].GridColumnStyles["Include"], 0, true);
 
 					// From the grid, rows can only be ticked or retitled, not added or deleted.
 					_ManagedFolders.Directory.DefaultView.AllowDelete = false;

@@ -128,7 +128,7 @@ namespace Calteto.EvviRio
 
                         RootNode  = new TreeNode(ROOT_NODE_NAME);
                         RootNode.Tag = string.Empty;
-                        Recur(xmlMenuDoc.FirstChild.ChildNodes, RootNode);
+                        Recur(xmlMenuDoc.DocumentElement.ChildNodes, RootNode);
                         m_TopLevelMenus = new MenusNode[RootNode.Nodes.Count];
                         for (int TopLevelCount  = 0; TopLevelCount<RootNode.Nodes.Count ; TopLevelCount ++)
                         {
@@ -137,6 +137,7 @@ namespace Calteto.EvviRio
                     }
                     else
                     {
+                        m_TopLevelMenus = null;
                         Font = new Font(Font, FontStyle.Strikeout);
                         ForeColor = SystemColors.GrayText;
                     }

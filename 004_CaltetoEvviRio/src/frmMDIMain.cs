@@ -1351,7 +1351,7 @@ namespace Calteto.EvviRio
 				else
 				{
 					// Only new if called from main menu.
-					OpenManagedFolderForm(sender == mnuOpen);
+					OpenManagedFolderForm(sender is MenuItem);
 				}
 			}
 			catch(Exception ex)
@@ -1467,6 +1467,13 @@ namespace Calteto.EvviRio
 							}
 						}
 					}
+				}
+				// Mono shows a portfolio window's copy of this menu, made when the window first
+				// showed: bring the copy up to date.
+				if (sender != mnuFile)
+				{
+					((MenuItem) sender).MenuItems.Clear();
+					((MenuItem) sender).MergeMenu(mnuFile);
 				}
 			}
 			catch(Exception ex)
@@ -2153,7 +2160,7 @@ namespace Calteto.EvviRio
 
 		private void OnTest(object sender, EventArgs e)
 		{
-			MRUMenuItem menuSender = (MRUMenuItem) sender;
+			MRUMenuItem menuSender = (MRUMenuItem) mnuRecent.MenuItems[((MenuItem) sender).Index];
 			this.DoOpenManagedFolderForm(
 				menuSender.Text,
 				menuSender.PortfolioFolder
@@ -2174,6 +2181,10 @@ namespace Calteto.EvviRio
 						recentFiles.Length);
 					foreach(FileInfo recent in recentFiles)
 					{
+						if (sortedFiles.ContainsKey(recent.LastWriteTime))
+						{
+							continue;
+						}
 						sortedFiles.Add(
 							recent.LastWriteTime,
 							recent

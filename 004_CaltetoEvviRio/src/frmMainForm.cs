@@ -230,6 +230,8 @@ namespace Calteto.EvviRio
 				// Required for Windows Form Designer support
 				//
 				InitializeComponent();
+				// Mono shows tips only on the active form, which is the main window, not this child.
+				FormToolTip.ShowAlways = true;
 				_TVBooksSortOrderValue = _DataFolderPath + tvBooks.Name + "SortOrder";
 				_TVBooksSortColumnValue = _DataFolderPath + tvBooks.Name + "SortColumn";			
 				ObtainPackageList();
@@ -1109,7 +1111,7 @@ namespace Calteto.EvviRio
 						{
 							string Message = ResourcesStrings.GetString("NO_PROGRAM_FOR_BOOKS_TEXT");
 							MessageBox.Show
-								(string.Format(Message, _BooksFile.BooksShortTitle, _BooksFile.PackagePrefix, Path.Combine(_DataFolderPath, "MANPACKS.SMT"), Calteto.EvviRio.IO.Base36.ToBase36((int)_BooksFile.RecordPosition)),
+								(string.Format(Message, _BooksFile.BooksShortTitle, _BooksFile.PackagePrefix, Path.Combine(Path.Combine(frmMDIMain.SelectedRootDataSpec.FullName, "Programs"), "MANPACKS.SMT"), Calteto.EvviRio.IO.Base36.ToBase36((int)_BooksFile.RecordPosition)),
 								ResourcesStrings.GetString("NO_PROGRAM_FOR_BOOKS_CAPTION"),
 								MessageBoxButtons.OK, MessageBoxIcon.Information);
 						}
