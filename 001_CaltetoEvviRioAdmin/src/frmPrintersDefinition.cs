@@ -583,7 +583,7 @@ namespace Calteto.EvviRio.Admin
 				this.cbPrinters.Text			= _PrinterRow.PrinterName;
 				this.txtPrinterTitle.Text		= _PrinterRow.PrinterTitle;
 				this.txtPageLength.Text			= _PrinterRow.PageLength.ToString();
-				this.cbNarrow.SelectedValue		= _PrinterRow.Narrow;
+				this.cbNarrow.SelectedValue		= _PrinterRow.Narrow[0];
 				// Only the first character of Layout is used, so Layout must be non-empty.
 				this.cbOrientation.Orientation	= _PrinterRow.Layout[0];
 				this.chDefault.Checked			= _PrinterRow.Default;

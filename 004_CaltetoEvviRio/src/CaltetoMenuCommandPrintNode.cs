@@ -35,7 +35,7 @@ namespace Calteto.EvviRio
 				int number = -1;
 				frmPrintSelection = new frmPrintersSelection (false);
 				if (frmPrintSelection.PrinterDataSource.Printer.Rows.Count == 1)
-					number = 0;
+					number = 1;
 				else if (frmPrintSelection.ShowDialog() == DialogResult.OK)
 					number = frmPrintSelection.SelectedRow;
 				

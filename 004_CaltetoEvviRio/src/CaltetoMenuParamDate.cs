@@ -83,7 +83,7 @@ namespace Calteto.EvviRio
 					try
 					{
 						string val = reader.ReadLine();
-						DateParam = DateTime.Parse (val);
+						DateParam = DateTime.ParseExact (val, "ddMMyy", System.Globalization.CultureInfo.InvariantCulture);
 					}
 					finally
 					{

@@ -677,8 +677,7 @@ namespace Calteto.EvviRio
 					(frmMDIMain.SelectedLocalRootDataSpec.FullName,
 						@"smtmenu.smt");
 
-				int _Index = _DataFolderPath.IndexOf(frmMDIMain.SelectedRootDataSpec.Name);
-				string _remaindar = _DataFolderPath.Substring(_Index + frmMDIMain.SelectedRootDataSpec.Name.Length);
+				string _remaindar = _DataFolderPath.Substring(frmMDIMain.SelectedRootDataSpec.FullName.Length);
 				_FullDirectoryPath = (frmMDIMain.SelectedLocalRootDataSpec.FullName + _remaindar).Replace(@"\\", @"\");
 				if (File.Exists(Path.Combine(_FullDirectoryPath, "smtmenu.smt")))
 				{
@@ -777,7 +776,7 @@ namespace Calteto.EvviRio
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{			
-				string hashkey = (_DataFolderPath + _ActivePackage.LastSelectedBooks.Suffix).ToUpper();
+				string hashkey = (_DataFolderPath + Base36.ToBase36((int)RecordToReset)).ToUpper();
 				if(!_InUseBooks.ContainsKey(hashkey))
 				{
 					throw new ApplicationException("Hash Table check in ResetManLockFile does not contain the expected key " + hashkey);
@@ -1003,10 +1002,19 @@ namespace Calteto.EvviRio
 					_li,
 					new DirectoryInfo(_DataFolderPath));
 				_p.Exited += new EventHandler(this.OnCaltetoProcessExit);
+				_p.SynchronizingObject = this;
 				mutex = new Mutex(false, LAUNCH_LOCK_NAME);
 				mutex.WaitOne();
 				this.SetManLockFile(_ActivePackage.LastSelectedBooks.RecordPositionInManBooks, CaltetoProcess.SessionsLaunched);
-				_p.Run();
+				try
+				{
+					_p.Run();
+				}
+				catch
+				{
+					this.ResetManLockFile(_ActivePackage.LastSelectedBooks.RecordPositionInManBooks);
+					throw;
+				}
 
 				_Processes.Add(_p.ProcessID, _p);
 				_li.Tag = _p;
@@ -1474,7 +1482,7 @@ namespace Calteto.EvviRio
 								ResourcesStrings.GetString("BOOKS_MENU_STRUCTURE_CHANGED_CAPTION"),
 								MessageBoxButtons.OK,
 								MessageBoxIcon.Information);
-							_ActivePackage.LastSelectedBooks.XMLMenusFile = null;
+							TerminatingProcess.Books.XMLMenusFile = null;
 						}
 						TerminatingProcess.Books.RefreshVer = _BooksFile.RefreshVersion;
 						TerminatingProcess.Books.MenuRefresh = _BooksFile.MenuRefresh;

@@ -32,6 +32,28 @@ namespace Calteto.EvviRio.Tests
 			_Timer.Start();
 		}
 
+		/// <summary>
+		/// The answer, then Cancel when it left the dialog open, so that a step that fails (or
+		/// throws) cannot leave the dialog waiting.
+		/// </summary>
+		public static Action<Form> ThenCancel(Action<Form> Answer)
+		{
+			return Dialog =>
+			{
+				try
+				{
+					Answer(Dialog);
+				}
+				finally
+				{
+					if (Dialog.DialogResult == DialogResult.None)
+					{
+						Dialog.DialogResult = DialogResult.Cancel;
+					}
+				}
+			};
+		}
+
 		public static string MessageText(Form Box)
 		{
 			FieldInfo Text = Box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);

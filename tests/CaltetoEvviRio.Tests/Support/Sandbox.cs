@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Calteto.EvviRio.Admin;
+using Calteto.EvviRio.IO;
 
 namespace Calteto.EvviRio.Tests
 {
@@ -33,6 +34,20 @@ namespace Calteto.EvviRio.Tests
 			string Root = Folder.Combine("sample");
 			Copy(new DirectoryInfo(Path.Combine(RepositoryFolder, "stubs", "sample-root")), Root);
 			return Root;
+		}
+
+		/// <summary>
+		/// The launcher stand-in, built with the tests, as {Root}/programs/{PFX}plnch.Exe for each
+		/// package of the root, as stubs/make-sample.sh places it.
+		/// </summary>
+		public static void PlaceLaunchers(string Root)
+		{
+			string Programs = Path.Combine(Root, "programs");
+			Directory.CreateDirectory(Programs);
+			foreach (string Prefix in PackagesFile.GetPackagesAsHashTable(Root).Keys)
+			{
+				File.Copy(Path.Combine(Path.GetDirectoryName(typeof(Sandbox).Assembly.Location), "launcher.exe"), Path.Combine(Programs, Prefix + "plnch.Exe"));
+			}
 		}
 
 		private static void Copy(DirectoryInfo From, string To)
