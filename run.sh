@@ -7,6 +7,7 @@ root=${CALTETO_ROOT:-$HOME/calteto-sample}
 dotnet build 004_CaltetoEvviRio -nologo -v q
 bash stubs/make-sample.sh "$root"
 echo "Data root: $root"
+bash stubs/cups-printer.sh || echo "No CUPS queue: the printer jobs need one (see README)" >&2
 export userprofile=$HOME MONO_IOMAP=all
 export USERDOMAIN=${USERDOMAIN:-LOCAL} COMPUTERNAME=${COMPUTERNAME:-$(hostname)} USERNAME=${USERNAME:-$(id -un)}
 exe=004_CaltetoEvviRio/bin/Debug/net48/CaltetoEvviRio.exe

@@ -5,7 +5,8 @@
 set -euo pipefail
 lpstat -v calteto-null >/dev/null 2>&1 && exit 0
 sudo=""; [ "$(id -u)" = 0 ] || sudo=sudo
-pgrep -x cupsd >/dev/null || $sudo cupsd
-for i in $(seq 20); do lpstat -r 2>/dev/null | grep -q '^scheduler is running' && break; sleep 0.5; done
+running() { lpstat -r 2>/dev/null | grep -q '^scheduler is running'; }
+running || $sudo cupsd
+for i in $(seq 20); do running && break; sleep 0.5; done
 $sudo lpadmin -p calteto-null -E -v file:///dev/null
 $sudo lpadmin -d calteto-null

@@ -161,6 +161,8 @@ namespace Calteto.EvviRio.Tests
 					TreeView Menus = Sandbox.Field<TreeView>(Portfolio, "tvMenus");
 					TreeNode OldMenu = Menus.Nodes[0];
 					int Session = SessionNumber(Portfolio);
+					int ExitThread = 0;
+					((System.Diagnostics.Process)Sandbox.Field<ListView>(Portfolio, "lvSessions").Items[0].Tag).Exited += delegate { ExitThread = Thread.CurrentThread.ManagedThreadId; };
 					// While it runs, the package names its menu in smtmenu.smt and changes the books' menus.
 					string Mirror = Path.Combine(TheApp.UserAppRootFolderForDOS, "calteto", "branch");
 					using (MenuLock Menu = new MenuLock(Mirror))
@@ -179,6 +181,7 @@ namespace Calteto.EvviRio.Tests
 					SelectCommand(Portfolio, "NLG", "002");
 
 					WaitForSessions(Portfolio);
+					Assert.Equal(Thread.CurrentThread.ManagedThreadId, ExitThread);
 					Assert.Equal(2, Driver.Messages.Count);
 					Assert.Equal(string.Format(StartTests.ProgramStrings.GetString("BOOKS_MENU_STRUCTURE_CHANGED_TEXT"), "Branch Trading"), Driver.Messages[0]);
 					Assert.StartsWith(string.Format("Session {0}, (Process ID=", Session), Driver.Messages[1]);
