@@ -159,6 +159,8 @@ namespace Calteto.EvviRio.Admin
 					// binding set it.
 					dgPrinters.UnSelect(0);
 					
+					// Mono 6.8: the grid takes a current row only once its handle exists.
+					IntPtr GridHandle = dgPrinters.Handle;
 					for (int i = 0; i < _Printers.Printer.DefaultView.Count; i++)
 					{
 						if (((Printers.PrinterRow) _Printers.Printer.Rows[i]).Default == true)

@@ -21,13 +21,14 @@ namespace Calteto.EvviRio.Tests
 			get { return Path.Combine(TheApp.UserAppRootFolderForWindows, frmPrintersSelection.PRINTERS_XML_FILENAME); }
 		}
 
-		private static void WritePrinters(params string[] Names)
+		private static void WritePrinters(string Default, params string[] Names)
 		{
 			Printers List = new Printers();
 			foreach (string Name in Names)
 			{
 				Printers.PrinterRow Row = List.Printer.NewPrinterRow();
 				Row.PrinterName = Row.PrinterTitle = Name;
+				Row.Default = Name == Default;
 				List.Printer.Rows.Add(Row);
 			}
 			List.WriteXml(PrintersXml);
@@ -64,7 +65,7 @@ namespace Calteto.EvviRio.Tests
 					Form Portfolio = Main.MdiChildren[0];
 					SessionTests.Launch(Portfolio, "NLG", "001", "Reports", "Day Book", "Print Day Book");
 					SessionTests.WaitForSessions(Portfolio);
-					WritePrinters("first", "second", "third");
+					WritePrinters("second", "first", "second", "third");
 					SessionTests.Launch(Portfolio, "NLG", "001", "Reports", "Day Book", "Print Day Book");
 					SessionTests.WaitForSessions(Portfolio);
 					Assert.Equal(new Type[] { typeof(frmDateSelection), typeof(frmPrintersSelection), typeof(frmDateSelection) }, Driver.Dialogs.Select(Dialog => Dialog.GetType()));
@@ -88,7 +89,7 @@ namespace Calteto.EvviRio.Tests
 				using (frmMDIMain Main = SessionTests.Start(Folder, out Root))
 				using (ModalDriver Driver = new ModalDriver())
 				{
-					WritePrinters();
+					WritePrinters(null);
 					Form Portfolio = Main.MdiChildren[0];
 					SessionTests.Launch(Portfolio, "NLG", "001", "Reports", "Day Book", "Print Day Book");
 					Assert.Equal(new string[] { new CaltetoNoPrintersDefinedException().Message }, Driver.Messages.ToArray());
