@@ -15,7 +15,7 @@ namespace Calteto.EvviRio.Tests
 	{
 		/// <summary>
 		/// The program as a new user starts it on the sample root (named RootName) with the launchers
-		/// in place, keeping the portfolios offered, so that the root portfolio opens. Sessions last a second.
+		/// in place, keeping the portfolios offered, so that the root portfolio opens. Sessions last three seconds.
 		/// </summary>
 		internal static frmMDIMain Start(TestFolder Folder, out string Root, string RootName = "sample")
 		{
@@ -29,7 +29,7 @@ namespace Calteto.EvviRio.Tests
 			Sandbox.PlaceLaunchers(Root);
 			Sandbox.SelectRoot(Root, "sample");
 			Sandbox.Call(typeof(frmMDIMain), "CheckGroupFile");
-			Environment.SetEnvironmentVariable("LAUNCHER_SECONDS", "1");
+			Environment.SetEnvironmentVariable("LAUNCHER_SECONDS", "3");
 			Environment.SetEnvironmentVariable("LAUNCHER_EXIT_CODE", null);
 			frmMDIMain Main = new frmMDIMain();
 			using (new ModalDriver(Portfolios => Sandbox.Click(Portfolios, "cmdOK")))
@@ -114,7 +114,6 @@ namespace Calteto.EvviRio.Tests
 				using (frmMDIMain Main = Start(Folder, out Root))
 				using (ModalDriver Driver = new ModalDriver())
 				{
-					Environment.SetEnvironmentVariable("LAUNCHER_SECONDS", "3");
 					Form Portfolio = Main.MdiChildren[0];
 					Launch(Portfolio, "NLG", "001", "Ledger", "Main Enquiry");
 					ListView Sessions = Sandbox.Field<ListView>(Portfolio, "lvSessions");
@@ -155,7 +154,6 @@ namespace Calteto.EvviRio.Tests
 				{
 					string Branch = Path.Combine(Root, "branch");
 					Form Portfolio = OpenPortfolio(Main, Branch, "branch");
-					Environment.SetEnvironmentVariable("LAUNCHER_SECONDS", "2");
 					Environment.SetEnvironmentVariable("LAUNCHER_EXIT_CODE", "5");
 					Launch(Portfolio, "NLG", "001", "Ledger", "Account Enquiry");
 					TreeView Menus = Sandbox.Field<TreeView>(Portfolio, "tvMenus");
@@ -304,7 +302,6 @@ namespace Calteto.EvviRio.Tests
 				using (frmMDIMain Main = Start(Folder, out Root))
 				using (ModalDriver Driver = new ModalDriver())
 				{
-					Environment.SetEnvironmentVariable("LAUNCHER_SECONDS", "2");
 					Form Portfolio = Main.MdiChildren[0];
 					Launch(Portfolio, "NLG", "001", "Ledger", "Main Enquiry");
 					Sandbox.Click(Portfolio, "cmdClose");
