@@ -448,7 +448,7 @@ namespace Calteto.EvviRio.Admin
 					SourceBooksFile.RecordPosition = RecordNumber;
 
 					if (OriginalBooksFile.PackagePrefix != SourceBooksFile.PackagePrefix)
-						throw new CaltetoPackageMismatchException(_TempExtractLocation.Name, OriginalBooksFile.PackagePrefix, SourceBooksFile.PackagePrefix);
+						throw new CaltetoPackageMismatchException(_BooksFolder.FullName, OriginalBooksFile.PackagePrefix, SourceBooksFile.PackagePrefix);
 
 					// Do the fields.
 					OriginalBooksFile.BooksShortTitle = SourceBooksFile.BooksShortTitle;

@@ -420,7 +420,6 @@ namespace Calteto.EvviRio.Admin
 							System.IO.Path.Combine(this._SelectedFolder.FullName, 
 							this.lvUpdates.SelectedItems[0].Text)))
 					{
-						dlgace.Start();
 						DialogResult dr = dlgace.ShowDialog(this);
 						dlgace.WaitForWorkerToEnd();
 						// formed closed properly

@@ -408,6 +408,17 @@ namespace Calteto.EvviRio.Admin
                 this.lblDataFolderTitle.Text = DataFolderTitle;
                 this._RootDataSpec = RootDataSpec;
                 this._DefaultBooks = DefaultBooks;
+                // Keyed by row text with the BooksFileRecord as value; it lists exactly the sets
+                // whose lock records this form has claimed.
+                this._BooksSelected = new Hashtable(this._Books.Length);
+                // Opened before the rows are added, so ticking the default books below claims it.
+                this._Manlock = new Manlock(this._BooksFolder.FullName);
+                // Mono 6.8 ticks a row even when OnBooksUpdateItemCheck refuses it: untick it again.
+                this.lvBooks.ItemChecked += delegate(object sender, ItemCheckedEventArgs e)
+                    { if (e.Item.Checked && !this._BooksSelected.ContainsKey(e.Item.Text)) e.Item.Checked = false; };
+                // Mono 6.8 sorts the rows only once the list has its window: made now, a row keeps
+                // its index while its tick is handled.
+                IntPtr ListHandle = this.lvBooks.Handle;
 
                 ListViewItem Current;
                 foreach (BooksFileRecord item in this._Books)
@@ -421,19 +432,13 @@ namespace Calteto.EvviRio.Admin
                     Current.SubItems.Add(item.BooksShortTitle);
                     Current.SubItems.Add(item.Comment);
                     Current.Tag = item;
-                    // Matched on exact, case-sensitive suffix text. This loop only ticks the box;
-                    // it writes no lock record and adds nothing to _BooksSelected.
+                    // Matched on exact, case-sensitive suffix text. Ticking the box raises
+                    // ItemCheck, which claims the lock record as a tick by the user does.
                     if (item.BooksSuffix == this._DefaultBooks)
                     {
                         Current.Checked = true;
                     }
                 }
-                // Keyed by row text with the BooksFileRecord as value; it lists exactly the sets
-                // whose lock records this form has claimed.
-                this._BooksSelected = new Hashtable(this._Books.Length);
-                // Opened after the rows are added, so _Manlock is still null while the loop above
-                // runs.
-                this._Manlock = new Manlock(this._BooksFolder.FullName);
             }
             finally
             {

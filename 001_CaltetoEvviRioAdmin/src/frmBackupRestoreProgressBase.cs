@@ -208,6 +208,8 @@ namespace Calteto.EvviRio.Admin
 			catch(Exception)
 			{
 			}
+			// Started here, once the dialog is being shown, so the worker cannot close it first.
+			Start();
 			CaltetoDiag.ProgTraceLeave();
 		}
 		protected virtual void OnAbortClick(object sender, System.EventArgs e)

@@ -258,7 +258,6 @@ namespace Calteto.EvviRio.Admin
 								_BackupFolder.FullName));
 
 						progress.Owner = this;
-						progress.Start();
 
 						DialogResult BackupResult = progress.ShowDialog(this);
 						
@@ -396,7 +395,10 @@ namespace Calteto.EvviRio.Admin
 		{
 			int Item, Sub;
 
-			Helpers.HitTest( this.lvBooks.Handle, new System.Drawing.Point( BooksX, BooksY ), out Item, out Sub );
+			// Mono 6.8 has no native list view to answer Helpers.HitTest's message: ask the list itself.
+			ListViewHitTestInfo Hit = this.lvBooks.HitTest( BooksX, BooksY );
+			Item = Hit.Item == null ? -1 : Hit.Item.Index;
+			Sub = Hit.Item == null ? -1 : Hit.Item.SubItems.IndexOf( Hit.SubItem );
 			
 			if( Sub == 3 )
 			{
@@ -409,9 +411,10 @@ namespace Calteto.EvviRio.Admin
 
 					Rectangle rect = item.GetBounds(ItemBoundsPortion.ItemOnly);
 					
-					rect.Width -= lvBooks.Columns[0].Width + lvBooks.Columns[2].Width;
-					rect.X += lvBooks.Columns[0].Width + lvBooks.Columns[2].Width;
+					rect.Width -= lvBooks.Columns[0].Width + lvBooks.Columns[1].Width + lvBooks.Columns[2].Width;
+					rect.X += lvBooks.Columns[0].Width + lvBooks.Columns[1].Width + lvBooks.Columns[2].Width;
 
+					rect.Offset(lvBooks.Location);
 					this.txtComment.SetBounds(rect.X, rect.Y, rect.Width, rect.Height);
 					this.txtComment.Enabled = true;
 					this.txtComment.Visible = true;
@@ -427,7 +430,8 @@ namespace Calteto.EvviRio.Admin
 
 			try
 			{
-				this.txtComment.Parent = lvBooks;
+				// The editor stays on the form: Mono 6.8 stacks a list view's own item area above
+				// any control put into the list, which would hide it.
 			}
 			catch( Exception exception )
 			{
@@ -442,7 +446,8 @@ namespace Calteto.EvviRio.Admin
 
 		private void ExchangeComment()
 		{
-			lvBooks.FocusedItem.SubItems[2].Text = this.txtComment.Text;
+			lvBooks.FocusedItem.SubItems[3].Text = this.txtComment.Text;
+			((BooksFileRecord)lvBooks.FocusedItem.Tag).Comment = this.txtComment.Text;
 
 			this.txtComment.Enabled = false;
 			this.txtComment.Visible = false;

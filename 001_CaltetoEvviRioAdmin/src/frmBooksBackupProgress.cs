@@ -297,7 +297,8 @@ namespace Calteto.EvviRio.Admin
 							{
 								try
 								{
-									zippedfile.CopyTo(book.FullName, true);
+									if (DialogResult == DialogResult.OK)
+										zippedfile.CopyTo(book.FullName, true);
 									zippedfile.Delete();
 									break;
 								}

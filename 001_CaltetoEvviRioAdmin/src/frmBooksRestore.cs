@@ -356,7 +356,6 @@ namespace Calteto.EvviRio.Admin
 
 					if (frmProgress != null)
 					{
-						frmProgress.Start();
 						DialogResult ProcessResult = frmProgress.ShowDialog(this);
 
 						// Ensure the worker thread is completely stopped before we touch the zip file handle else an Access Violation

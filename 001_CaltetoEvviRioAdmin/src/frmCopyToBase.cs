@@ -148,7 +148,6 @@ namespace Calteto.EvviRio.Admin
 						);
 					try
 					{
-						RefreshProgress.Start();
 						DialogResult dr = RefreshProgress.ShowDialog(this);
 						RefreshProgress.WaitForWorkerToEnd();
 						if(dr == DialogResult.OK)

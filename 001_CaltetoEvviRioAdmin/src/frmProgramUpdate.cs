@@ -622,7 +622,6 @@ namespace Calteto.EvviRio.Admin
 							ProgramUpdate.ZipFiles = htSelectedZipFiles;
 							ProgramUpdate.Owner = this;
 							ProgramUpdate.StartPosition = FormStartPosition.CenterParent;
-							ProgramUpdate.Start();
 							DialogResult DR = ProgramUpdate.ShowDialog(this);
 							ProgramUpdate.WaitForWorkerToEnd();
 							if (DR == DialogResult.OK)

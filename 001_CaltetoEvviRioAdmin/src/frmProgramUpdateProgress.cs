@@ -255,6 +255,8 @@ namespace Calteto.EvviRio.Admin
 			this.sbpStatus.Text = "Starting";
 			this.sbpProgramsFolder.Text = this._ProgramFolder.FullName;
 			this.pbSourceZipFilesProgress.Maximum = this._ZipFiles.Count;
+			// Started here, once the dialog is being shown, so the worker cannot close it first.
+			this.Start();
 			CaltetoDiag.ProgTraceLeave();
 		}
 		private void OnAbortClick(object sender, System.EventArgs e)

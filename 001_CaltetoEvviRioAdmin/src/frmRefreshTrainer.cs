@@ -145,7 +145,6 @@ namespace Calteto.EvviRio.Admin
 					frmP = new frmRefreshTrainerProgress(new DirectoryInfo(Path.Combine(_BooksFolder.FullName, this.DestinationFolderName)), this._BooksSelected, _BooksFolder.FullName, "Trainer Files");
 					try
 					{
-						frmP.Start();
 						DialogResult dr = frmP.ShowDialog(this);
 						frmP.WaitForWorkerToEnd();
 

@@ -582,7 +582,7 @@ namespace Calteto.EvviRio.IO
                 {
                     Day = int.Parse(BackupDateTime.Substring(0, 2));
                     Month = int.Parse(BackupDateTime.Substring(2, 2));
-                    Year = int.Parse(BackupDateTime.Substring(4, 2));
+                    Year = 2000 + int.Parse(BackupDateTime.Substring(4, 2));
                     Hour = int.Parse(BackupDateTime.Substring(6, 2));
                     Minute = int.Parse(BackupDateTime.Substring(8, 2));
                     Second = int.Parse(BackupDateTime.Substring(10));

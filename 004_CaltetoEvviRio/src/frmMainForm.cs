@@ -1858,7 +1858,7 @@ namespace Calteto.EvviRio
 				{
 					fb = new frmBooksRestore(frmMDIMain.SelectedRootDataSpec);
 				}
-				if (fb.ShowDialog(this) == DialogResult.OK)
+				if (fb.ShowDialog(this) == DialogResult.OK || fb.RestoredOccured)
 				{
 					try
 					{
