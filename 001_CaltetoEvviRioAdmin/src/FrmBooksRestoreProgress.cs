@@ -188,7 +188,7 @@ namespace Calteto.EvviRio.Admin
 							ErrorBuffer.AppendFormat("{0}\n\t{1}\n", Dde.Key.ToString(), ((Exception)Dde.Value).Message);
 						}
 						ErrorBuffer.Append(ResourcesStrings.GetString("RESTORE_FILES_NOT_RECOVERED_PART_TWO_TEXT"));
-						MessageBox.Show(
+						ShowMessage(
 							this
 							, ErrorBuffer.ToString()
 							, ResourcesStrings.GetString("RESTORE_FILES_NOT_RECOVERED_CAPTION")
@@ -198,7 +198,7 @@ namespace Calteto.EvviRio.Admin
 					}
 					catch(Exception ex)
 					{
-						CaltetoDiag.ProcessTopLevelError(ex);
+						ReportError(ex);
 					}
 				}
 			}
@@ -250,19 +250,19 @@ namespace Calteto.EvviRio.Admin
 				RecoveryFiles.AddRange(_BooksFolder.GetFiles(_PackagePrefix+PACKAGE_MASK));
 				RecoveryFiles.AddRange(_BooksFolder.GetFiles(_PackagePrefix+PACKAGE_000_MASK));
 		
-				pbFileProgress.Maximum = RecoveryFiles.Count;
-				pbFileProgress.Value = 0;
+				OnDialogThread(delegate { pbFileProgress.Maximum = RecoveryFiles.Count; });
+				OnDialogThread(delegate { pbFileProgress.Value = 0; });
 
 				foreach(object O in RecoveryFiles)
 				{
 					FileInfo Fi = (FileInfo)O;
 					
-					lblFilesProgress.Text = Fi.Name;
+					OnDialogThread(delegate { lblFilesProgress.Text = Fi.Name; });
 					
 					Fi.CopyTo(Path.Combine(_RecoveryFolder.FullName, Fi.Name));
 
 					//	Update progress bar
-					pbFileProgress.Value += 1;
+					OnDialogThread(delegate { pbFileProgress.Value += 1; });
 				}
 
 			}
@@ -272,8 +272,8 @@ namespace Calteto.EvviRio.Admin
 			}
 			finally
 			{
-				lblFilesProgress.Text = string.Empty;
-				pbFileProgress.Value = 0;
+				OnDialogThread(delegate { lblFilesProgress.Text = string.Empty; });
+				OnDialogThread(delegate { pbFileProgress.Value = 0; });
 				if (RecoveryFiles != null)
 				{
 					RecoveryFiles.Clear();
@@ -299,20 +299,20 @@ namespace Calteto.EvviRio.Admin
 				{
 					try
 					{
-						lblBooksProgress.Text = "Extracting....";
-						lblBooksProgress.Text = _ZipFile.Name;
-						pbFileProgress.Value = 0;
-						pbFileProgress.Maximum = _ZipFile.Size;
+						OnDialogThread(delegate { lblBooksProgress.Text = "Extracting...."; });
+						OnDialogThread(delegate { lblBooksProgress.Text = _ZipFile.Name; });
+						OnDialogThread(delegate { pbFileProgress.Value = 0; });
+						OnDialogThread(delegate { pbFileProgress.Maximum = _ZipFile.Size; });
 
 						//	Extract zip into temp folder
 						foreach(ZipEntry Ze in _ZipFile)
 						{
 							ExtractFileFromZip(Ze);
 
-							lblFilesProgress.Text = Ze.Name;
-							pbFileProgress.Value += 1;
+							OnDialogThread(delegate { lblFilesProgress.Text = Ze.Name; });
+							OnDialogThread(delegate { pbFileProgress.Value += 1; });
 						}
-						pbBooksProgress.Value = pbBooksProgress.Maximum;
+						OnDialogThread(delegate { pbBooksProgress.Value = pbBooksProgress.Maximum; });
                         
 						//	Initialize files to restore.
 						_FilesToRestore = new ArrayList(_TempExtractLocation.GetFiles().Length);
@@ -331,7 +331,7 @@ namespace Calteto.EvviRio.Admin
 
 							if(smt.Length + smt_00.Length > 0)
 							{
-								if (MessageBox.Show(
+								if (ShowMessage(
 									this,
 									ResourcesStrings.GetString("PROMPT_RESTORE_GLOBAL_FILES_TEXT"),
 									ResourcesStrings.GetString("PROMPT_RESTORE_GLOBAL_FILES_CAPTION"),
@@ -359,12 +359,12 @@ namespace Calteto.EvviRio.Admin
 							}
 						}
 
-						lblBooksProgress.Text = string.Empty;
+						OnDialogThread(delegate { lblBooksProgress.Text = string.Empty; });
 						break;
 					}
 					catch(Exception ex)
 					{
-                        if(MessageBox.Show(
+                        if(ShowMessage(
 							this,
 							string.Format(
 								ResourcesStrings.GetString("RESTORE_BOOKS_EXTRACT_UNEXPECTED_ERROR_TEXT"),
@@ -381,7 +381,7 @@ namespace Calteto.EvviRio.Admin
 						{
 							throw;
 						}
-						CaltetoDiag.ProcessTopLevelError(ex);
+						ReportError(ex);
 					}
 				}
 			}
@@ -462,7 +462,7 @@ namespace Calteto.EvviRio.Admin
 				}
 				catch(Exception ex)
 				{
-					MessageBox.Show
+					ShowMessage
 						(
 						this,
 						string.Format
@@ -595,18 +595,18 @@ namespace Calteto.EvviRio.Admin
 					try
 					{
 
-						lblBooksProgress.Text = _ZipFile.Name;
-						pbFileProgress.Value = 0;
-						pbFileProgress.Maximum = _FilesToRestore.Count;
+						OnDialogThread(delegate { lblBooksProgress.Text = _ZipFile.Name; });
+						OnDialogThread(delegate { pbFileProgress.Value = 0; });
+						OnDialogThread(delegate { pbFileProgress.Maximum = _FilesToRestore.Count; });
 
 						//	Copy extracted files into books folder
 						foreach(FileInfo Fi in _FilesToRestore)
 						{
 							Fi.CopyTo(Path.Combine(_BooksFolder.FullName, Fi.Name), true);
-							lblFilesProgress.Text = Fi.Name;
-							pbFileProgress.Value += 1;
+							OnDialogThread(delegate { lblFilesProgress.Text = Fi.Name; });
+							OnDialogThread(delegate { pbFileProgress.Value += 1; });
 						}
-						pbBooksProgress.Value = pbBooksProgress.Maximum;
+						OnDialogThread(delegate { pbBooksProgress.Value = pbBooksProgress.Maximum; });
 						
 						//	Process manbooks file
 						ProcessManBooksFile();
@@ -615,12 +615,12 @@ namespace Calteto.EvviRio.Admin
 						RemoveRecoveryFiles();
 
 						// signal all done
-						DialogResult = DialogResult.OK;
+						OnDialogThread(delegate { DialogResult = DialogResult.OK; });
 						break;
 					}
 					catch(Exception ex)
 					{
-						if(MessageBox.Show(
+						if(ShowMessage(
 							this,
 							string.Format(
 								ResourcesStrings.GetString("RESTORE_BOOKS_UNEXPECTED_ERROR_TEXT"),
@@ -633,7 +633,7 @@ namespace Calteto.EvviRio.Admin
 						{
 							throw;
 						}
-						CaltetoDiag.ProcessTopLevelError(ex);
+						ReportError(ex);
 					}
 				}
 			}
@@ -643,19 +643,19 @@ namespace Calteto.EvviRio.Admin
 				RecoverDataFiles();
 				
 				//	Report failure to caller
-				CaltetoDiag.ProcessTopLevelError(ex);
-				DialogResult = DialogResult.Abort;
+				ReportError(ex);
+				OnDialogThread(delegate { DialogResult = DialogResult.Abort; });
 			}
 			finally
 			{
 				//	remove temp folder. 
 				RemoveExtractZippedFilesFromTemp();
 
-				Cursor = Cursors.Default;
+				OnDialogThread(delegate { Cursor = Cursors.Default; });
 
 			}
 
-			Close();
+			OnDialogThread(delegate { if (Modal) Close(); });
 			CaltetoDiag.ProgTraceLeave();
 		}
 		#endregion

@@ -1,4 +1,4 @@
-namespace Calteto.EvviRio.Admin
+﻿namespace Calteto.EvviRio.Admin
 {
 	using System;
 	using System.Threading;
@@ -248,6 +248,45 @@ namespace Calteto.EvviRio.Admin
 		{
 			_Worker = new Thread(new ThreadStart(ThreadProc));
 			_Worker.Start();
+		}
+		#endregion
+
+		#region Worker messages
+		/// <summary>
+		/// Mono 6.8 paints a control on the thread that changes it, and a box the worker shows beside this
+		/// dialog is drawn on the worker's thread: paints on two threads at once crash or hang the program.
+		/// While the dialog is up, the worker's changes to its controls, its message boxes and error reports
+		/// run on the dialog's thread; its closing of a dialog that is no longer up is left out, as
+		/// Mono disposes a closed form and so aborts the worker.
+		/// </summary>
+		protected void OnDialogThread(MethodInvoker Change)
+		{
+			if (!InvokeRequired || !Modal)
+			{
+				Change();
+				return;
+			}
+			//	The dialog may end before it runs the change: then the worker goes on without it
+			IAsyncResult Call = BeginInvoke(Change);
+			while (!Call.AsyncWaitHandle.WaitOne(50))
+			{
+				if (!Modal)
+				{
+					return;
+				}
+			}
+			EndInvoke(Call);
+		}
+		protected DialogResult ShowMessage(IWin32Window Owner, string Text, string Caption, MessageBoxButtons Buttons,
+			MessageBoxIcon Icon, MessageBoxDefaultButton Default = MessageBoxDefaultButton.Button1)
+		{
+			DialogResult Answer = DialogResult.None;
+			OnDialogThread(delegate { Answer = MessageBox.Show(Owner, Text, Caption, Buttons, Icon, Default); });
+			return Answer;
+		}
+		protected void ReportError(Exception Error)
+		{
+			OnDialogThread(delegate { CaltetoDiag.ProcessTopLevelError(Error); });
 		}
 		#endregion
 

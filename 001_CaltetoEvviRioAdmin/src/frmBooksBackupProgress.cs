@@ -67,7 +67,7 @@ namespace Calteto.EvviRio.Admin
 				this.Cursor= System.Windows.Forms.Cursors.WaitCursor;
 				currentFile = null;
 				tittitInfo = null;
-				pbBooksProgress.Value = 0;
+				OnDialogThread(delegate { pbBooksProgress.Value = 0; });
 
 				zippedFiles = new SysCol.ArrayList(50); // next to be zipped
 				createdZips = new SysCol.ArrayList(_BooksToProcess.Count);
@@ -95,7 +95,7 @@ namespace Calteto.EvviRio.Admin
 						//add file to archive comment and  compress best
 						zipOut.SetComment(BFR.Comment);
 						zipOut.SetLevel(9); 
-						lblBooksProgress.Text = BFR.BooksShortTitle;
+						OnDialogThread(delegate { lblBooksProgress.Text = BFR.BooksShortTitle; });
 
 						zippedFiles.AddRange(_BooksFolder.GetFiles(BOOKS_MASK + BFR.BooksSuffix));					
 						zippedFiles.AddRange(_BooksFolder.GetFiles(BFR.PackagePrefix + PACKAGE_MASK));
@@ -192,12 +192,12 @@ namespace Calteto.EvviRio.Admin
 							}
 						}
 
-						pbFileProgress.Value = 0;
-						pbFileProgress.Maximum = zippedFiles.Count;
+						OnDialogThread(delegate { pbFileProgress.Value = 0; });
+						OnDialogThread(delegate { pbFileProgress.Maximum = zippedFiles.Count; });
 
 						foreach(FileInfo fi in zippedFiles)
 						{
-							lblFilesProgress.Text = fi.Name;
+							OnDialogThread(delegate { lblFilesProgress.Text = fi.Name; });
 							FileStream srcStream = fi.OpenRead();
 							try
 							{
@@ -213,7 +213,7 @@ namespace Calteto.EvviRio.Admin
 								srcStream.Close();
 								srcStream = null;
 							}
-							pbFileProgress.Value += 1;
+							OnDialogThread(delegate { pbFileProgress.Value += 1; });
 						}
 
 						zipOut.Finish();
@@ -231,13 +231,13 @@ namespace Calteto.EvviRio.Admin
 						zipOut = null;
 					}
 					
-					pbBooksProgress.Value += 1;
+					OnDialogThread(delegate { pbBooksProgress.Value += 1; });
 
 					zippedFiles.Clear();
 				}
 
 				TransferBackupsToMedia(createdZips);
-				DialogResult = DialogResult.OK;
+				OnDialogThread(delegate { DialogResult = DialogResult.OK; });
 
 			}
 			catch (Exception e)
@@ -267,18 +267,18 @@ namespace Calteto.EvviRio.Admin
 
 				if (e is System.Threading.ThreadAbortException)
 				{
-					System.Windows.Forms.MessageBox.Show(this, ResourcesStrings.GetString("BACKUP_ABORTED_BY_USER_TEXT"), ResourcesStrings.GetString("BACKUP_ABORTED_BY_USER_CAPTION"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+					ShowMessage(this, ResourcesStrings.GetString("BACKUP_ABORTED_BY_USER_TEXT"), ResourcesStrings.GetString("BACKUP_ABORTED_BY_USER_CAPTION"), MessageBoxButtons.OK, MessageBoxIcon.Information);
 				}
 				else if (e is System.UnauthorizedAccessException)
 				{
-					CaltetoDiag.ProcessTopLevelError(new CaltetoBackupLocationAccessDeniedException(e as System.UnauthorizedAccessException));
+					ReportError(new CaltetoBackupLocationAccessDeniedException(e as System.UnauthorizedAccessException));
 				}
 				else
 				{
 					
-					CaltetoDiag.ProcessTopLevelError(e);
+					ReportError(e);
 				}
-				DialogResult = DialogResult.Abort;
+				OnDialogThread(delegate { DialogResult = DialogResult.Abort; });
 			}
 
 			finally
@@ -338,8 +338,8 @@ namespace Calteto.EvviRio.Admin
 					}
 				}
 			}
-			Cursor = System.Windows.Forms.Cursors.Default;
-			this.Close();
+			OnDialogThread(delegate { Cursor = System.Windows.Forms.Cursors.Default; });
+			OnDialogThread(delegate { if (Modal) this.Close(); });
 			CaltetoDiag.ProgTraceLeave();
 		}
 
@@ -445,11 +445,11 @@ namespace Calteto.EvviRio.Admin
 
 			try
 			{
-				cmdAbort.Enabled = false;//can't now...
+				OnDialogThread(delegate { cmdAbort.Enabled = false; });//can't now...
 
-				lblBooksProgress.Text = "Transferring....";
-				pbFileProgress.Maximum = ZippedFiles.Count;
-				lblFilesProgress.Text = string.Empty;
+				OnDialogThread(delegate { lblBooksProgress.Text = "Transferring...."; });
+				OnDialogThread(delegate { pbFileProgress.Maximum = ZippedFiles.Count; });
+				OnDialogThread(delegate { lblFilesProgress.Text = string.Empty; });
 
 				foreach (FileInfo fi in ZippedFiles)
 				{
@@ -462,7 +462,7 @@ namespace Calteto.EvviRio.Admin
 					Calteto.EvviRio.IO.DriveInfo.GetDiskFreeSpaceEx(_BackupFolder.FullName, ref freeSpaceAvailable, ref temp1, ref temp2);					
 					if (freeSpaceAvailable < totalSpaceNeeded)
 					{
-						if (System.Windows.Forms.MessageBox.Show(this, 
+						if (ShowMessage(this, 
 							string.Format(ResourcesStrings.GetString("BACKUP_NOT_ENOUGH_SPACE_TEXT"), _BackupFolder.FullName, freeSpaceAvailable, totalSpaceNeeded), 
 							ResourcesStrings.GetString("BACKUP_NOT_ENOUGH_SPACE_CAPTION"),
 							MessageBoxButtons.RetryCancel, 
@@ -475,25 +475,25 @@ namespace Calteto.EvviRio.Admin
 					{
 						while(true) //keep trying?
 						{
-							pbFileProgress.Value = 0;
+							OnDialogThread(delegate { pbFileProgress.Value = 0; });
 							try
 							{
 								foreach (FileInfo fi in ZippedFiles)
 								{
-									lblFilesProgress.Text = string.Concat("Saving ", fi.Name);
+									OnDialogThread(delegate { lblFilesProgress.Text = string.Concat("Saving ", fi.Name); });
 									fi.MoveTo(Path.Combine(_BackupFolder.FullName, fi.Name));
 									if (_RemovePreviousBackups)
 									{
 										RemovePreviousBackupFiles(fi.Name);
 									}
-									pbFileProgress.Value += 1;
+									OnDialogThread(delegate { pbFileProgress.Value += 1; });
 								}
 								break;
 							}
 							catch(System.IO.IOException e)
 							{
 								msg = string.Format(ResourcesStrings.GetString("BACKUP_MEDIA_WRITE_ERROR_TEXT"), _BackupFolder.FullName, e.Message);
-								if (System.Windows.Forms.MessageBox.Show(
+								if (ShowMessage(
 									this, msg , 
 									ResourcesStrings.GetString("BACKUP_MEDIA_WRITE_ERROR_CAPTION"), 
 									MessageBoxButtons.RetryCancel, 

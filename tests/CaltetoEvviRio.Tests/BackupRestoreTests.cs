@@ -30,6 +30,9 @@ namespace Calteto.EvviRio.Tests
 			return Message.StartsWith(Value.Split('{')[0]);
 		}
 
+		/// <summary>What went wrong in the last answer handed to a test, which then cancelled its form.</summary>
+		private static Exception Failure;
+
 		/// <summary>
 		/// Answers the folder browser with its preset folder, leaves progress forms to the program (closing
 		/// them after 20 s if their worker never ends), closes error dialogs and hands other forms to Own.
@@ -37,6 +40,7 @@ namespace Calteto.EvviRio.Tests
 		/// </summary>
 		private static ModalDriver Answering(Action<Form> Own, params string[] YesTo)
 		{
+			Failure = null;
 			return new ModalDriver(Dialog =>
 			{
 				if (Dialog is frmSelectedFolders)
@@ -60,7 +64,15 @@ namespace Calteto.EvviRio.Tests
 				}
 				else
 				{
-					Own(Dialog);
+					try
+					{
+						Own(Dialog);
+					}
+					catch (Exception Error)
+					{
+						Failure = Error;
+						Dialog.DialogResult = DialogResult.Cancel;
+					}
 				}
 			}, Message => YesTo.Any(Key => Is(Message, Key)) ? DialogResult.Yes
 				: Message.TrimEnd().EndsWith("?") ? DialogResult.No : DialogResult.Cancel);
@@ -124,8 +136,11 @@ namespace Calteto.EvviRio.Tests
 			return List.Items.Cast<ListViewItem>().Single(Item => Item.Text == Suffix);
 		}
 
-		/// <summary>Types a comment the way a user does: click on the row's Comment cell, type, leave.</summary>
-		private static void Comment(Form Backup, string Suffix, string Text)
+		/// <summary>
+		/// Types a comment the way a user does: click on the row's Comment cell, type, leave. Gives the
+		/// editor's place relative to the cell's place on the form.
+		/// </summary>
+		private static Point Comment(Form Backup, string Suffix, string Text)
 		{
 			ListView Books = Sandbox.Field<ListView>(Backup, "lvBooks");
 			ListViewItem Item = Row(Books, Suffix);
@@ -134,10 +149,10 @@ namespace Calteto.EvviRio.Tests
 			Sandbox.Call(Backup, "OnBooksMouseMove", Books, new MouseEventArgs(MouseButtons.Left, 1, Cell.X + 4, Cell.Y + 4, 0));
 			Sandbox.Call(Backup, "OnBooksClick", Books, EventArgs.Empty);
 			TextBox Editor = Sandbox.Field<TextBox>(Backup, "txtComment");
-			Assert.True(Editor.Visible);
-			Assert.Equal(new Point(Books.Left + Cell.Left, Books.Top + Cell.Top), Editor.Location);
+			Point Place = Editor.Visible ? new Point(Editor.Left - Books.Left - Cell.Left, Editor.Top - Books.Top - Cell.Top) : new Point(-1, -1);
 			Editor.Text = Text;
 			Sandbox.Call(Backup, "OnCommentLeave", Editor, EventArgs.Empty);
+			return Place;
 		}
 
 		private static byte[] Entry(ZipFile Zip, string Name)
@@ -172,11 +187,12 @@ namespace Calteto.EvviRio.Tests
 				Directory.CreateDirectory(Backups);
 				File.Copy(Path.Combine(Root, "Programs", "MANPACKS.SMT"), Path.Combine(Root, "MANPACKS.SMT"));
 				string[] Holders = null;
+				Point Editor = new Point(-1, -1);
 				using (ModalDriver Driver = Answering(Backup =>
 				{
 					Row(Sandbox.Field<ListView>(Backup, "lvBooks"), "002").Checked = true;
 					Holders = new string[] { Holder(Root, 1), Holder(Root, 2) };
-					Comment(Backup, "001", "month end");
+					Editor = Comment(Backup, "001", "month end");
 					TheApp.LastBackupPathSelected = Backups;
 					Sandbox.Click(Backup, "cmdOK");
 				}, "BACKUP_CONFIRM_TEXT"))
@@ -186,6 +202,8 @@ namespace Calteto.EvviRio.Tests
 					Sandbox.Field<ListView>(Portfolio, "tvBooks").Items[0].Focused = true;
 					Sandbox.Click(Portfolio, "mnuBackUp");
 
+					Assert.Null(Failure);
+					Assert.Equal(Point.Empty, Editor);
 					Assert.Equal(new string[] { CaltetoDiag.ThisUser, CaltetoDiag.ThisUser }, Holders);
 					Assert.Equal(new string[] { Text("BACKUP_CONFIRM_TEXT", "selected Books"), Text("BACKUP_COMPLETED_TEXT") }, Driver.Messages.ToArray());
 					Assert.Equal(new string[] { "", "" }, new string[] { Holder(Root, 1), Holder(Root, 2) });
@@ -463,15 +481,14 @@ namespace Calteto.EvviRio.Tests
 			{
 				string Root = Sandbox.SampleRoot(Folder);
 				string Backups = Folder.Combine("backups");
+				string Seen = null;
 				using (ModalDriver Driver = Answering(Select =>
 				{
 					ListView Zips = Sandbox.Field<ListView>(Select, "lvValidBackupDetails");
-					Assert.Equal(2, Zips.Items.Count);
 					ListViewItem Foreign = Zips.Items.Cast<ListViewItem>().Single(Item => Item.SubItems[5].Text == "SBT");
-					Assert.True(Foreign.Font.Strikeout);
 					Foreign.Checked = true;
 					Sandbox.Click(Select, "cmdOK");
-					Assert.Equal(DialogResult.None, Select.DialogResult);
+					Seen = Zips.Items.Count + " " + Foreign.Font.Strikeout + " " + Select.DialogResult;
 					Zips.Items.Cast<ListViewItem>().Single(Item => Item != Foreign).Checked = true;
 					Sandbox.Click(Select, "cmdOK");
 				}))
@@ -483,6 +500,7 @@ namespace Calteto.EvviRio.Tests
 					using (frmSelectBackupFile Select = new frmSelectBackupFile(Backups, "NLG", "001"))
 					{
 						Assert.Equal(DialogResult.OK, Select.ShowDialog());
+						Assert.Equal("2 True None", Seen);
 						Assert.Equal(Own, Select.SelectedZipFile);
 					}
 					Assert.Equal(new string[] { Text("CaltetoPackageMismatchException_ERROR_TEXT", Other, "NLG", "SBT") }, Driver.Messages.ToArray());
