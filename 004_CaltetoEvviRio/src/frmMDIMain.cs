@@ -1404,7 +1404,7 @@ namespace Calteto.EvviRio
 						frmMainForm frmApp = (frmMainForm) item;
 						if (string.Compare(new DirectoryInfo(frmApp.DataFolderPath).Name, Environment.UserName + @".SBT") == 0)
 						{
-							enableAdd = true;
+							enableAdd = false;
 							break;
 						}
 					}
@@ -1580,7 +1580,8 @@ namespace Calteto.EvviRio
 					if (this.MdiChildren.Length > 0)
 					{
 						frmMainForm frm = (frmMainForm) this.ActiveMdiChild;
-						selectedPackagePrefix = frm.CurrentPackage.PackagePrefix;
+						if (frm.CurrentPackage != null)
+							selectedPackagePrefix = frm.CurrentPackage.PackagePrefix;
 						foreach(Form item in this.MdiChildren)
 						{
 							frmMainForm form  = (frmMainForm) item;
@@ -2090,6 +2091,7 @@ namespace Calteto.EvviRio
 						rows[0]["Title"] = @"Batch Processing";
 					}
 					managed.Directory.AcceptChanges();
+					managed.WriteXml(Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows, SelectedRootDataSpecTitle), frmSelectedFolders.FOLDERS_FILE_NAME));
 					_ManagedFolders = (ManagedDirectories) managed.Copy();
 					_ManagedFolders.Directory.DefaultView.Sort = @"Title, Path, Include";
 				}
