@@ -1918,6 +1918,12 @@ namespace Calteto.EvviRio
 			try
 			{
 				mnuUnlockBooksAnyPortfolio.Enabled = mnuLockedBooks.Enabled = mnuUnlockBooks.Enabled = mnuShowAllLockedBooks.Enabled = (this.MdiChildren.Length > 0);
+				// Mono shows a portfolio window's copy of this menu: bring the copy up to date.
+				if (sender != mnuUtilities)
+				{
+					((MenuItem) sender).MenuItems.Clear();
+					((MenuItem) sender).MergeMenu(mnuUtilities);
+				}
 			}
 			catch(Exception ex)
 			{

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -143,19 +142,22 @@ namespace Calteto.EvviRio.Tests
 		{
 			using (TestFolder Folder = new TestFolder())
 			{
-				string Root = PortfolioTests.NewUserOnSample(Folder);
+				string Root;
+				using (frmMDIMain Main = SessionTests.Start(Folder, out Root))
 				using (ModalDriver Driver = new ModalDriver(null, Text => DialogResult.Yes))
-				using (frmMDIMain Main = LockTests.StartWithRoot(Root))
 				{
-					Hashtable Sessions = (Hashtable)Sandbox.Call(Main.ActiveMdiChild, "get_OwnProcesses");
-					Sessions.Add(12345, System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(frmMDIMain).Assembly.GetType("Calteto.EvviRio.CaltetoProcess")));
+					Form Portfolio = Main.ActiveMdiChild;
+					SessionTests.Launch(Portfolio, "NLG", "001", "Ledger", "Main Enquiry");
 					PortfolioTests.MainFileItem(Main, "Open Portfolio");
-					Assert.False(Sandbox.Field<MenuItem>(Main, "mnuProgramUpdate").Enabled);
-					Sandbox.Click(Main, "mnuProgramUpdate");
+					MenuItem Utilities = Portfolio.MergedMenu.MenuItems[1];
+					Utilities.PerformSelect();
+					Assert.Equal("Program Update", Utilities.MenuItems[5].Text);
+					Assert.False(Utilities.MenuItems[5].Enabled);
+					Utilities.MenuItems[5].PerformClick();
 					Assert.Equal(new string[] { Text("PROMPT_PROGRAM_UPDATE"), Text("OPEN_SESSIONS_TEXT") }, Driver.Messages.ToArray());
-					Assert.Single(Main.MdiChildren);
+					Assert.Same(Portfolio, Assert.Single(Main.MdiChildren));
 					Assert.Empty(Driver.Dialogs);
-					Sessions.Clear();
+					SessionTests.WaitForSessions(Portfolio);
 				}
 			}
 		}
