@@ -744,6 +744,7 @@ namespace Calteto.EvviRio.Admin
 				if(MenuUpdates.Count > 0)
 				{						
 					// Get all data folders
+					DataFolders.Add(this._ProgramFolder.Parent);
 					foreach(DirectoryInfo d in this._ProgramFolder.Parent.GetDirectories())
 					{
 						// Main Folder(s)

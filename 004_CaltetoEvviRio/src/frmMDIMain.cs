@@ -1404,7 +1404,7 @@ namespace Calteto.EvviRio
 						frmMainForm frmApp = (frmMainForm) item;
 						if (string.Compare(new DirectoryInfo(frmApp.DataFolderPath).Name, Environment.UserName + @".SBT") == 0)
 						{
-							enableAdd = true;
+							enableAdd = false;
 							break;
 						}
 					}
@@ -1580,7 +1580,8 @@ namespace Calteto.EvviRio
 					if (this.MdiChildren.Length > 0)
 					{
 						frmMainForm frm = (frmMainForm) this.ActiveMdiChild;
-						selectedPackagePrefix = frm.CurrentPackage.PackagePrefix;
+						if (frm.CurrentPackage != null)
+							selectedPackagePrefix = frm.CurrentPackage.PackagePrefix;
 						foreach(Form item in this.MdiChildren)
 						{
 							frmMainForm form  = (frmMainForm) item;
@@ -1917,6 +1918,12 @@ namespace Calteto.EvviRio
 			try
 			{
 				mnuUnlockBooksAnyPortfolio.Enabled = mnuLockedBooks.Enabled = mnuUnlockBooks.Enabled = mnuShowAllLockedBooks.Enabled = (this.MdiChildren.Length > 0);
+				// Mono shows a portfolio window's copy of this menu: bring the copy up to date.
+				if (sender != mnuUtilities)
+				{
+					((MenuItem) sender).MenuItems.Clear();
+					((MenuItem) sender).MergeMenu(mnuUtilities);
+				}
 			}
 			catch(Exception ex)
 			{
@@ -2090,6 +2097,7 @@ namespace Calteto.EvviRio
 						rows[0]["Title"] = @"Batch Processing";
 					}
 					managed.Directory.AcceptChanges();
+					managed.WriteXml(Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows, SelectedRootDataSpecTitle), frmSelectedFolders.FOLDERS_FILE_NAME));
 					_ManagedFolders = (ManagedDirectories) managed.Copy();
 					_ManagedFolders.Directory.DefaultView.Sort = @"Title, Path, Include";
 				}

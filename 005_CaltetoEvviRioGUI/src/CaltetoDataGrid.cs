@@ -664,14 +664,14 @@ namespace Calteto.EvviRio.GUI
 			}
 			else if(tempHeader.ValueType.FullName=="System.DateTime")
 			{
-				// DateTime.Parse uses the current culture and throws FormatException on unreadable
-				// text, so every row of a date column needs parseable dates.
+				// Dates are read in the current culture; a blank or unreadable one sorts as the earliest.
+				DateTime xDate, yDate;
+				DateTime.TryParse(((System.Windows.Forms.ListViewItem)x).SubItems[_Col].Text, out xDate);
+				DateTime.TryParse(((System.Windows.Forms.ListViewItem)y).SubItems[_Col].Text, out yDate);
 				if (tempHeader.SortDirection == System.Windows.Forms.SortOrder.Ascending)
-					result = DateTime.Compare(DateTime.Parse(((System.Windows.Forms.ListViewItem)x).SubItems[_Col].Text), 
-						DateTime.Parse(((System.Windows.Forms.ListViewItem)y).SubItems[_Col].Text));
+					result = DateTime.Compare(xDate, yDate);
 				else
-					result = DateTime.Compare(DateTime.Parse(((System.Windows.Forms.ListViewItem)y).SubItems[_Col].Text), 
-						DateTime.Parse(((System.Windows.Forms.ListViewItem)x).SubItems[_Col].Text));
+					result = DateTime.Compare(yDate, xDate);
 			}
 			return result;
 		}
