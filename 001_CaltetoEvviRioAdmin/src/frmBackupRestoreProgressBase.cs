@@ -261,21 +261,25 @@
 		/// </summary>
 		protected void OnDialogThread(MethodInvoker Change)
 		{
-			if (!InvokeRequired || !Modal)
+			OnDialogThread(this, Change);
+		}
+		internal static void OnDialogThread(Form Dialog, MethodInvoker Change)
+		{
+			if (!Dialog.InvokeRequired || !Dialog.Modal)
 			{
 				Change();
 				return;
 			}
 			//	The dialog may end before it runs the change: then the worker goes on without it
-			IAsyncResult Call = BeginInvoke(Change);
+			IAsyncResult Call = Dialog.BeginInvoke(Change);
 			while (!Call.AsyncWaitHandle.WaitOne(50))
 			{
-				if (!Modal)
+				if (!Dialog.Modal)
 				{
 					return;
 				}
 			}
-			EndInvoke(Call);
+			Dialog.EndInvoke(Call);
 		}
 		protected DialogResult ShowMessage(IWin32Window Owner, string Text, string Caption, MessageBoxButtons Buttons,
 			MessageBoxIcon Icon, MessageBoxDefaultButton Default = MessageBoxDefaultButton.Button1)

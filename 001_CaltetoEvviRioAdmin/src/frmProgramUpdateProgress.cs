@@ -309,26 +309,26 @@ namespace Calteto.EvviRio.Admin
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
-				this.panSourceZipFilesProgress.Visible = true;
-				this.sbpStatus.Text = "Updating";
+				OnDialogThread(delegate { this.panSourceZipFilesProgress.Visible = true; });
+				OnDialogThread(delegate { this.sbpStatus.Text = "Updating"; });
 
 				// Set the main progress bar maximum to no of files to process
-				this.pbSourceZipFilesProgress.Maximum = this._ZipFiles.Count;
+				OnDialogThread(delegate { this.pbSourceZipFilesProgress.Maximum = this._ZipFiles.Count; });
 
 				// We have a generic Hashtable
 				foreach(ZipFile z in this._ZipFiles.Values)
 				{
 					// Refresh progress text
-					this.Refresh();
-					this.lblSourceZipFilesProgress.Text = z.Name;
+					OnDialogThread(delegate { this.Refresh(); });
+					OnDialogThread(delegate { this.lblSourceZipFilesProgress.Text = z.Name; });
 			
 					// Set the sub progress bar maximum to no of entries in archive to extract
-					this.pbZipFilesProgress.Maximum = (int)z.Size;
+					OnDialogThread(delegate { this.pbZipFilesProgress.Maximum = (int)z.Size; });
 				
 					// Unzip file into Temp Folder
 					System.Collections.IEnumerator Entries = z.GetEnumerator();
 					// Reset sub progress bar for each zip
-					pbZipFilesProgress.Value = PROGRESS_START;
+					OnDialogThread(delegate { pbZipFilesProgress.Value = PROGRESS_START; });
 				
 					while (Entries.MoveNext())
 					{
@@ -338,7 +338,7 @@ namespace Calteto.EvviRio.Admin
 						{
 
 							FileInfo TheFile = new System.IO.FileInfo(Entry.Name);
-							this.lblZipFilesProgress.Text = TheFile.Name;
+							OnDialogThread(delegate { this.lblZipFilesProgress.Text = TheFile.Name; });
 							string DesitnationPathAndFileName = Path.Combine(this._TempDir.FullName, TheFile.Name);
 
 							BinaryWriter DestinationFile = new BinaryWriter(System.IO.File.Create(DesitnationPathAndFileName));
@@ -372,14 +372,14 @@ namespace Calteto.EvviRio.Admin
 							}
 
 							// Refresh extraction progress
-							this.Refresh();
+							OnDialogThread(delegate { this.Refresh(); });
 						} // end of directory entry check
-						this.lblZipFilesProgress.Text = "Done.";
-						this.pbZipFilesProgress.Value++;
+						OnDialogThread(delegate { this.lblZipFilesProgress.Text = "Done."; });
+						OnDialogThread(delegate { this.pbZipFilesProgress.Value++; });
 					}
 					// Done the sub progress
-					this.lblSourceZipFilesProgress.Text = "Done.";
-					this.pbSourceZipFilesProgress.Value++;
+					OnDialogThread(delegate { this.lblSourceZipFilesProgress.Text = "Done."; });
+					OnDialogThread(delegate { this.pbSourceZipFilesProgress.Value++; });
 				}
 			}
 			finally
@@ -433,18 +433,18 @@ namespace Calteto.EvviRio.Admin
 						, Environment.MachineName
 						)
 						);
-					this.sbpStatus.Text = "Zipping backup";
-					this.lblSourceZipFilesProgress.Text = TempZipFilePath;
+					OnDialogThread(delegate { this.sbpStatus.Text = "Zipping backup"; });
+					OnDialogThread(delegate { this.lblSourceZipFilesProgress.Text = TempZipFilePath; });
 
 					// Work out progress
 					FileInfo[] ProgramFiles = this._ProgramFolder.GetFiles();
-					this.pbZipFilesProgress.Value = PROGRESS_START;
-					this.pbZipFilesProgress.Maximum = ProgramFiles.Length;
+					OnDialogThread(delegate { this.pbZipFilesProgress.Value = PROGRESS_START; });
+					OnDialogThread(delegate { this.pbZipFilesProgress.Maximum = ProgramFiles.Length; });
 					// Loop the files
 					foreach( FileInfo TheFile in ProgramFiles)
 					{
-						this.Refresh();
-						this.lblZipFilesProgress.Text = TheFile.Name;
+						OnDialogThread(delegate { this.Refresh(); });
+						OnDialogThread(delegate { this.lblZipFilesProgress.Text = TheFile.Name; });
 						StreamToZip.SetLevel(9);
 
 						FileStream TheStreamToZip =  TheFile.OpenRead();
@@ -460,7 +460,7 @@ namespace Calteto.EvviRio.Admin
 							StreamToZip.Write(TheFileAsBytes, NO_BYTES_READ, TheFileAsBytes.Length);
 
 							TheStreamToZip.Close();
-							this.pbZipFilesProgress.Value++;
+							OnDialogThread(delegate { this.pbZipFilesProgress.Value++; });
 						}
 						finally
 						{
@@ -470,9 +470,9 @@ namespace Calteto.EvviRio.Admin
 					} // End of foreach
 
 					StreamToZip.Finish();
-					this.Refresh();
-					this.sbpStatus.Text = "Removing temp";
-					this.lblZipFilesProgress.Text = string.Empty;
+					OnDialogThread(delegate { this.Refresh(); });
+					OnDialogThread(delegate { this.sbpStatus.Text = "Removing temp"; });
+					OnDialogThread(delegate { this.lblZipFilesProgress.Text = string.Empty; });
 				} // End of Zip
 				finally
 				{
@@ -581,6 +581,14 @@ namespace Calteto.EvviRio.Admin
 		}
 
 		/// <summary>
+		/// Runs the worker's change to this dialog on the dialog's thread while it is up (see frmBackupRestoreProgressBase)
+		/// </summary>
+		private void OnDialogThread(MethodInvoker Change)
+		{
+			frmBackupRestoreProgressBase.OnDialogThread(this, Change);
+		}
+
+		/// <summary>
 		/// Starts the worker thread
 		/// </summary>
 		internal virtual void Start()
@@ -599,18 +607,18 @@ namespace Calteto.EvviRio.Admin
 			try
 			{
 				FileInfo[] AllFiles = this._TempDir.GetFiles();
-				this.pbZipFilesProgress.Value = PROGRESS_START;
-				this.lblZipFilesProgress.Text = string.Empty;
-				this.pbSourceZipFilesProgress.Value = PROGRESS_START;
-				this.pbSourceZipFilesProgress.Maximum = AllFiles.Length;
-				this.lblSourceZipFilesProgress.Text = string.Empty;
+				OnDialogThread(delegate { this.pbZipFilesProgress.Value = PROGRESS_START; });
+				OnDialogThread(delegate { this.lblZipFilesProgress.Text = string.Empty; });
+				OnDialogThread(delegate { this.pbSourceZipFilesProgress.Value = PROGRESS_START; });
+				OnDialogThread(delegate { this.pbSourceZipFilesProgress.Maximum = AllFiles.Length; });
+				OnDialogThread(delegate { this.lblSourceZipFilesProgress.Text = string.Empty; });
 				foreach(FileInfo f in AllFiles)
 				{
 					// The folder and file name must be the same
 					string NewFile = System.IO.Path.Combine(this._ProgramFolder.FullName, f.Name);
-					this.lblZipFilesProgress.Text = f.FullName;
-					this.lblSourceZipFilesProgress.Text = NewFile;
-					this.pbSourceZipFilesProgress.Value++;
+					OnDialogThread(delegate { this.lblZipFilesProgress.Text = f.FullName; });
+					OnDialogThread(delegate { this.lblSourceZipFilesProgress.Text = NewFile; });
+					OnDialogThread(delegate { this.pbSourceZipFilesProgress.Value++; });
 					while(true)
 					{
 						try
@@ -625,7 +633,8 @@ namespace Calteto.EvviRio.Admin
 							CaltetoDiag.TraceError(Message);
 							// Give them a chance to either retry coping or Abort. 
 							// The files are all still in the TEMP folder
-							DialogResult Result = MessageBox.Show(Message, frmProgramUpdateProgress.Operation, MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
+							DialogResult Result = DialogResult.None;
+							OnDialogThread(delegate { Result = MessageBox.Show(Message, frmProgramUpdateProgress.Operation, MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2); });
 							if( Result == DialogResult.Ignore )
 							{
 								break;
@@ -658,9 +667,9 @@ namespace Calteto.EvviRio.Admin
 				try
 				{
 					// Stop abortion
-					this.cmdAbort.Enabled = false;
-					this.Cursor = Cursors.WaitCursor;
-					this.sbpStatus.Text = "Backing up";
+					OnDialogThread(delegate { this.cmdAbort.Enabled = false; });
+					OnDialogThread(delegate { this.Cursor = Cursors.WaitCursor; });
+					OnDialogThread(delegate { this.sbpStatus.Text = "Backing up"; });
 
 					// Backup and prepare
 					this.SetupTempDir();
@@ -671,24 +680,24 @@ namespace Calteto.EvviRio.Admin
 					this.ProcessZipFiles();
 					this.CopyUnZipFilesToProgram();
 					this.CheckForMenuUpdates();
-					this.sbpStatus.Text = "Finished";
-					this.DialogResult = DialogResult.OK;
+					OnDialogThread(delegate { this.sbpStatus.Text = "Finished"; });
+					OnDialogThread(delegate { this.DialogResult = DialogResult.OK; });
 				}
 				catch(Exception ex)
 				{
 					//
 					// Declare failure early
 					//
-					this.DialogResult = DialogResult.Abort;
+					OnDialogThread(delegate { this.DialogResult = DialogResult.Abort; });
 
 					if( (ex is System.Threading.ThreadAbortException) == false )
 					{
-						CaltetoDiag.ProcessTopLevelError(ex);
+						OnDialogThread(delegate { CaltetoDiag.ProcessTopLevelError(ex); });
 					}
 					else
 					{
 						// Humour user, they aborted
-						MessageBox.Show(this, ResourcesStrings.GetString("PROGRAM_UPDATE_ABORTED_BY_USER_TEXT"), ResourcesStrings.GetString("PROGRAM_UPDATE_ABORTED_BY_USER_CAPTION"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+						OnDialogThread(delegate { MessageBox.Show(this, ResourcesStrings.GetString("PROGRAM_UPDATE_ABORTED_BY_USER_TEXT"), ResourcesStrings.GetString("PROGRAM_UPDATE_ABORTED_BY_USER_CAPTION"), MessageBoxButtons.OK, MessageBoxIcon.Information); });
 					}
 				}
 				// Note the temp folder may still be in use in the above catch clause, must delete here
@@ -705,8 +714,8 @@ namespace Calteto.EvviRio.Admin
 					{
 						CaltetoDiag.TraceError("Error trying to delete partially installed program files." + Environment.NewLine + ex.Message );
 					}
-					this.Cursor = Cursors.Default;
-					this.Close();
+					OnDialogThread(delegate { this.Cursor = Cursors.Default; });
+					OnDialogThread(delegate { if (this.Modal) this.Close(); });
 				}
 			} // end of top try
 			finally
@@ -725,7 +734,7 @@ namespace Calteto.EvviRio.Admin
 
 			try
 			{
-				this.sbpStatus.Text = "Setting Refresh";
+				OnDialogThread(delegate { this.sbpStatus.Text = "Setting Refresh"; });
 
 				// Need to see if the installer contains any Menu Updates first, 
 				// if it doesn't we don't bother trying to update anything.
@@ -758,21 +767,21 @@ namespace Calteto.EvviRio.Admin
 				}
 
 				// Set the main progress bar maximum to no of folders to process
-				this.pbSourceZipFilesProgress.Value = PROGRESS_START;
-				this.pbSourceZipFilesProgress.Maximum = DataFolders.Count;
+				OnDialogThread(delegate { this.pbSourceZipFilesProgress.Value = PROGRESS_START; });
+				OnDialogThread(delegate { this.pbSourceZipFilesProgress.Maximum = DataFolders.Count; });
 
 				// Now check for the need to make a menu update refresh
 				foreach(DirectoryInfo f in DataFolders)
 				{
-					this.lblSourceZipFilesProgress.Text = f.FullName;
+					OnDialogThread(delegate { this.lblSourceZipFilesProgress.Text = f.FullName; });
 
 					this.SetMenuForRefresh(f, MenuUpdates);
-					this.pbSourceZipFilesProgress.Value++;
+					OnDialogThread(delegate { this.pbSourceZipFilesProgress.Value++; });
 				}
 			}
 			catch(Exception ex)
 			{
-				CaltetoDiag.ProcessTopLevelError(ex);
+				OnDialogThread(delegate { CaltetoDiag.ProcessTopLevelError(ex); });
 			}
 
 			CaltetoDiag.ProgTraceLeave();
@@ -791,7 +800,7 @@ namespace Calteto.EvviRio.Admin
 			try
 			{
 				// Let windows repaint
-				this.Refresh();
+				OnDialogThread(delegate { this.Refresh(); });
 				// Ignore reserved folders
 				if(frmSelectedFolders.IsReservedFolderName(DataFolder.Name) == false)
 				{
@@ -799,15 +808,15 @@ namespace Calteto.EvviRio.Admin
 					if(File.Exists(Path.Combine(DataFolder.FullName, "manbooks.smt")) == true)
 					{
 						BookFile = new ManBooks(DataFolder.FullName);
-						this.pbZipFilesProgress.Value = PROGRESS_START;
-						this.pbZipFilesProgress.Maximum = (int)BookFile.RecordCount;
+						OnDialogThread(delegate { this.pbZipFilesProgress.Value = PROGRESS_START; });
+						OnDialogThread(delegate { this.pbZipFilesProgress.Maximum = (int)BookFile.RecordCount; });
 		
 						// For all books in this folder check whether a refresh is required
 						for(int i = 1; i <= BookFile.RecordCount; i++)
 						{
 							// Get Package
 							BookFile.RecordPosition = i;
-							this.lblZipFilesProgress.Text = BookFile.PackagePrefix;
+							OnDialogThread(delegate { this.lblZipFilesProgress.Text = BookFile.PackagePrefix; });
 							// Check for Menu Update
 							if(MenuUpdates.ContainsKey(BookFile.PackagePrefix) == true)
 							{
@@ -815,9 +824,9 @@ namespace Calteto.EvviRio.Admin
 								BookFile.RefreshVersion += 1;
 								BookFile.WriteRecord();
 							}
-							this.pbZipFilesProgress.Value++;
+							OnDialogThread(delegate { this.pbZipFilesProgress.Value++; });
 							// Redraw Progress bar
-							this.Refresh();
+							OnDialogThread(delegate { this.Refresh(); });
 						} // End of line item check loop
 					} // End of data file exists check
 				} // End of Reserved Folder name check
