@@ -136,18 +136,18 @@ namespace Calteto.EvviRio.Admin
             try
             {
 
-                pbBooksProgress.Maximum = _BooksToProcess.Count;
-                pbBooksProgress.Value = 0;
+                OnDialogThread(delegate { pbBooksProgress.Maximum = _BooksToProcess.Count; });
+                OnDialogThread(delegate { pbBooksProgress.Value = 0; });
                 ZipFile zf = new ZipFile(_ZipFile);
-                pbFileProgress.Value = 0;
-                pbFileProgress.Maximum = zf.Size; // may not be accurate, but its the best we have
+                OnDialogThread(delegate { pbFileProgress.Value = 0; });
+                OnDialogThread(delegate { pbFileProgress.Maximum = zf.Size; }); // may not be accurate, but its the best we have
                 foreach (ZipEntry ze in zf)
                 {
                     FileStream fs = null;
                     Stream zis = null;
 
-                    pbFileProgress.Value += 1;
-                    lblFilesProgress.Text = ze.Name;
+                    OnDialogThread(delegate { pbFileProgress.Value += 1; });
+                    OnDialogThread(delegate { lblFilesProgress.Text = ze.Name; });
 
                     try
                     {
@@ -204,17 +204,17 @@ namespace Calteto.EvviRio.Admin
                                 mb.SetNumberOfRecords(recordNumber);
                             }
 
-                            pbBooksProgress.Value += 1;
-                            lblBooksProgress.Text = string.Format("{0} {1}", di.Key, bta.ShortTitle);
+                            OnDialogThread(delegate { pbBooksProgress.Value += 1; });
+                            OnDialogThread(delegate { lblBooksProgress.Text = string.Format("{0} {1}", di.Key, bta.ShortTitle); });
                             // First copy the files to the install directoy.
 
                             FileInfo[] files = _Temp.GetFiles(BOOKS_MASK + (string)di.Key);
-                            pbFileProgress.Value = 0;
-                            pbFileProgress.Maximum = files.Length;
+                            OnDialogThread(delegate { pbFileProgress.Value = 0; });
+                            OnDialogThread(delegate { pbFileProgress.Maximum = files.Length; });
                             foreach (FileInfo fi in files)
                             {
-                                pbFileProgress.Value += 1;
-                                lblFilesProgress.Text = fi.Name;
+                                OnDialogThread(delegate { pbFileProgress.Value += 1; });
+                                OnDialogThread(delegate { lblFilesProgress.Text = fi.Name; });
                                 fi.CopyTo(Path.Combine(_BooksFolder.FullName, fi.Name), true);
                             }
                             mb.RecordPosition = recordNumber;
@@ -234,7 +234,7 @@ namespace Calteto.EvviRio.Admin
                         {
                             _FailedCount++;
                             CaltetoDiag.TraceError(ex);
-                            MessageBox.Show(this, string.Format("Could not add Books for {0} - {1} Package {2}, Reason:-\n{3}", bta.BooksSuffix, bta.ShortTitle, bta.PackagePrefix, ex.Message),
+                            ShowMessage(this, string.Format("Could not add Books for {0} - {1} Package {2}, Reason:-\n{3}", bta.BooksSuffix, bta.ShortTitle, bta.PackagePrefix, ex.Message),
                                 Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         }
                     }
@@ -258,14 +258,14 @@ namespace Calteto.EvviRio.Admin
             {
                 UnZipFiles();
                 CopyFilesToPortfolio();
-                DialogResult = DialogResult.OK;
+                OnDialogThread(delegate { DialogResult = DialogResult.OK; });
             }
             catch (Exception e)
             {
-                CaltetoDiag.ProcessTopLevelError(e);
-                DialogResult = DialogResult.Abort;
+                ReportError(e);
+                OnDialogThread(delegate { DialogResult = DialogResult.Abort; });
             }
-            Close();
+            OnDialogThread(delegate { if (Modal) Close(); });
             CaltetoDiag.ProgTraceLeave();
         }
         #endregion

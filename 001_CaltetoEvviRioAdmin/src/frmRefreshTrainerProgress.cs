@@ -108,11 +108,11 @@ namespace Calteto.EvviRio.Admin
 				LockBooksToCopy();
 				RenameExistingBooksToCopy();		
 				CopyBookFiles();
-				this.DialogResult = DialogResult.OK;
+				OnDialogThread(delegate { this.DialogResult = DialogResult.OK; });
 			}
 			catch (Exception excp)
 			{
-				CaltetoDiag.ProcessTopLevelError (excp);
+				ReportError(excp);
 				RecoverFiles();
 			}
 			finally
@@ -120,7 +120,7 @@ namespace Calteto.EvviRio.Admin
 				RemoveSavedBookFiles();
 				try
 				{
-					this.Close();
+					OnDialogThread(delegate { if (Modal) Close(); });
 				}
 				catch (Exception)
 				{}
@@ -185,14 +185,14 @@ namespace Calteto.EvviRio.Admin
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
-				lblBooksProgress.Text = "Copying...";
-				pbFileProgress.Value = 0;
-				pbFileProgress.Maximum = _FilesToCopy.Count;
+				OnDialogThread(delegate { lblBooksProgress.Text = "Copying..."; });
+				OnDialogThread(delegate { pbFileProgress.Value = 0; });
+				OnDialogThread(delegate { pbFileProgress.Maximum = _FilesToCopy.Count; });
 				foreach (FileInfo fi in _FilesToCopy)
 				{
-					lblFilesProgress.Text = fi.Name;
+					OnDialogThread(delegate { lblFilesProgress.Text = fi.Name; });
 					fi.CopyTo(Path.Combine(this._CopyToFolder.FullName, fi.Name));
-					pbFileProgress.Value += 1;
+					OnDialogThread(delegate { pbFileProgress.Value += 1; });
 				}
 			}
 			finally
@@ -209,10 +209,10 @@ namespace Calteto.EvviRio.Admin
 			{
 				_Moved = new Hashtable (100);
 				_FilesToCopy = new ArrayList (100);
-				this.pbBooksProgress.Maximum = _BooksToProcess.Count;
-				this.pbBooksProgress.Value = 0;
-				this.lblBooksProgress.Text = string.Empty;
-				this.cmdAbort.Enabled = false;
+				OnDialogThread(delegate { this.pbBooksProgress.Maximum = _BooksToProcess.Count; });
+				OnDialogThread(delegate { this.pbBooksProgress.Value = 0; });
+				OnDialogThread(delegate { this.lblBooksProgress.Text = string.Empty; });
+				OnDialogThread(delegate { this.cmdAbort.Enabled = false; });
 				ArrayList ap = new ArrayList (_BooksToProcess.Count);
 				foreach (BooksFileRecord bfr in  _BooksToProcess.Values)
 				{
@@ -220,9 +220,9 @@ namespace Calteto.EvviRio.Admin
 					{
 						ap.Add (bfr.PackagePrefix);
 					}
-					lblBooksProgress.Text = "Refreshing " + bfr.BooksShortTitle;
+					OnDialogThread(delegate { lblBooksProgress.Text = "Refreshing " + bfr.BooksShortTitle; });
 					RenameExistingBookFiles(BOOKS_MASK + bfr.BooksSuffix);
-					pbBooksProgress.Value+=1;
+					OnDialogThread(delegate { pbBooksProgress.Value+=1; });
 				}
 				foreach (string strPack in ap)
 				{
@@ -247,11 +247,11 @@ namespace Calteto.EvviRio.Admin
 			try
 			{
 				fis = _BooksFolder.GetFiles (FileMask);
-				this.pbFileProgress.Value = 0;
-				this.pbFileProgress.Maximum = fis.Length;
+				OnDialogThread(delegate { this.pbFileProgress.Value = 0; });
+				OnDialogThread(delegate { this.pbFileProgress.Maximum = fis.Length; });
 				foreach(FileInfo fi in fis)
 				{
-                    lblFilesProgress.Text = "Preparing " + fi.Name;
+                    OnDialogThread(delegate { lblFilesProgress.Text = "Preparing " + fi.Name; });
 					FileInfo fiOriginal = new FileInfo (Path.Combine (_CopyToFolder.FullName, fi.Name));
 					if (fiOriginal.Exists == true)
 					{
@@ -260,7 +260,7 @@ namespace Calteto.EvviRio.Admin
 						_Moved.Add (strFile, fiOriginal);
 					}
 					_FilesToCopy.Add (fi);
-					this.pbFileProgress.Value += 1;
+					OnDialogThread(delegate { this.pbFileProgress.Value += 1; });
 				}
 			}
 			finally
@@ -317,18 +317,18 @@ namespace Calteto.EvviRio.Admin
 				//Create manlock.smt in destination directory in case of Refresh Trainer was clicked for the first time
 				ProcessManLockFile();
 
-				this.pbBooksProgress.Maximum = _BooksToProcess.Count;
-				this.pbBooksProgress.Value = 0;
-				this.lblBooksProgress.Text = string.Empty;
+				OnDialogThread(delegate { this.pbBooksProgress.Maximum = _BooksToProcess.Count; });
+				OnDialogThread(delegate { this.pbBooksProgress.Value = 0; });
+				OnDialogThread(delegate { this.lblBooksProgress.Text = string.Empty; });
 				foreach (BooksFileRecord bfr in  _BooksToProcess.Values)
 				{
-					lblBooksProgress.Text = "Locking " + bfr.BooksShortTitle;
+					OnDialogThread(delegate { lblBooksProgress.Text = "Locking " + bfr.BooksShortTitle; });
 					booksLock = new Manlock (_CopyToFolder.FullName);
 					try
 					{
 						booksLock.RecordPosition = (long)Base36.FromBase36(bfr.BooksSuffix);
 						booksLock.LockRecord();
-						if (booksLock.Occupied == 'A' || booksLock.Occupied == 'A')
+						if (booksLock.Occupied == 'A' || booksLock.Occupied == 'D')
 						{
 							throw new CaltetoBooksInUseException (bfr.BooksShortTitle, _CopyToFolder.FullName, booksLock.LockedBy);
 						}
@@ -337,7 +337,7 @@ namespace Calteto.EvviRio.Admin
 						booksLock.LockDateTime = Manlock.ToDosDate();
 						booksLock.WriteRecord();
 						this._LockedBooks.Add (booksLock);
-						pbBooksProgress.Value += 1;
+						OnDialogThread(delegate { pbBooksProgress.Value += 1; });
 					}
 					catch(Exception)
 					{
@@ -393,7 +393,7 @@ namespace Calteto.EvviRio.Admin
 					}
 					if (err>0)
 					{
-						MessageBox.Show (	
+						ShowMessage (	
 							this, 
 							string.Format (ResourcesStrings.GetString("RESTORE_TRAINER_UNEXPECTED_ERROR_TEXT"), err, this._CopyToFolder.FullName),
 							ResourcesStrings.GetString("RESTORE_TRAINER_FAILED_CAPTION"),

@@ -183,9 +183,9 @@ namespace Calteto.EvviRio.IO
       {
         _RecordLength=REC_LENGTH;
 
-        StreamReader WorkingReader=new StreamReader(Zip);
-
-        byte[] buffer=Encoding.ASCII.GetBytes(WorkingReader.ReadToEnd());
+        MemoryStream WorkingCopy=new MemoryStream();
+        Zip.CopyTo(WorkingCopy);
+        byte[] buffer=WorkingCopy.ToArray();
 
         _BaseStream=new MemoryStream(buffer);
         _Reader=new BinaryReader(_BaseStream);

@@ -18,20 +18,20 @@ namespace Calteto.EvviRio.Tests
 	{
 		private static readonly ResourceManager Strings = new ResourceManager("Calteto.EvviRio.Admin.MessageBoxTextStrings", typeof(frmBooksBackup).Assembly);
 
-		private static string Text(string Key, params object[] Arguments)
+		internal static string Text(string Key, params object[] Arguments)
 		{
 			return string.Format(Strings.GetString(Key), Arguments);
 		}
 
 		/// <summary>True when Message was made from the string Key (its text before the first argument).</summary>
-		private static bool Is(string Message, string Key)
+		internal static bool Is(string Message, string Key)
 		{
 			string Value = Strings.GetString(Key);
 			return Message.StartsWith(Value.Split('{')[0]);
 		}
 
 		/// <summary>What went wrong in the last answer handed to a test, which then cancelled its form.</summary>
-		private static Exception Failure;
+		internal static Exception Failure;
 
 		/// <summary>
 		/// Answers the folder browser with its preset folder, leaves progress forms to the program (closing
@@ -39,6 +39,13 @@ namespace Calteto.EvviRio.Tests
 		/// Message boxes made from the YesTo strings get Yes, other questions No, the rest Cancel.
 		/// </summary>
 		private static ModalDriver Answering(Action<Form> Own, params string[] YesTo)
+		{
+			return Answering(Own, Message => YesTo.Any(Key => Is(Message, Key)) ? DialogResult.Yes
+				: Message.TrimEnd().EndsWith("?") ? DialogResult.No : DialogResult.Cancel);
+		}
+
+		/// <summary>As above, with each message box given the button that Answer picks for its text.</summary>
+		internal static ModalDriver Answering(Action<Form> Own, Func<string, DialogResult> Answer)
 		{
 			Failure = null;
 			return new ModalDriver(Dialog =>
@@ -74,12 +81,11 @@ namespace Calteto.EvviRio.Tests
 						Dialog.DialogResult = DialogResult.Cancel;
 					}
 				}
-			}, Message => YesTo.Any(Key => Is(Message, Key)) ? DialogResult.Yes
-				: Message.TrimEnd().EndsWith("?") ? DialogResult.No : DialogResult.Cancel);
+			}, Answer);
 		}
 
 		/// <summary>The main window on the data root, with its Root portfolio open.</summary>
-		private static frmMDIMain OpenRoot(string Root, ModalDriver Driver)
+		internal static frmMDIMain OpenRoot(string Root, ModalDriver Driver)
 		{
 			Sandbox.NewUser();
 			Sandbox.SelectRoot(Root, "sample");
@@ -90,7 +96,7 @@ namespace Calteto.EvviRio.Tests
 			return Main;
 		}
 
-		private static BooksFileRecord Record(string Prefix, string Suffix)
+		internal static BooksFileRecord Record(string Prefix, string Suffix)
 		{
 			return new BooksFileRecord("Books " + Suffix, Prefix, "", "", "", 'N', 0, 0, "", 1, Suffix);
 		}
@@ -122,7 +128,7 @@ namespace Calteto.EvviRio.Tests
 			}
 		}
 
-		private static string Holder(string Folder, int Record)
+		internal static string Holder(string Folder, int Record)
 		{
 			using (Manlock Lock = new Manlock(Folder))
 			{
@@ -131,7 +137,7 @@ namespace Calteto.EvviRio.Tests
 			}
 		}
 
-		private static ListViewItem Row(ListView List, string Suffix)
+		internal static ListViewItem Row(ListView List, string Suffix)
 		{
 			return List.Items.Cast<ListViewItem>().Single(Item => Item.Text == Suffix);
 		}

@@ -138,7 +138,7 @@ namespace Calteto.EvviRio.Tests
 		}
 
 		[Fact]
-		public void WhileSessionsRunProgramUpdateIsOffAndRefused()
+		public void WhileSessionsRunProgramUpdateAndAddNewBooksAreOff()
 		{
 			using (TestFolder Folder = new TestFolder())
 			{
@@ -153,6 +153,10 @@ namespace Calteto.EvviRio.Tests
 					Utilities.PerformSelect();
 					Assert.Equal("Program Update", Utilities.MenuItems[5].Text);
 					Assert.False(Utilities.MenuItems[5].Enabled);
+					MenuItem File = Portfolio.MergedMenu.MenuItems[2];
+					Sandbox.Call(File, "OnPopup", EventArgs.Empty);
+					Assert.Equal("Add New Books", File.MenuItems[3].Text);
+					Assert.False(File.MenuItems[3].Enabled);
 					Utilities.MenuItems[5].PerformClick();
 					Assert.Equal(new string[] { Text("PROMPT_PROGRAM_UPDATE"), Text("OPEN_SESSIONS_TEXT") }, Driver.Messages.ToArray());
 					Assert.Same(Portfolio, Assert.Single(Main.MdiChildren));
