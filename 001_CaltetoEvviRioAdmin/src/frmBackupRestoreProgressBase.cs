@@ -1,4 +1,4 @@
-﻿namespace Calteto.EvviRio.Admin
+namespace Calteto.EvviRio.Admin
 {
 	using System;
 	using System.Threading;

@@ -1468,13 +1468,7 @@ namespace Calteto.EvviRio
 						}
 					}
 				}
-				// Mono shows a portfolio window's copy of this menu, made when the window first
-				// showed: bring the copy up to date.
-				if (sender != mnuFile)
-				{
-					((MenuItem) sender).MenuItems.Clear();
-					((MenuItem) sender).MergeMenu(mnuFile);
-				}
+				UpdateShownCopy(sender, mnuFile);
 			}
 			catch(Exception ex)
 			{
@@ -1912,18 +1906,26 @@ namespace Calteto.EvviRio
 
 		#endregion
 
+		/// <summary>
+		/// Mono shows a copy of a menu merged into another window, made when that window first showed:
+		/// when the copy (Shown) opens, it is brought up to date from the Original.
+		/// </summary>
+		internal static void UpdateShownCopy(object Shown, MenuItem Original)
+		{
+			if (Shown != Original)
+			{
+				((MenuItem) Shown).MenuItems.Clear();
+				((MenuItem) Shown).MergeMenu(Original);
+			}
+		}
+
 		private void OnUtlitiesSelect(object sender, System.EventArgs e)
 		{
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
 				mnuUnlockBooksAnyPortfolio.Enabled = mnuLockedBooks.Enabled = mnuUnlockBooks.Enabled = mnuShowAllLockedBooks.Enabled = (this.MdiChildren.Length > 0);
-				// Mono shows a portfolio window's copy of this menu: bring the copy up to date.
-				if (sender != mnuUtilities)
-				{
-					((MenuItem) sender).MenuItems.Clear();
-					((MenuItem) sender).MergeMenu(mnuUtilities);
-				}
+				UpdateShownCopy(sender, mnuUtilities);
 			}
 			catch(Exception ex)
 			{

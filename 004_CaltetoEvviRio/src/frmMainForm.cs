@@ -1958,12 +1958,7 @@ namespace Calteto.EvviRio
 					&& (string.Compare(_DataFolderInfo.Parent.FullName, frmMDIMain.SelectedRootDataSpec.FullName) == 0
 					|| string.Compare(_DataFolderInfo.FullName, frmMDIMain.SelectedRootDataSpec.FullName) == 0);
 					 
-				// Mono shows the main window's copy of this menu: bring the copy up to date.
-				if (sender != mnuFile)
-				{
-					((MenuItem) sender).MenuItems.Clear();
-					((MenuItem) sender).MergeMenu(mnuFile);
-				}
+				frmMDIMain.UpdateShownCopy(sender, mnuFile);
 			}
 			catch(Exception X)
 			{

@@ -266,13 +266,7 @@ namespace Calteto.EvviRio.Tests
 			using (TestFolder Folder = new TestFolder())
 			{
 				string Root = Sandbox.SampleRoot(Folder);
-				using (Manlock Lock = new Manlock(Root))
-				{
-					Lock.RecordPosition = 2;
-					Lock.Occupied = 'A';
-					Lock.LockedBy = "OTHER\\pc\\someone";
-					Lock.WriteRecord();
-				}
+				LockTests.Lock(Root, 2, 'A', "OTHER\\pc\\someone", "");
 				using (ModalDriver Driver = Answering(null))
 				using (frmBooksBackup Backup = new frmBooksBackup(new BooksFileRecord[] { Record("NLG", "001"), Record("SBT", "002") }, new DirectoryInfo(Root), "Root", new DirectoryInfo(Root), ""))
 				{

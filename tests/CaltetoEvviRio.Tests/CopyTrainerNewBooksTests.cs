@@ -96,15 +96,9 @@ namespace Calteto.EvviRio.Tests
 				string Trainer = Path.Combine(Root, "trainer.trn");
 				Directory.CreateDirectory(Trainer);
 				File.WriteAllText(Path.Combine(Trainer, "NLGDLEDG.001"), "the trainer's own");
-				foreach (char Holder in new char[] { 'A', 'D' })
+				foreach (char Occupied in new char[] { 'A', 'D' })
 				{
-					using (Manlock Lock = new Manlock(Trainer))
-					{
-						Lock.RecordPosition = 1;
-						Lock.Occupied = Holder;
-						Lock.LockedBy = "DOS session";
-						Lock.WriteRecord();
-					}
+					LockTests.Lock(Trainer, 1, Occupied, "DOS session", "");
 					Hashtable Books = new Hashtable();
 					Books.Add("001", Record("NLG", "001"));
 					using (ModalDriver Driver = Answering(null, Message => DialogResult.OK))

@@ -21,7 +21,7 @@ namespace Calteto.EvviRio.Tests
 			return Main;
 		}
 
-		private static void Lock(string Folder, int Books, char Occupied, string By, string At)
+		internal static void Lock(string Folder, int Books, char Occupied, string By, string At)
 		{
 			using (Manlock Locks = new Manlock(Folder))
 			{
