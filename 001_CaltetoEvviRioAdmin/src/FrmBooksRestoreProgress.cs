@@ -246,9 +246,9 @@ namespace Calteto.EvviRio.Admin
 				_RecoveryFolder = _BooksFolder.CreateSubdirectory(Directory);
 				RecoveryFiles = new ArrayList(100);
 
-				RecoveryFiles.AddRange(_BooksFolder.GetFiles(BOOKS_MASK+_BooksSuffix));
-				RecoveryFiles.AddRange(_BooksFolder.GetFiles(_PackagePrefix+PACKAGE_MASK));
-				RecoveryFiles.AddRange(_BooksFolder.GetFiles(_PackagePrefix+PACKAGE_000_MASK));
+				RecoveryFiles.AddRange(GetFiles(_BooksFolder, BOOKS_MASK+_BooksSuffix));
+				RecoveryFiles.AddRange(GetFiles(_BooksFolder, _PackagePrefix+PACKAGE_MASK));
+				RecoveryFiles.AddRange(GetFiles(_BooksFolder, _PackagePrefix+PACKAGE_000_MASK));
 		
 				OnDialogThread(delegate { pbFileProgress.Maximum = RecoveryFiles.Count; });
 				OnDialogThread(delegate { pbFileProgress.Value = 0; });
@@ -324,10 +324,10 @@ namespace Calteto.EvviRio.Admin
 							FileInfo[] smt=null;
 							FileInfo[] smt_00=null;
 
-							smt = _TempExtractLocation.GetFiles(BOOKS_MASK+_BooksSuffix);
+							smt = GetFiles(_TempExtractLocation, BOOKS_MASK+_BooksSuffix);
 							_FilesToRestore.AddRange(smt);
-							smt = _TempExtractLocation.GetFiles(_PackagePrefix+PACKAGE_MASK);
-							smt_00 = _TempExtractLocation.GetFiles(_PackagePrefix+PACKAGE_000_MASK);
+							smt = GetFiles(_TempExtractLocation, _PackagePrefix+PACKAGE_MASK);
+							smt_00 = GetFiles(_TempExtractLocation, _PackagePrefix+PACKAGE_000_MASK);
 
 							if(smt.Length + smt_00.Length > 0)
 							{

@@ -208,7 +208,7 @@ namespace Calteto.EvviRio.Admin
                             OnDialogThread(delegate { lblBooksProgress.Text = string.Format("{0} {1}", di.Key, bta.ShortTitle); });
                             // First copy the files to the install directoy.
 
-                            FileInfo[] files = _Temp.GetFiles(BOOKS_MASK + (string)di.Key);
+                            FileInfo[] files = GetFiles(_Temp, BOOKS_MASK + (string)di.Key);
                             OnDialogThread(delegate { pbFileProgress.Value = 0; });
                             OnDialogThread(delegate { pbFileProgress.Maximum = files.Length; });
                             foreach (FileInfo fi in files)

@@ -6,6 +6,7 @@ namespace Calteto.EvviRio.Admin
 	using System.ComponentModel;
 	using System.Drawing;
 	using System.IO;
+	using System.Text.RegularExpressions;
 	using System.Windows.Forms;
 	using Calteto.Diagnostics;
 	using Calteto.EvviRio.IO;
@@ -28,6 +29,19 @@ namespace Calteto.EvviRio.Admin
 		protected const string BOOKS_MASK = "???D*.";
 		protected const string PACKAGE_MASK = "d*.";
 		protected const string PACKAGE_000_MASK = "d*.000";
+		// lists the files that a mask matches without regard to case, as Windows does
+		protected static FileInfo[] GetFiles(DirectoryInfo Folder, string Mask)
+		{
+			string pattern = "^" + Regex.Escape(Mask.TrimEnd('.')).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
+			ArrayList found = new ArrayList();
+			foreach (FileInfo fi in Folder.GetFiles())
+			{
+				if (Regex.IsMatch(fi.Name, pattern, RegexOptions.IgnoreCase)
+					&& (!Mask.EndsWith(".") || fi.Extension.Length == 0))
+					found.Add(fi);
+			}
+			return (FileInfo[])found.ToArray(typeof(FileInfo));
+		}
 		// retry constants
 		protected const int RETRY_WAIT = 2000;
 		protected const int MAX_RETRIES = 5;

@@ -97,9 +97,9 @@ namespace Calteto.EvviRio.Admin
 						zipOut.SetLevel(9); 
 						OnDialogThread(delegate { lblBooksProgress.Text = BFR.BooksShortTitle; });
 
-						zippedFiles.AddRange(_BooksFolder.GetFiles(BOOKS_MASK + BFR.BooksSuffix));					
-						zippedFiles.AddRange(_BooksFolder.GetFiles(BFR.PackagePrefix + PACKAGE_MASK));
-						zippedFiles.AddRange(_BooksFolder.GetFiles(BFR.PackagePrefix + PACKAGE_000_MASK));
+						zippedFiles.AddRange(GetFiles(_BooksFolder, BOOKS_MASK + BFR.BooksSuffix));					
+						zippedFiles.AddRange(GetFiles(_BooksFolder, BFR.PackagePrefix + PACKAGE_MASK));
+						zippedFiles.AddRange(GetFiles(_BooksFolder, BFR.PackagePrefix + PACKAGE_000_MASK));
 
 						string s = string.Empty;
 						foreach (FileInfo fi in zippedFiles)

@@ -246,7 +246,7 @@ namespace Calteto.EvviRio.Admin
 			FileInfo[] fis = null;
 			try
 			{
-				fis = _BooksFolder.GetFiles (FileMask);
+				fis = GetFiles(_BooksFolder, FileMask);
 				OnDialogThread(delegate { this.pbFileProgress.Value = 0; });
 				OnDialogThread(delegate { this.pbFileProgress.Maximum = fis.Length; });
 				foreach(FileInfo fi in fis)

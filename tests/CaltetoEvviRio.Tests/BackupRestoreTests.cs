@@ -219,7 +219,7 @@ namespace Calteto.EvviRio.Tests
 				Assert.Equal(2, Zips.Length);
 				Assert.Matches(@"^NLG001\d{12}\.zip$", Zips[0]);
 				Assert.Matches(@"^SBT002\d{12}\.zip$", Zips[1]);
-				Assert.Equal(new string[] { "MANPACKS.SMT", "NLGDLEDG.001", "NLGDTRAN.001", "NLGdcomp.000", "NLGdparm", "NLGdtit.001", "manbooks.smt" },
+				Assert.Equal(new string[] { "MANPACKS.SMT", "NLGDLEDG.001", "NLGDTRAN.001", "NLGdcomp.000", "NLGdparm", "NLGdtit.001", "NLGdxmn.001", "manbooks.smt" },
 					Entries(Path.Combine(Backups, Zips[0])));
 				Assert.Equal(new string[] { "MANPACKS.SMT", "SBTDJOBS.002", "SBTdcomp.000", "SBTdparm", "SBTdtit.002", "manbooks.smt" },
 					Entries(Path.Combine(Backups, Zips[1])));
@@ -394,6 +394,15 @@ namespace Calteto.EvviRio.Tests
 				{
 					Backup(Root, Backups);
 					File.WriteAllText(Ledger, "changed");
+					byte[] Title = File.ReadAllBytes(Path.Combine(Root, "NLGdtit.001"));
+					byte[] Menu = File.ReadAllBytes(Path.Combine(Root, "NLGdxmn.001"));
+					File.WriteAllText(Path.Combine(Root, "NLGdxmn.001"), "changed");
+					using (CaltetoTIT Tit = new CaltetoTIT(Path.Combine(Root, "NLGdtit.001")))
+					{
+						Tit.RecordPosition = 1;
+						Tit.BackupProgram = "changed";
+						Tit.WriteRecord();
+					}
 					using (ManBooks Books = new ManBooks(Root))
 					{
 						Books.RecordPosition = 1;
@@ -415,6 +424,7 @@ namespace Calteto.EvviRio.Tests
 						Assert.Equal("Main Company", Sandbox.Field<ListView>(Reloaded, "tvBooks").Items[0].SubItems[1].Text);
 						Main.Close();
 					}
+					Assert.Equal(new byte[][] { Title, Menu }, new byte[][] { File.ReadAllBytes(Path.Combine(Root, "NLGdtit.001")), File.ReadAllBytes(Path.Combine(Root, "NLGdxmn.001")) });
 				}
 				Assert.Equal(Saved, File.ReadAllBytes(Ledger));
 				Assert.Contains("/" + DateTime.Now.Year + " ", BackupDate);
@@ -556,7 +566,7 @@ namespace Calteto.EvviRio.Tests
 					Assert.Equal(DialogResult.Abort, Progress.ShowDialog());
 					Sandbox.Call(Progress, "WaitForWorkerToEnd");
 				}
-				Assert.Equal(new string[] { "NLGDLEDG.001", "NLGDTRAN.001", "NLGdcomp.000", "NLGdparm" }, Aside);
+				Assert.Equal(new string[] { "NLGDLEDG.001", "NLGDTRAN.001", "NLGdcomp.000", "NLGdparm", "NLGdtit.001", "NLGdxmn.001" }, Aside);
 				Assert.Equal(Saved, File.ReadAllBytes(Ledger));
 			}
 		}

@@ -57,7 +57,7 @@ namespace Calteto.EvviRio.Tests
 					Assert.Equal(Text("COPY_BOOKS_COMPLETED_TEXT", Title + Environment.NewLine, Last, "Copy to Last", "Last Year Folder"), Driver.Messages.Last());
 					Main.Close();
 				}
-				Assert.Equal(new string[] { "NLGDLEDG.001", "NLGDTRAN.001", "NLGdcomp.000", "NLGdparm", "manbooks.smt", "manlock.smt" }, Files(Last));
+				Assert.Equal(new string[] { "NLGDLEDG.001", "NLGDTRAN.001", "NLGdcomp.000", "NLGdparm", "NLGdtit.001", "NLGdxmn.001", "manbooks.smt", "manlock.smt" }, Files(Last));
 				Assert.Equal(File.ReadAllBytes(Path.Combine(Root, "NLGDLEDG.001")), File.ReadAllBytes(Path.Combine(Last, "NLGDLEDG.001")));
 				Assert.Equal(File.ReadAllBytes(Path.Combine(Root, "manbooks.smt")), File.ReadAllBytes(Path.Combine(Last, "manbooks.smt")));
 				Assert.Equal(new string[] { "", "" }, new string[] { Holder(Root, 1), Holder(Last, 1) });
@@ -82,7 +82,7 @@ namespace Calteto.EvviRio.Tests
 					Assert.Equal(Text("RESTORE_TRAINER_COMPLETED_TEXT", Title + Environment.NewLine, Trainer), Driver.Messages.Last());
 					Main.Close();
 				}
-				Assert.Equal(new string[] { "SBTDJOBS.002", "SBTdcomp.000", "SBTdparm", "manbooks.smt", "manlock.smt" }, Files(Trainer));
+				Assert.Equal(new string[] { "SBTDJOBS.002", "SBTdcomp.000", "SBTdparm", "SBTdtit.002", "manbooks.smt", "manlock.smt" }, Files(Trainer));
 				Assert.Equal(new string[] { "", "" }, new string[] { Holder(Root, 2), Holder(Trainer, 2) });
 			}
 		}
@@ -137,7 +137,7 @@ namespace Calteto.EvviRio.Tests
 					byte[][] Records = { Update("001", "NLG", Encoding.UTF8.GetBytes("Caf\u00e9 ledger")), Update("003", "NLG", Encoding.ASCII.GetBytes("New ledger")),
 						Update("000", "NLG", new byte[0]) };
 					foreach (Tuple<string, byte[]> Entry in new Tuple<string, byte[]>[] { Tuple.Create("smupdate.smt", Records.SelectMany(Record => Record).ToArray()),
-						Tuple.Create("NLGDLEDG.003", new byte[] { 3 }), Tuple.Create("NLGDTRAN.003", new byte[] { 4 }), Tuple.Create("NLGDLEDG.001", new byte[] { 1 }) })
+						Tuple.Create("NLGDLEDG.003", new byte[] { 3 }), Tuple.Create("NLGDTRAN.003", new byte[] { 4 }), Tuple.Create("NLGdtit.003", new byte[] { 5 }), Tuple.Create("NLGDLEDG.001", new byte[] { 1 }) })
 					{
 						Zip.PutNextEntry(new ZipEntry(Entry.Item1));
 						Zip.Write(Entry.Item2, 0, Entry.Item2.Length);
@@ -162,6 +162,7 @@ namespace Calteto.EvviRio.Tests
 				}
 				Assert.Equal(new byte[] { 3 }, File.ReadAllBytes(Path.Combine(Root, "NLGDLEDG.003")));
 				Assert.Equal(new byte[] { 4 }, File.ReadAllBytes(Path.Combine(Root, "NLGDTRAN.003")));
+				Assert.Equal(new byte[] { 5 }, File.ReadAllBytes(Path.Combine(Root, "NLGdtit.003")));
 				Assert.Equal(Ledger, File.ReadAllBytes(Path.Combine(Root, "NLGDLEDG.001")));
 				using (ManBooks Books = new ManBooks(Root))
 				{
