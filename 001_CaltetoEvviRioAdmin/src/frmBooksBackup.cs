@@ -316,7 +316,7 @@ namespace Calteto.EvviRio.Admin
 
 				if( dlg.ShowDialog() == DialogResult.OK )
 				{
-					if( dlg.SelectedPath.StartsWith(_RootDataSpec.FullName) )
+					if( (dlg.SelectedPath + Path.DirectorySeparatorChar).StartsWith(_RootDataSpec.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar) )
 					{
 						throw new CaltetoBackupLocationIsDataSpecException(dlg.SelectedPath);
 					}

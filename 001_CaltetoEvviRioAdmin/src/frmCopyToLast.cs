@@ -184,6 +184,7 @@ namespace Calteto.EvviRio.Admin
 				}
 
 				lvBooks.Items[e.Index].Selected = (e.NewValue == CheckState.Checked)?(true):(false);
+				cmdOK.Enabled = (e.NewValue == CheckState.Checked)?(true):(false);
 				inProc = false;
 
 			}

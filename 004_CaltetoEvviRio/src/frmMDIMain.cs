@@ -2138,6 +2138,12 @@ namespace Calteto.EvviRio
 						MessageBoxButtons.OK,
 						MessageBoxIcon.Information
 						);
+					/* Sync */
+					ManagedDirectories managed = frmSelectedFolders.FillManagedFolders(SelectedRootDataSpecTitle, SelectedRootDataSpec.FullName);
+					managed.Directory.AcceptChanges();
+					managed.WriteXml(Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows, SelectedRootDataSpecTitle), frmSelectedFolders.FOLDERS_FILE_NAME));
+					_ManagedFolders = (ManagedDirectories) managed.Copy();
+					_ManagedFolders.Directory.DefaultView.Sort = @"Title, Path, Include";
 				}
 			}
 			catch(Exception ex)

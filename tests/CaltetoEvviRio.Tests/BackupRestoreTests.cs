@@ -239,7 +239,7 @@ namespace Calteto.EvviRio.Tests
 		}
 
 		[Fact]
-		public void BackupLocationInsideTheDataRootIsRefused()
+		public void BackupLocationInsideTheDataRootIsRefusedAndOneBesideItIsNot()
 		{
 			using (TestFolder Folder = new TestFolder())
 			{
@@ -252,9 +252,9 @@ namespace Calteto.EvviRio.Tests
 					Assert.Equal(new string[] { Text("CaltetoBackupLocationIsDataSpecException_ERROR_TEXT", Path.Combine(Root, "branch")) }, Driver.Messages.ToArray());
 					Assert.Null(Sandbox.Field<DirectoryInfo>(Backup, "_BackupFolder"));
 
-					TheApp.LastBackupPathSelected = Folder.Path;
+					TheApp.LastBackupPathSelected = Directory.CreateDirectory(Root + "bak").FullName;
 					Assert.Equal(DialogResult.OK, Sandbox.Call(Backup, "SelectBackupLopcation"));
-					Assert.Equal(Folder.Path, Sandbox.Field<DirectoryInfo>(Backup, "_BackupFolder").FullName);
+					Assert.Equal(Root + "bak", Sandbox.Field<DirectoryInfo>(Backup, "_BackupFolder").FullName);
 					Assert.Single(Driver.Messages);
 				}
 			}

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Calteto.EvviRio.Admin;
 using Xunit;
@@ -47,25 +48,37 @@ namespace Calteto.EvviRio.Tests
 		}
 
 		[Fact]
-		public void RemoveBatchUserDeletesTheUsersFolderOnlyAfterYes()
+		public void RemoveBatchUserDeletesTheUsersFolderOnlyAfterYesAndDropsItsPortfolio()
 		{
 			using (TestFolder Folder = new TestFolder())
 			{
 				string Root = PortfolioTests.NewUserOnSample(Folder);
-				Directory.CreateDirectory(Path.Combine(Root, UserFolder));
-				DialogResult Answer = DialogResult.No;
-				using (ModalDriver Driver = new ModalDriver(null, Text => Answer))
+				DialogResult Answer = DialogResult.Yes;
+				string[] Offered = null;
+				using (ModalDriver Driver = new ModalDriver(Open =>
+				{
+					Offered = Sandbox.Field<ListView>(Open, "lvFolders").Items.Cast<ListViewItem>().Select(Item => Item.Text).ToArray();
+					Open.DialogResult = DialogResult.Cancel;
+				}, Text => Answer))
 				using (frmMDIMain Main = LockTests.StartWithRoot(Root))
 				{
+					PortfolioTests.MainFileItem(Main, "Add a &Batch User").PerformClick();
+					Answer = DialogResult.No;
 					PortfolioTests.MainFileItem(Main, "Remove Batch User").PerformClick();
 					Assert.True(Directory.Exists(Path.Combine(Root, UserFolder)));
 					Answer = DialogResult.Yes;
 					MenuItem Remove = PortfolioTests.MainFileItem(Main, "Remove Batch User");
 					Assert.True(Remove.Enabled);
 					Remove.PerformClick();
-					Assert.Equal("batch facilties for " + Environment.UserName + " have been removed.", Driver.Messages[2]);
+					Assert.Equal("batch facilties for " + Environment.UserName + " have been removed.", Driver.Messages.Last());
+					//	Only the root is left, so Open Portfolio opens it without offering a list
+					PortfolioTests.MainFileItem(Main, "Open Portfolio").PerformClick();
+					Assert.Null(Offered);
 				}
 				Assert.False(Directory.Exists(Path.Combine(Root, UserFolder)));
+				ManagedDirectories Saved = new ManagedDirectories();
+				Saved.ReadXml(Path.Combine(TheApp.UserAppRootFolderForWindows, "sample", frmSelectedFolders.FOLDERS_FILE_NAME));
+				Assert.Empty(Saved.Directory.Select("Path='" + Path.Combine(Root, UserFolder) + "'"));
 			}
 		}
 

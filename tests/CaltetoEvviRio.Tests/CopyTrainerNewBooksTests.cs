@@ -25,6 +25,7 @@ namespace Calteto.EvviRio.Tests
 		{
 			ListViewItem Item = Row(Sandbox.Field<ListView>(Copy, "lvBooks"), Suffix);
 			Item.Checked = true;
+			Assert.True(Sandbox.Field<Button>(Copy, "cmdOK").Enabled);
 			Sandbox.Click(Copy, "cmdOK");
 			return Item.SubItems[2].Text;
 		}
@@ -41,6 +42,8 @@ namespace Calteto.EvviRio.Tests
 				{
 					if (Dialog is frmCopyToLast)
 					{
+						//	Copy To Last takes one book: ticking another moves the tick
+						Row(Sandbox.Field<ListView>(Dialog, "lvBooks"), "002").Checked = true;
 						Title = TickAndCopy(Dialog, "001");
 					}
 					else
