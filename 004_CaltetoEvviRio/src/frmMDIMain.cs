@@ -2098,10 +2098,7 @@ namespace Calteto.EvviRio
 					{
 						rows[0]["Title"] = @"Batch Processing";
 					}
-					managed.Directory.AcceptChanges();
-					managed.WriteXml(Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows, SelectedRootDataSpecTitle), frmSelectedFolders.FOLDERS_FILE_NAME));
-					_ManagedFolders = (ManagedDirectories) managed.Copy();
-					_ManagedFolders.Directory.DefaultView.Sort = @"Title, Path, Include";
+					SaveManagedFolders(managed);
 				}
 			}
 			catch(Exception ex)
@@ -2109,6 +2106,15 @@ namespace Calteto.EvviRio
 				CaltetoDiag.ProcessTopLevelError(ex);
 			}
 			CaltetoDiag.ProgTraceLeave();
+		}
+
+		/// <summary>Writes the batch user's portfolio list to folders.dat and takes it as the list File › Open offers.</summary>
+		private void SaveManagedFolders(ManagedDirectories managed)
+		{
+			managed.Directory.AcceptChanges();
+			managed.WriteXml(Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows, SelectedRootDataSpecTitle), frmSelectedFolders.FOLDERS_FILE_NAME));
+			_ManagedFolders = (ManagedDirectories) managed.Copy();
+			_ManagedFolders.Directory.DefaultView.Sort = @"Title, Path, Include";
 		}
 
 		private void OnMenuRemoveBatchUserClick(object sender, System.EventArgs e)
@@ -2140,10 +2146,7 @@ namespace Calteto.EvviRio
 						);
 					/* Sync */
 					ManagedDirectories managed = frmSelectedFolders.FillManagedFolders(SelectedRootDataSpecTitle, SelectedRootDataSpec.FullName);
-					managed.Directory.AcceptChanges();
-					managed.WriteXml(Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows, SelectedRootDataSpecTitle), frmSelectedFolders.FOLDERS_FILE_NAME));
-					_ManagedFolders = (ManagedDirectories) managed.Copy();
-					_ManagedFolders.Directory.DefaultView.Sort = @"Title, Path, Include";
+					SaveManagedFolders(managed);
 				}
 			}
 			catch(Exception ex)
