@@ -36,7 +36,7 @@ namespace Calteto.EvviRio
 				string key = 
 					Convert.ToBase64String(
 					Encoding.ASCII.GetBytes (
-					_BooksLocation + _BooksSuffix + DateParamName));
+					_BooksLocation + _BooksSuffix + DateParamName)).Replace('/', '_');
 				StreamWriter writer = 
 					new StreamWriter (
 					Path.Combine(TheApp.UserAppRootFolderForWindows, key), false);
@@ -75,7 +75,7 @@ namespace Calteto.EvviRio
 				string key = 
 					Convert.ToBase64String(
 					Encoding.ASCII.GetBytes (
-					_BooksLocation + _BooksSuffix + DateParamName));
+					_BooksLocation + _BooksSuffix + DateParamName)).Replace('/', '_');
 				if (File.Exists (Path.Combine(TheApp.UserAppRootFolderForWindows, key)))
 				{
 					StreamReader reader = 

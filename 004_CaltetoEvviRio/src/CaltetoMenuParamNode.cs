@@ -19,7 +19,7 @@ namespace Calteto.EvviRio
 		/// <summary>
 		/// Links parameter names and values. 
 		/// </summary>
-		protected System.Collections.Hashtable _Params = new Hashtable (2);
+		protected System.Collections.Specialized.OrderedDictionary _Params = new System.Collections.Specialized.OrderedDictionary (2);
 		
 		/// <summary>
 		/// Constructor.

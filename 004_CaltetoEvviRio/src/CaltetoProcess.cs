@@ -278,7 +278,7 @@ namespace Calteto.EvviRio
 							new IntPtr(_ProcessWindow),ProcessCaption);
 						if (status) 
 						{
-							this._IsCaptionSet=false;
+							this._IsCaptionSet=true;
 						} 
 						else 
 						{

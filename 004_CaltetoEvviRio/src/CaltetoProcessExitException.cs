@@ -48,6 +48,7 @@ namespace Calteto.EvviRio
 					this.MenuStructure=NOT_SET_STRING;
 					this.ProcessID=NOT_SET_INT;
 					this.SessionID=NOT_SET_INT;
+					this.ExitCode=NOT_SET_INT;
 				}
 			}
 			finally

@@ -38,6 +38,7 @@ namespace Calteto.EvviRio
                 sb.Append("</tr>" + Environment.NewLine);
                 sb.Append(Environment.NewLine);
             }
+            r.Close();
             sb.Append(Environment.NewLine + "</table>");
             sb.Append(Environment.NewLine + "</body>" + Environment.NewLine + "</html>");
             Clipboard.SetDataObject(sb.ToString(), true);

@@ -103,8 +103,8 @@ namespace Calteto.EvviRio
 				{
 					try
 					{
-						strFolder = System.Text.Encoding.ASCII.GetString(
-							Convert.FromBase64String(recent.Name)
+						strFolder = System.Text.Encoding.UTF8.GetString(
+							Convert.FromBase64String(recent.Name.Replace('_', '/'))
 							);
 						if (!Directory.Exists(strFolder))
 						{
@@ -533,7 +533,7 @@ namespace Calteto.EvviRio
 			internal CaltetoDuplicateMasterDateSpecNameException(string FolderName):
 				base(string.Format(MESSAGE,FolderName,frmDefineDataRoots.MASTER_SPEC_FILENAME))
 			{
-				UserName = UserName;
+				UserName = FolderName;
 			}			
 		}
 
@@ -1045,8 +1045,8 @@ namespace Calteto.EvviRio
 					try 
 					{
 						string recentFileName = Convert.ToBase64String(
-							System.Text.Encoding.ASCII.GetBytes(DataFolderPath)
-							);
+							System.Text.Encoding.UTF8.GetBytes(DataFolderPath)
+							).Replace('/', '_');
 						FileInfo recent = new FileInfo(
 							Path.Combine(_Recent.FullName,recentFileName)
 							);
@@ -1208,8 +1208,8 @@ namespace Calteto.EvviRio
 						);
 					foreach(FileInfo recent in _Recent.GetFiles())
 					{
-						string strFolder = System.Text.Encoding.ASCII.GetString(
-							Convert.FromBase64String(recent.Name)
+						string strFolder = System.Text.Encoding.UTF8.GetString(
+							Convert.FromBase64String(recent.Name.Replace('_', '/'))
 							);
 						ManagedDirectories.DirectoryRow[] folders = (ManagedDirectories.DirectoryRow[])
 							_ManagedFolders.Directory.Select(
@@ -2214,8 +2214,8 @@ namespace Calteto.EvviRio
 					for(int file=0; file < 10 && enumFiles.MoveNext(); file++)
 					{
 						FileInfo recent = (FileInfo) enumFiles.Value;
-						string strFolder = System.Text.Encoding.ASCII.GetString(
-							Convert.FromBase64String(recent.Name)
+						string strFolder = System.Text.Encoding.UTF8.GetString(
+							Convert.FromBase64String(recent.Name.Replace('_', '/'))
 							);
 						if (Directory.Exists(strFolder))
 						{

@@ -981,6 +981,7 @@ namespace Calteto.EvviRio
 			}
 			finally
 			{
+				((frmMDIMain) this.MdiParent).EnableMonitor = true;
 				Cursor.Current = Cursors.Default;
 				CaltetoDiag.ProgTraceLeave();
 			}
@@ -2084,6 +2085,7 @@ namespace Calteto.EvviRio
 			{
 				;
 			}
+			CaltetoDiag.ProgTraceLeave();
 			return _Return;
 		}
 		private void OnTreeMenuNavigation(object sender, System.EventArgs e)

@@ -126,8 +126,10 @@ namespace Calteto.EvviRio.Tests
 						Assert.Equal(Manlock.NOT_EXCLUSIVE, Lock.Exclusive);
 					}
 					int Session = SessionNumber(Portfolio);
+					Assert.True((bool)Sandbox.Call(Sessions.Items[0].Tag, "get_IsCaptionSet"));
 
 					Sandbox.Call(Portfolio, "OnTVMenusKeyDown", null, new KeyEventArgs(Keys.Enter));
+					Assert.True((bool)Sandbox.Call(Main, "get_EnableMonitor"));
 					Sessions.Items[0].Selected = true;
 					Sandbox.Call(Portfolio, "OnLVDoubleClick", null, EventArgs.Empty);
 					Assert.Single(Sessions.Items);
@@ -255,6 +257,7 @@ namespace Calteto.EvviRio.Tests
 						Assert.Equal(Manlock.EXCLUSIVE, Lock.Exclusive);
 					}
 					Launch(Portfolio, "NLG", "001", "Ledger", "Main Enquiry");
+					Assert.True((bool)Sandbox.Call(Main, "get_EnableMonitor"));
 					WaitForSessions(Portfolio);
 					Launch(Portfolio, "NLG", "001", "Ledger", "Main Enquiry");
 					Launch(Portfolio, "NLG", "001", "Ledger", "Post Journals");
@@ -390,7 +393,7 @@ namespace Calteto.EvviRio.Tests
 						Assert.Equal("Period Report", Prompt);
 						WaitForSessions(Portfolio);
 						string Arguments = Assert.Single(LauncherLog(Root));
-						Assert.Contains(" 2.2.1.pr.", Arguments);
+						Assert.Contains(" 2.2.1.pr.ds010125.dc311225]", Arguments);
 						Assert.Contains("ds010125", Arguments);
 						Assert.Contains("dc311225", Arguments);
 
