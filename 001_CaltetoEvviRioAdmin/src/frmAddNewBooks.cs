@@ -328,6 +328,7 @@ namespace Calteto.EvviRio.Admin
 					finally
 					{
 						if (Portfolio != null) {Portfolio.Dispose();}
+						ZipFile.Close();
 					}
 				}
 			}

@@ -132,13 +132,14 @@ namespace Calteto.EvviRio.Admin
         private void UnZipFiles()
         {
             CaltetoDiag.ProgTraceEnter();
+            ZipFile zf = null;
 
             try
             {
 
                 OnDialogThread(delegate { pbBooksProgress.Maximum = _BooksToProcess.Count; });
                 OnDialogThread(delegate { pbBooksProgress.Value = 0; });
-                ZipFile zf = new ZipFile(_ZipFile);
+                zf = new ZipFile(_ZipFile);
                 OnDialogThread(delegate { pbFileProgress.Value = 0; });
                 OnDialogThread(delegate { pbFileProgress.Maximum = zf.Size; }); // may not be accurate, but its the best we have
                 foreach (ZipEntry ze in zf)
@@ -177,6 +178,8 @@ namespace Calteto.EvviRio.Admin
             }
             finally
             {
+                if (zf != null)
+                    zf.Close();
                 CaltetoDiag.ProgTraceLeave();
             }
         }

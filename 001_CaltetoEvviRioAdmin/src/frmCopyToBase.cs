@@ -184,11 +184,12 @@ namespace Calteto.EvviRio.Admin
 					// tidy up unused refresh folder
 					try
 					{
-						if(!frmSelectedFolders.IsReservedFolderName(DestinationFolderName) && Directory.Exists(DestinationFolderName))
+						string UnusedFolder = Path.Combine(_BooksFolder.FullName, DestinationFolderName);
+						if(!frmSelectedFolders.IsReservedFolderName(DestinationFolderName) && Directory.Exists(UnusedFolder))
 						{
-							if(Directory.GetFiles(DestinationFolderName).Length == 0)
+							if(Directory.GetFiles(UnusedFolder).Length == 0)
 							{
-								Directory.Delete(DestinationFolderName);
+								Directory.Delete(UnusedFolder);
 							}
 						}
 					}

@@ -139,7 +139,7 @@ namespace Calteto.EvviRio.Admin
 				frmNewLast = new frmNewRestoreFolder(_DestinationFolder, true, LAST_YEAR_FOLDER_EXTENTION);
 				while(frmNewLast.ShowDialog(this) == DialogResult.OK)
 				{
-					if( string.Compare(frmNewLast.SelectedFolder.FullName,"trainer.trn", true) != 0)
+					if( string.Compare(frmNewLast.SelectedFolder.Name,"trainer.trn", true) != 0)
 					{
 						_LastYearFolder = frmNewLast.SelectedFolder.FullName;
 						base.OnCopyClick(sender, e);

@@ -427,6 +427,7 @@ namespace Calteto.EvviRio.Admin
 						{
 							DisposeSelectedZipFiles();
 							cmdUpdate.Enabled = false;
+							sbpSelected.Text = "0";
 							foreach (FileInfo fi in GetDatabaseFile)
 							{
 
@@ -434,6 +435,8 @@ namespace Calteto.EvviRio.Admin
 								string Package = fi.Name.Substring(2, 3);
 
 								ListViewItem item = lvPogramUpdates.Items.Add(Package);
+								item.ForeColor = SystemColors.GrayText;
+								item.Tag = zipFile;
 								item.SubItems.Add(fi.LastWriteTime.ToShortDateString() + " " + fi.LastWriteTime.ToShortTimeString());
 								CommentLine NewComment = new CommentLine(zipFile.ZipFileComment);
 								item.SubItems.Add(NewComment.Count);
@@ -445,7 +448,7 @@ namespace Calteto.EvviRio.Admin
 									CommentLine InstalledComment;
 									try
 									{
-										InstalledComment = new CommentLine(	Reader.ReadLine());
+										InstalledComment = new CommentLine(	Reader.ReadLine() ?? string.Empty);
 									}
 									finally
 									{
@@ -464,8 +467,6 @@ namespace Calteto.EvviRio.Admin
 									item.SubItems.Add(string.Empty);
 									item.SubItems.Add(string.Empty);
 								}
-								item.ForeColor = SystemColors.GrayText;
-								item.Tag = zipFile;
 							}
 							lblSourceFolder.Text = Select.SelectedPath;
 							if (lvPogramUpdates.SelectedItems.Count == 0)

@@ -342,24 +342,34 @@ namespace Calteto.EvviRio.Admin
 							string DesitnationPathAndFileName = Path.Combine(this._TempDir.FullName, TheFile.Name);
 
 							BinaryWriter DestinationFile = new BinaryWriter(System.IO.File.Create(DesitnationPathAndFileName));
-							// Compressed file data comes from the Zip Entry Stream
-							BinaryReader OriginalFile = new BinaryReader(z.GetInputStream(Entry));
-							// copy in 1MB chunks, overhead is too great for byte by byte copy
-							const int MAX_BUFFER = 1048576;
-							byte[] Buffer = new byte[MAX_BUFFER];
-							while(true)
+							BinaryReader OriginalFile = null;
+							try
 							{
-								int BytesRead = OriginalFile.Read(Buffer, 0, Buffer.Length);
-								if(BytesRead <= 0)
+								// Compressed file data comes from the Zip Entry Stream
+								OriginalFile = new BinaryReader(z.GetInputStream(Entry));
+								// copy in 1MB chunks, overhead is too great for byte by byte copy
+								const int MAX_BUFFER = 1048576;
+								byte[] Buffer = new byte[MAX_BUFFER];
+								while(true)
 								{
-									// Reached end
-									break;
+									int BytesRead = OriginalFile.Read(Buffer, 0, Buffer.Length);
+									if(BytesRead <= 0)
+									{
+										// Reached end
+										break;
+									}
+									DestinationFile.Write(Buffer, 0, BytesRead);
 								}
-								DestinationFile.Write(Buffer, 0, BytesRead);
 							}
-							// Reached end
-							DestinationFile.Close();
-							OriginalFile.Close();
+							finally
+							{
+								// Reached end, or failed
+								DestinationFile.Close();
+								if(OriginalFile != null)
+								{
+									OriginalFile.Close();
+								}
+							}
 
 							// Set the last write time the same as the Zip Entry
 							try

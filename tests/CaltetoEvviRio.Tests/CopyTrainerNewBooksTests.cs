@@ -163,6 +163,8 @@ namespace Calteto.EvviRio.Tests
 					Assert.Equal(new string[] { "001", "003" }, Sandbox.Field<ListView>(Main.MdiChildren.Single(), "tvBooks").Items.Cast<ListViewItem>().Select(Item => Item.Text));
 					Main.Close();
 				}
+				//	Neither the dialog that lists the update nor the import leaves it open
+				File.Open(Path.Combine(Updates, "SM0001.zip"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 				Assert.Equal(new byte[] { 3 }, File.ReadAllBytes(Path.Combine(Root, "NLGDLEDG.003")));
 				Assert.Equal(new byte[] { 4 }, File.ReadAllBytes(Path.Combine(Root, "NLGDTRAN.003")));
 				Assert.Equal(new byte[] { 5 }, File.ReadAllBytes(Path.Combine(Root, "NLGdtit.003")));
