@@ -475,6 +475,7 @@ namespace Calteto.EvviRio.Admin
 						"manbooks.smt" + ResourcesStrings.GetString("RESTORE_ONE_OR_MORE_FILES_NOT_RESTORED_CAPTION")
 						, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					CaltetoDiag.TraceError(ex);
+					throw;
 				}
 				finally
 				{

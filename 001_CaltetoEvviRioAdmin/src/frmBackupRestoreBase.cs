@@ -574,9 +574,10 @@ namespace Calteto.EvviRio.Admin
             }
             catch (Exception Excpt)
             {
-                // Errors are traced and not passed on, so the list view applies e.NewValue as it
-                // stood when the error arose.
+                // Errors are traced and not passed on; the row keeps a tick only while its set is
+                // claimed in _BooksSelected.
                 CaltetoDiag.TraceError(Excpt);
+                e.NewValue = this._BooksSelected.ContainsKey(lvBooks.Items[e.Index].Text) ? CheckState.Checked : CheckState.Unchecked;
             }
             CaltetoDiag.ProgTraceLeave();
         }
@@ -657,9 +658,9 @@ namespace Calteto.EvviRio.Admin
                                 CaltetoDiag.ProcessTopLevelError(Excpt);
                             }
                         }
-                        this._Manlock.Dispose();
-						this._Manlock=null;
                     }
+                    this._Manlock.Dispose();
+					this._Manlock=null;
                     this._BooksSelected.Clear();
                     this._BooksSelected=null;
 				}

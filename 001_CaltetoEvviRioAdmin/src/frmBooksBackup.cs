@@ -286,7 +286,7 @@ namespace Calteto.EvviRio.Admin
 			{
 				if( progress != null )
 				{
-					progress.Close();
+					progress.Dispose();
 					progress = null;
 				}
 			}
@@ -316,7 +316,7 @@ namespace Calteto.EvviRio.Admin
 
 				if( dlg.ShowDialog() == DialogResult.OK )
 				{
-					if( (dlg.SelectedPath + Path.DirectorySeparatorChar).StartsWith(_RootDataSpec.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar) )
+					if( (dlg.SelectedPath + Path.DirectorySeparatorChar).StartsWith(_RootDataSpec.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) )
 					{
 						throw new CaltetoBackupLocationIsDataSpecException(dlg.SelectedPath);
 					}

@@ -377,9 +377,10 @@ namespace Calteto.EvviRio.Admin
 						{
 							if (string.Compare(file.Name, CurrentZipFileName, true) != 0) // not current
 							{
-								ZipFile zip = new ZipFile(file.FullName);
+								ZipFile zip = null;
 								try
 								{
+									zip = new ZipFile(file.FullName);
 									//get dtit entry
 									ZipEntry dtitEntry = zip.GetEntry(titTitFile);
 									if (null != dtitEntry)
@@ -409,7 +410,10 @@ namespace Calteto.EvviRio.Admin
 								}
 								finally
 								{
-									zip.Close();
+									if (zip != null)
+									{
+										zip.Close();
+									}
 									zip = null;
 								}
 							}

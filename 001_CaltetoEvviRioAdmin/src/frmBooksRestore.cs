@@ -584,6 +584,10 @@ namespace Calteto.EvviRio.Admin
 								{
 									SelectBackupResult = DialogResult.OK;
 									lblSelectedLocation.Text = frmFileSel.SelectedZipFile;
+									if (_RestoreFile != null)
+									{
+										_RestoreFile.Close();
+									}
 									_RestoreFile = SelectedRestoreZipFile;
 								}
 							}

@@ -447,6 +447,14 @@ namespace Calteto.EvviRio.Admin
             {
                 CaltetoDiag.TraceError(ex);
             }
+            finally
+            {
+                if (CaltetoZipFile != null)
+                {
+                    CaltetoZipFile.Close();
+                    CaltetoZipFile = null;
+                }
+            }
             
             CaltetoDiag.ProgTraceLeave();
             return rVal;

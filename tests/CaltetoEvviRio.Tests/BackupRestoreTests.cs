@@ -192,13 +192,14 @@ namespace Calteto.EvviRio.Tests
 				string Backups = Folder.Combine("backups");
 				Directory.CreateDirectory(Backups);
 				File.Copy(Path.Combine(Root, "Programs", "MANPACKS.SMT"), Path.Combine(Root, "MANPACKS.SMT"));
-				string[] Holders = null;
+				string[] Holders = null, Cells = null;
 				Point Editor = new Point(-1, -1);
 				using (ModalDriver Driver = Answering(Backup =>
 				{
 					Row(Sandbox.Field<ListView>(Backup, "lvBooks"), "002").Checked = true;
 					Holders = new string[] { Holder(Root, 1), Holder(Root, 2) };
 					Editor = Comment(Backup, "001", "month end");
+					Cells = Row(Sandbox.Field<ListView>(Backup, "lvBooks"), "001").SubItems.Cast<ListViewItem.ListViewSubItem>().Select(Cell => Cell.Text).ToArray();
 					TheApp.LastBackupPathSelected = Backups;
 					Sandbox.Click(Backup, "cmdOK");
 				}, "BACKUP_CONFIRM_TEXT"))
@@ -210,6 +211,7 @@ namespace Calteto.EvviRio.Tests
 
 					Assert.Null(Failure);
 					Assert.Equal(Point.Empty, Editor);
+					Assert.Equal(new string[] { "001", "NLG", "Main Company", "month end" }, Cells);
 					Assert.Equal(new string[] { CaltetoDiag.ThisUser, CaltetoDiag.ThisUser }, Holders);
 					Assert.Equal(new string[] { Text("BACKUP_CONFIRM_TEXT", "selected Books"), Text("BACKUP_COMPLETED_TEXT") }, Driver.Messages.ToArray());
 					Assert.Equal(new string[] { "", "" }, new string[] { Holder(Root, 1), Holder(Root, 2) });
@@ -510,6 +512,10 @@ namespace Calteto.EvviRio.Tests
 					using (frmSelectBackupFile Select = new frmSelectBackupFile(Backups, "NLG", "001"))
 					{
 						Assert.Equal(DialogResult.OK, Select.ShowDialog());
+						foreach (string Zip in Directory.GetFiles(Backups))
+						{
+							using (new FileStream(Zip, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+						}
 						Assert.Equal("2 True None", Seen);
 						Assert.Equal(Own, Select.SelectedZipFile);
 					}
@@ -521,14 +527,18 @@ namespace Calteto.EvviRio.Tests
 						Books.PackagePrefix = "SBT";
 						Books.WriteRecord();
 					}
+					File.WriteAllText(Path.Combine(Root, "NLGDLEDG.001"), "kept");
+					Driver.Messages.Clear();
 					using (ZipFile Zip = new ZipFile(Own))
 					using (frmBooksRestoreProgress Progress = new frmBooksRestoreProgress(Zip, Root, "Root", "NLG", "001", "Main Company"))
 					{
-						Progress.ShowDialog();
+						Assert.Equal(DialogResult.Abort, Progress.ShowDialog());
 						Sandbox.Call(Progress, "WaitForWorkerToEnd");
 					}
-					Assert.Equal(Text("RESTORE_ONE_OR_MORE_FILES_NOT_RESTORED_TEXT", "Main Company", "manbooks.smt", Text("CaltetoPackageMismatchException_ERROR_TEXT", Root, "SBT", "NLG")),
-						Driver.Messages.Last());
+					string Mismatch = Text("CaltetoPackageMismatchException_ERROR_TEXT", Root, "SBT", "NLG");
+					Assert.Equal(new string[] { Text("PROMPT_RESTORE_GLOBAL_FILES_TEXT"), Text("RESTORE_ONE_OR_MORE_FILES_NOT_RESTORED_TEXT", "Main Company", "manbooks.smt", Mismatch),
+						Text("RESTORE_BOOKS_UNEXPECTED_ERROR_TEXT", "Root", Own, Root), Mismatch }, Driver.Messages.ToArray());
+					Assert.Equal("kept", File.ReadAllText(Path.Combine(Root, "NLGDLEDG.001")));
 				}
 			}
 		}
