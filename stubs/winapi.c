@@ -50,7 +50,11 @@ int GetDiskFreeSpaceExA(const char *dir, uint64_t *a, uint64_t *t, uint64_t *f)
 
 /* shell32 */
 
+/* As shellapi.h lays it out: packed to 1 byte on 32-bit only, natural
+   alignment on 64-bit. */
+#if UINTPTR_MAX == 0xffffffffu
 #pragma pack(push, 1)
+#endif
 typedef struct {
     void *hwnd;
     unsigned wFunc;
@@ -61,7 +65,9 @@ typedef struct {
     void *hNameMappings;
     const char *lpszProgressTitle;
 } SHFILEOPSTRUCT;
+#if UINTPTR_MAX == 0xffffffffu
 #pragma pack(pop)
+#endif
 
 #define FO_MOVE 1
 #define FO_DELETE 3

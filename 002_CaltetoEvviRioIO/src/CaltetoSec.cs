@@ -173,7 +173,7 @@ namespace Calteto.EvviRio.IO
                 this._GroupName = new byte[this._GroupName.Length];
                 Encoding.ASCII.GetBytes(value,
                     0,
-                    value.Length,
+                    value.Length < this._GroupName.Length ? value.Length : this._GroupName.Length,
                     this._GroupName,
                     0);
             }

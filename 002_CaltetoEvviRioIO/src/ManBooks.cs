@@ -178,7 +178,7 @@ namespace Calteto.EvviRio.IO
                         this.BooksShortTitle = (string)value;
                         break;
                     case ManBooks.FieldPositions.Ignore:
-                        this.Ignore = (char)value;
+                        this.Ignore = Convert.ToChar(value);
                         break;
                     case ManBooks.FieldPositions.Manger:
                         this.Manger = (string)value;

@@ -156,7 +156,7 @@ namespace Calteto.EvviRio.IO
                     Type.GetType("System.Byte"),                // DataType
                     FieldNames[(int)FieldPositions.Spare],          // FieldName
                     1,                                          // Width
-                    80 - 77,                                    // Physical Size
+                    1,                                          // Physical Size
                     myIndex++));                                // Position
 		}
 

@@ -67,6 +67,7 @@ namespace Calteto.EvviRio.IO
             throw( new AccLockFileExclusiveOpenedException(_FileName, e) );
         }
         CaltetoDiag.TraceError( e );
+        throw;
       }
     }
 

@@ -98,6 +98,13 @@ namespace Calteto.EvviRio.GUI
 				{
 					components.Dispose();
 				}
+				foreach(Bitmap bm in bmOrientation)
+				{
+					if(bm != null)
+					{
+						bm.Dispose();
+					}
+				}
 			}
 			base.Dispose( disposing );
 		}

@@ -61,6 +61,38 @@ namespace Calteto.EvviRio.Tests
 		}
 
 		[Fact]
+		public void ManBooksIgnoreIsSetThroughTheIndexerAsItsFieldTypeSays()
+		{
+			using (TestFolder Folder = new TestFolder())
+			{
+				WriteManBooks(Folder.Path, "NLG:Ledger");
+				CaltetoDataFields.CaltetoDataField Ignore = ManBooks.DataFields["Ignore"];
+				using (ManBooks Books = new ManBooks(Folder.Path))
+				{
+					Books.RecordPosition = 1;
+					Books[Ignore.FieldPosition] = Convert.ChangeType((byte)'Y', Ignore.FieldType);
+					Books.WriteRecord();
+				}
+				using (ManBooks Books = new ManBooks(Folder.Path))
+				{
+					Books.RecordPosition = 1;
+					Assert.Equal('Y', Books.Ignore);
+				}
+			}
+		}
+
+		[Fact]
+		public void UsageLockFileThatCannotBeOpenedIsNotTakenAsHeld()
+		{
+			using (TestFolder Folder = new TestFolder())
+			{
+				Assert.Throws<DirectoryNotFoundException>(() => new UsageLockFile(Folder.Combine("gone"), FileShare.ReadWrite));
+				Directory.CreateDirectory(Folder.Combine(UsageLockFile.LOCK_FILE_NAME));
+				Assert.Throws<UnauthorizedAccessException>(() => new UsageLockFile(Folder.Path, FileShare.ReadWrite));
+			}
+		}
+
+		[Fact]
 		public void NewManlockFileHoldsTwoThousandRecords()
 		{
 			using (TestFolder Folder = new TestFolder())

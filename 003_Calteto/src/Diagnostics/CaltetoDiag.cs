@@ -223,6 +223,10 @@ namespace Calteto.Diagnostics
 			{
 				ProgTraceLeave();
 
+				if( UnexpectedError != null )
+				{
+					UnexpectedError.Dispose();
+				}
 				UnexpectedError = null;
 			}
 		}
@@ -431,7 +435,7 @@ namespace Calteto.Diagnostics
 				Trace.Listeners.Add( m_TraceWriter );
 
 				// Now log what we know about the installation...
-				Trace.WriteLine( m_TraceSwitch.TraceInfo,
+				Trace.WriteLineIf( m_TraceSwitch.TraceInfo,
 					"Application Started (Build " +
 					System.Windows.Forms.Application.ProductVersion +
 					") by " +

@@ -23,7 +23,7 @@ namespace Calteto.Diagnostics
 
       private const int MAX_PREFERRED_LENGTH = -1;
 
-      [StructLayout(LayoutKind.Sequential, Pack=1, CharSet=CharSet.Auto)]
+      [StructLayout(LayoutKind.Sequential, CharSet=CharSet.Auto)]
       private struct SHFILEOPSTRUCT
       {
          public IntPtr hwnd;
@@ -55,6 +55,7 @@ namespace Calteto.Diagnostics
          try
          {
             FromFile += '\0';
+            ToFile += '\0';
 
             shFileOp = new SHFILEOPSTRUCT();
             shFileOp.wFunc = FO_MOVE;
@@ -167,7 +168,8 @@ namespace Calteto.Diagnostics
          IntPtr DomainPtr = IntPtr.Zero;
          try
          {
-            DsGetDcName(null, null, null, null, 0, out DomainPtr);
+            if (DsGetDcName(null, null, null, null, 0, out DomainPtr) != 0)
+               return new DOMAIN_CONTROLLER_INFO();
             return (DOMAIN_CONTROLLER_INFO) Marshal.PtrToStructure(DomainPtr, typeof(DOMAIN_CONTROLLER_INFO));
          }
          finally
@@ -291,15 +293,15 @@ namespace Calteto.Diagnostics
       public static string ToShortFileName(string Name)
       {
          StringBuilder ShortPath = new StringBuilder(255);
-         WinAPI.GetShortPathName(Name, ShortPath, 255);
-         return ShortPath.ToString();
+         int Length = WinAPI.GetShortPathName(Name, ShortPath, 255);
+         return Length == 0 || Length > 255 ? Name : ShortPath.ToString();
       }
 
       public static string ToLongFileName(string Name)
       {
          StringBuilder ShortPath = new StringBuilder(255);
-         WinAPI.GetLongPathName(Name, ShortPath, 255);
-         return ShortPath.ToString();
+         int Length = WinAPI.GetLongPathName(Name, ShortPath, 255);
+         return Length == 0 || Length > 255 ? Name : ShortPath.ToString();
       }
 
       public static string GetTempPath()

@@ -134,7 +134,7 @@ namespace Calteto.EvviRio.Admin
             UserAppKey = Application.UserAppDataRegistry;
          }
          CaltetoDiag.TraceInfo(
-            String.Format("UserAppFolder set to {0}, exists={1}", _UserAppRootFolderForDOS.FullName, _UserAppRootFolderForDOS.Exists)
+            String.Format("UserAppFolder set to {0}, exists={1}", _UserAppRootFolderForDOS == null ? null : _UserAppRootFolderForDOS.FullName, _UserAppRootFolderForDOS != null && _UserAppRootFolderForDOS.Exists)
             );
       }
 
