@@ -302,12 +302,14 @@ namespace Calteto.EvviRio.Admin
 			this.mnuEdit.Index = 1;
 			this.mnuEdit.Shortcut = System.Windows.Forms.Shortcut.CtrlE;
 			this.mnuEdit.Text = "Edit";
+			this.mnuEdit.Click += new System.EventHandler(this.OnMenuEditClick);
 			// 
 			// mnuDelete
 			// 
 			this.mnuDelete.Index = 2;
 			this.mnuDelete.Shortcut = System.Windows.Forms.Shortcut.CtrlShiftX;
 			this.mnuDelete.Text = "Delete";
+			this.mnuDelete.Click += new System.EventHandler(this.OnMenuDeleteClick);
 			// 
 			// dgManagedFolders
 			// 
@@ -595,6 +597,9 @@ namespace Calteto.EvviRio.Admin
 			}
 			catch (Exception ex) 
 			{
+				// The button has already set OK; clearing it keeps the form open with the list
+				// unsaved, so a later close still asks.
+				this.DialogResult = DialogResult.None;
 				CaltetoDiag.ProcessTopLevelError(ex);
 			}
 			CaltetoDiag.ProgTraceLeave();			
@@ -728,6 +733,21 @@ namespace Calteto.EvviRio.Admin
 			CaltetoDiag.ProgTraceLeave();
 		}
 		#endregion mnuNew_Click
+		#region OnMenuEditClick
+		/// <summary>
+		/// The menu's Edit and Delete do what the toolbar's buttons of the same name do.
+		/// </summary>
+		private void OnMenuEditClick(object sender, System.EventArgs e)
+		{
+			tbMain_ButtonClick(sender, new ToolBarButtonClickEventArgs(tbbEdit));
+		}
+		#endregion OnMenuEditClick
+		#region OnMenuDeleteClick
+		private void OnMenuDeleteClick(object sender, System.EventArgs e)
+		{
+			tbMain_ButtonClick(sender, new ToolBarButtonClickEventArgs(tbbDelete));
+		}
+		#endregion OnMenuDeleteClick
 		#region InvokeNewDataRoot
 		private void InvokeNewDataRoot()
 		{

@@ -509,11 +509,12 @@ namespace Calteto.EvviRio.Admin
 						foreach(Printers.PrinterRow printerRow in _Printers.Printer.Rows)
 						{
 							// The flag becomes 'Y' or 'N'; Layout and Narrow keep only their first
-							// character, and PageLength is narrowed to ushort.
+							// character, and PageLength is narrowed to ushort. A value missing from
+							// the file is written as the grid shows it, its column's NullText.
 							printers.Default = printerRow.Default ? 'Y' : 'N';
-							printers.Layout = printerRow.Layout[0];
-							printers.Narrow = printerRow.Narrow[0];
-							printers.PageLength = (ushort) printerRow.PageLength;
+							printers.Layout = printerRow.IsNull("Layout") ? 'P' : printerRow.Layout[0];
+							printers.Narrow = printerRow.IsNull("Narrow") ? 'W' : printerRow.Narrow[0];
+							printers.PageLength = printerRow.IsNull("PageLength") ? (ushort) 70 : (ushort) printerRow.PageLength;
 							printers.PrinterName = printerRow.PrinterName;
 							printers.PrinterTitle = printerRow.PrinterTitle;
 							//Write record to the collection

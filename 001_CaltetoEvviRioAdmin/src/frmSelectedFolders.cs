@@ -507,7 +507,7 @@ namespace Calteto.EvviRio.Admin
 		}
 
 		/// <summary>
-		/// Enter saves and closes with OK, but if Accept throws the error is only traced and the
+		/// Enter saves and closes with OK, but if Accept throws the error is reported and the
 		/// dialog stays open. Delete is swallowed so no row can be removed by key, and Up and Down
 		/// are swallowed at the first and last row. Tab moves focus out of the grid to OK, or to
 		/// Cancel when OK cannot take it.
@@ -554,7 +554,7 @@ namespace Calteto.EvviRio.Admin
 				}
 				catch (Exception ex)
 				{
-					CaltetoDiag.TraceError(ex);
+					CaltetoDiag.ProcessTopLevelError(ex);
 				}
 			}
 			finally
@@ -613,11 +613,15 @@ namespace Calteto.EvviRio.Admin
 			{
 				throw;
 			}
+			finally
+			{
+				CaltetoDiag.ProgTraceLeave();
+			}
 		}
 
 		/// <summary>
 		/// Shared by Select All and Unselect All, with the sender deciding the value; AcceptChanges
-		/// then commits the new values, and any error is ignored.
+		/// then commits the new values, and any error is reported.
 		/// </summary>
 		private void OnSelectingClick(object sender, System.EventArgs e)
 		{
@@ -640,8 +644,9 @@ namespace Calteto.EvviRio.Admin
 				}
 				dgManagedFolders.Focus();
 			}
-			catch (Exception)
+			catch (Exception Err)
 			{
+				CaltetoDiag.ProcessTopLevelError(Err);
 			}
 		}
 

@@ -169,5 +169,34 @@ namespace Calteto.EvviRio.Tests
 			Assert.Equal("Null calteto-null P 66 N Y", PrintRecord(Records, 0));
 			Assert.Equal("Desk calteto-null P 64 W N", PrintRecord(Records, 50));
 		}
+
+		[Fact]
+		public void SavingAnEntryLackingLayoutNarrowOrPageLengthWritesWhatTheGridShows()
+		{
+			Sandbox.NewUser();
+			using (TestFolder Folder = new TestFolder())
+			{
+				Sandbox.SelectRoot(Sandbox.SampleRoot(Folder), "sample");
+				File.WriteAllText(PrintersXml, "<Printers xmlns=\"http://tempuri.org/PrintersDef.xsd\"><Printer><PrinterName>calteto-null</PrinterName><PrinterTitle>Old</PrinterTitle><Default>true</Default></Printer></Printers>");
+				string[] Shown = null;
+				using (ModalDriver Driver = new ModalDriver(ModalDriver.ThenCancel(Dialog =>
+				{
+					// The grid shows a missing value as its column's NullText.
+					GridColumnStylesCollection Columns = Sandbox.Field<DataGrid>(Dialog, "dgPrinters").TableStyles[0].GridColumnStyles;
+					Shown = new string[] { Columns["Layout"].NullText, Columns["PageLength"].NullText, Columns["Narrow"].NullText };
+					Sandbox.Call(Dialog, "InvokeSelection");
+				})))
+				using (frmMDIMain Main = new frmMDIMain())
+				{
+					Sandbox.Click(Main, "menuItem5");
+					Assert.Empty(Driver.Messages);
+					Assert.Equal(DialogResult.OK, Assert.Single(Driver.Dialogs).DialogResult);
+				}
+				Assert.Equal(new string[] { "P", "70", "W" }, Shown);
+				byte[] Records = File.ReadAllBytes(Path.Combine(TheApp.UserAppRootFolderForDOS, "SMTPRINT.SMT"));
+				Assert.Equal(50, Records.Length);
+				Assert.Equal("Old calteto-null P 70 W Y", PrintRecord(Records, 0));
+			}
+		}
 	}
 }

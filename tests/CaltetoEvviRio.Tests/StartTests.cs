@@ -105,6 +105,57 @@ namespace Calteto.EvviRio.Tests
 		}
 
 		[Fact]
+		public void DefineCabinetsMenuRenamesAndRemovesAndAFailedSaveKeepsTheFormOpen()
+		{
+			Sandbox.NewUser();
+			using (TestFolder Folder = new TestFolder())
+			{
+				string Root = Sandbox.SampleRoot(Folder);
+				MasterDataSpec Spec = new MasterDataSpec();
+				Spec.MasterDriveSpec.Rows.Add("sample", Root, "");
+				Spec.MasterDriveSpec.Rows.Add("old", Folder.Combine("old"), "");
+				Spec.WriteXml(frmDefineDataRoots.MASTER_SPEC_FILENAME);
+				bool EditShown = false, OpenAfterFailure = false;
+				using (ModalDriver Driver = new ModalDriver(ModalDriver.ThenCancel(Roots =>
+				{
+					if (!(Roots is frmDefineDataRoots))
+					{
+						return;
+					}
+					DataGrid Grid = Sandbox.Field<DataGrid>(Roots, "dgManagedFolders");
+					Sandbox.Field<CurrencyManager>(Roots, "_CM").Position = 1;
+					Sandbox.Click(Roots, "mnuDelete");
+					// As after a click on the path: the title is not being edited.
+					Grid.CurrentCell = new DataGridCell(0, 1);
+					Sandbox.Click(Roots, "mnuEdit");
+					DataGridTextBoxColumn Title = (DataGridTextBoxColumn)Grid.TableStyles[0].GridColumnStyles["Title"];
+					EditShown = Title.TextBox.Visible;
+					Title.TextBox.Text = "Main";
+					Grid.EndEdit(Title, 0, false);
+					File.Delete(frmDefineDataRoots.MASTER_SPEC_FILENAME);
+					Directory.CreateDirectory(frmDefineDataRoots.MASTER_SPEC_FILENAME);
+					Sandbox.Click(Roots, "cmdOK");
+					OpenAfterFailure = Roots.Visible && Roots.DialogResult == DialogResult.None;
+					Directory.Delete(frmDefineDataRoots.MASTER_SPEC_FILENAME);
+					Sandbox.Click(Roots, "cmdOK");
+				}), Text => DialogResult.Yes))
+				using (frmDefineDataRoots Roots = new frmDefineDataRoots(true))
+				{
+					Assert.Equal(DialogResult.OK, Roots.ShowDialog());
+					Assert.Contains("old", Driver.Messages[0]);
+					Assert.IsType<frmUnexpectedErrorDialog>(Assert.Single(Driver.Dialogs, Dialog => Dialog != Roots));
+				}
+				Assert.True(EditShown);
+				Assert.True(OpenAfterFailure);
+				MasterDataSpec Written = new MasterDataSpec();
+				Written.ReadXml(frmDefineDataRoots.MASTER_SPEC_FILENAME);
+				Assert.Equal(1, Written.MasterDriveSpec.Rows.Count);
+				Assert.Equal("Main", Written.MasterDriveSpec[0].Title);
+				Assert.Equal(Root, Written.MasterDriveSpec[0].NetworkHome);
+			}
+		}
+
+		[Fact]
 		public void SecurityFileLetsInTheUserOrPermitallWithTheirLevel()
 		{
 			Sandbox.NewUser();
