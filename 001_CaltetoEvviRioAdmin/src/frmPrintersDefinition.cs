@@ -582,10 +582,11 @@ namespace Calteto.EvviRio.Admin
 				this.txtPrinterTitle.MaxLength = 20;
 				this.cbPrinters.Text			= _PrinterRow.PrinterName;
 				this.txtPrinterTitle.Text		= _PrinterRow.PrinterTitle;
-				this.txtPageLength.Text			= _PrinterRow.PageLength.ToString();
-				this.cbNarrow.SelectedValue		= _PrinterRow.Narrow[0];
+				// A value missing from the file shows as the printers grid shows it.
+				this.txtPageLength.Text			= _PrinterRow.IsNull("PageLength") ? "70" : _PrinterRow.PageLength.ToString();
+				this.cbNarrow.SelectedValue		= _PrinterRow.IsNull("Narrow") ? 'W' : _PrinterRow.Narrow[0];
 				// Only the first character of Layout is used, so Layout must be non-empty.
-				this.cbOrientation.Orientation	= _PrinterRow.Layout[0];
+				this.cbOrientation.Orientation	= _PrinterRow.IsNull("Layout") ? 'P' : _PrinterRow.Layout[0];
 				this.chDefault.Checked			= _PrinterRow.Default;
 				if(this.chDefault.Checked)
 				{

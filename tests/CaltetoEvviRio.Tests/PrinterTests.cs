@@ -178,21 +178,30 @@ namespace Calteto.EvviRio.Tests
 			{
 				Sandbox.SelectRoot(Sandbox.SampleRoot(Folder), "sample");
 				File.WriteAllText(PrintersXml, "<Printers xmlns=\"http://tempuri.org/PrintersDef.xsd\"><Printer><PrinterName>calteto-null</PrinterName><PrinterTitle>Old</PrinterTitle><Default>true</Default></Printer></Printers>");
-				string[] Shown = null;
+				string[] Shown = null, Edited = null;
 				using (ModalDriver Driver = new ModalDriver(ModalDriver.ThenCancel(Dialog =>
 				{
-					// The grid shows a missing value as its column's NullText.
+					if (Dialog is frmPrintersDefinition)
+					{
+						Edited = new string[] { Sandbox.Field<Calteto.EvviRio.GUI.OrientationCombo>(Dialog, "cbOrientation").Orientation.ToString(), Sandbox.Field<TextBox>(Dialog, "txtPageLength").Text,
+							Sandbox.Field<ComboBox>(Dialog, "cbNarrow").SelectedValue.ToString() };
+						return;
+					}
+					// The grid shows a missing value as its column's NullText, and so does its edit.
 					GridColumnStylesCollection Columns = Sandbox.Field<DataGrid>(Dialog, "dgPrinters").TableStyles[0].GridColumnStyles;
 					Shown = new string[] { Columns["Layout"].NullText, Columns["PageLength"].NullText, Columns["Narrow"].NullText };
+					Sandbox.Call(Dialog, "InvokeEditPrinter");
 					Sandbox.Call(Dialog, "InvokeSelection");
 				})))
 				using (frmMDIMain Main = new frmMDIMain())
 				{
 					Sandbox.Click(Main, "menuItem5");
 					Assert.Empty(Driver.Messages);
-					Assert.Equal(DialogResult.OK, Assert.Single(Driver.Dialogs).DialogResult);
+					Assert.Equal(2, Driver.Dialogs.Count);
+					Assert.Equal(DialogResult.OK, Driver.Dialogs[0].DialogResult);
 				}
 				Assert.Equal(new string[] { "P", "70", "W" }, Shown);
+				Assert.Equal(Shown, Edited);
 				byte[] Records = File.ReadAllBytes(Path.Combine(TheApp.UserAppRootFolderForDOS, "SMTPRINT.SMT"));
 				Assert.Equal(50, Records.Length);
 				Assert.Equal("Old calteto-null P 70 W Y", PrintRecord(Records, 0));
