@@ -583,10 +583,10 @@ namespace Calteto.EvviRio.Admin
 				this.cbPrinters.Text			= _PrinterRow.PrinterName;
 				this.txtPrinterTitle.Text		= _PrinterRow.PrinterTitle;
 				// A value missing from the file shows as the printers grid shows it.
-				this.txtPageLength.Text			= _PrinterRow.IsNull("PageLength") ? "70" : _PrinterRow.PageLength.ToString();
-				this.cbNarrow.SelectedValue		= _PrinterRow.IsNull("Narrow") ? 'W' : _PrinterRow.Narrow[0];
+				this.txtPageLength.Text			= _PrinterRow.IsNull("PageLength") ? frmPrintersSelection.NULL_PAGE_LENGTH.ToString() : _PrinterRow.PageLength.ToString();
+				this.cbNarrow.SelectedValue		= _PrinterRow.IsNull("Narrow") ? frmPrintersSelection.NULL_NARROW : _PrinterRow.Narrow[0];
 				// Only the first character of Layout is used, so Layout must be non-empty.
-				this.cbOrientation.Orientation	= _PrinterRow.IsNull("Layout") ? 'P' : _PrinterRow.Layout[0];
+				this.cbOrientation.Orientation	= _PrinterRow.IsNull("Layout") ? frmPrintersSelection.NULL_LAYOUT : _PrinterRow.Layout[0];
 				this.chDefault.Checked			= _PrinterRow.Default;
 				if(this.chDefault.Checked)
 				{

@@ -28,6 +28,11 @@ namespace Calteto.EvviRio.Admin
 	public class frmPrintersSelection : System.Windows.Forms.Form
 	{
 		public const string PRINTERS_XML_FILENAME = "Printers.xml";
+		// What the grid shows for a Layout, PageLength or Narrow missing from the file; saving and
+		// editing such an entry take the same values.
+		internal const char NULL_LAYOUT = 'P';
+		internal const ushort NULL_PAGE_LENGTH = 70;
+		internal const char NULL_NARROW = 'W';
 
 		/// <summary>
 		/// The order must match the toolbar buttons (New, Edit, Delete), because
@@ -263,7 +268,7 @@ namespace Calteto.EvviRio.Admin
 				lblLayout.ReadOnly = true;
 				// This and the other NullText values are only what the grid displays for a null
 				// cell; the row's value stays null.
-				lblLayout.NullText = "P";
+				lblLayout.NullText = NULL_LAYOUT.ToString();
 				lblLayout.Alignment = HorizontalAlignment.Center;
 				dgTableStyle.GridColumnStyles.Add(lblLayout);
 
@@ -272,7 +277,7 @@ namespace Calteto.EvviRio.Admin
 				lblPageLength.HeaderText = "Page Length";
 				lblPageLength.Width = 80;
 				lblPageLength.ReadOnly = true;
-				lblPageLength.NullText = "70";
+				lblPageLength.NullText = NULL_PAGE_LENGTH.ToString();
 				lblPageLength.Alignment = HorizontalAlignment.Center;
 				dgTableStyle.GridColumnStyles.Add(lblPageLength);
 					
@@ -281,7 +286,7 @@ namespace Calteto.EvviRio.Admin
 				lblNarrow.HeaderText = "Narrow";
 				lblNarrow.Width = 50;
 				lblNarrow.ReadOnly = true;
-				lblNarrow.NullText = "W";
+				lblNarrow.NullText = NULL_NARROW.ToString();
 				lblNarrow.Alignment = HorizontalAlignment.Center;
 				dgTableStyle.GridColumnStyles.Add(lblNarrow);
 
@@ -512,9 +517,9 @@ namespace Calteto.EvviRio.Admin
 							// character, and PageLength is narrowed to ushort. A value missing from
 							// the file is written as the grid shows it, its column's NullText.
 							printers.Default = printerRow.Default ? 'Y' : 'N';
-							printers.Layout = printerRow.IsNull("Layout") ? 'P' : printerRow.Layout[0];
-							printers.Narrow = printerRow.IsNull("Narrow") ? 'W' : printerRow.Narrow[0];
-							printers.PageLength = printerRow.IsNull("PageLength") ? (ushort) 70 : (ushort) printerRow.PageLength;
+							printers.Layout = printerRow.IsNull("Layout") ? NULL_LAYOUT : printerRow.Layout[0];
+							printers.Narrow = printerRow.IsNull("Narrow") ? NULL_NARROW : printerRow.Narrow[0];
+							printers.PageLength = printerRow.IsNull("PageLength") ? NULL_PAGE_LENGTH : (ushort) printerRow.PageLength;
 							printers.PrinterName = printerRow.PrinterName;
 							printers.PrinterTitle = printerRow.PrinterTitle;
 							//Write record to the collection
