@@ -103,9 +103,7 @@ namespace Calteto.EvviRio
 				{
 					try
 					{
-						strFolder = System.Text.Encoding.UTF8.GetString(
-							Convert.FromBase64String(recent.Name.Replace('_', '/'))
-							);
+						strFolder = RecentFolder(recent);
 						if (!Directory.Exists(strFolder))
 						{
 							File.Delete(recent.FullName);
@@ -1044,9 +1042,7 @@ namespace Calteto.EvviRio
 					
 					try 
 					{
-						string recentFileName = Convert.ToBase64String(
-							System.Text.Encoding.UTF8.GetBytes(DataFolderPath)
-							).Replace('/', '_');
+						string recentFileName = RecentFileName(DataFolderPath);
 						FileInfo recent = new FileInfo(
 							Path.Combine(_Recent.FullName,recentFileName)
 							);
@@ -1208,9 +1204,7 @@ namespace Calteto.EvviRio
 						);
 					foreach(FileInfo recent in _Recent.GetFiles())
 					{
-						string strFolder = System.Text.Encoding.UTF8.GetString(
-							Convert.FromBase64String(recent.Name.Replace('_', '/'))
-							);
+						string strFolder = RecentFolder(recent);
 						ManagedDirectories.DirectoryRow[] folders = (ManagedDirectories.DirectoryRow[])
 							_ManagedFolders.Directory.Select(
 							string.Format("Path='{0}'",strFolder.Replace("'", "''"))
@@ -1919,6 +1913,20 @@ namespace Calteto.EvviRio
 			}
 		}
 
+		/// <summary>
+		/// A recent file is named by its folder's path, UTF-8 in base64 with '_' for '/' so that the
+		/// name stays one file name; RecentFolder reads the path back.
+		/// </summary>
+		private static string RecentFileName(string Folder)
+		{
+			return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Folder)).Replace('/', '_');
+		}
+
+		private static string RecentFolder(FileInfo Recent)
+		{
+			return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(Recent.Name.Replace('_', '/')));
+		}
+
 		private void OnUtlitiesSelect(object sender, System.EventArgs e)
 		{
 			CaltetoDiag.ProgTraceEnter();
@@ -2214,9 +2222,7 @@ namespace Calteto.EvviRio
 					for(int file=0; file < 10 && enumFiles.MoveNext(); file++)
 					{
 						FileInfo recent = (FileInfo) enumFiles.Value;
-						string strFolder = System.Text.Encoding.UTF8.GetString(
-							Convert.FromBase64String(recent.Name.Replace('_', '/'))
-							);
+						string strFolder = RecentFolder(recent);
 						if (Directory.Exists(strFolder))
 						{
 							StreamReader rd = recent.OpenText();
