@@ -68,7 +68,7 @@ namespace Calteto.Diagnostics
 
 	public class CaltetoRefreshMenuAlreadyInvokedException : EvviRioExceptionBase
 	{
-		public CaltetoRefreshMenuAlreadyInvokedException() : base( ErrorText( ((MethodBase)new StackFrame( true ).GetMethod()).ReflectedType ) )
+		public CaltetoRefreshMenuAlreadyInvokedException() : base( ErrorText( new StackFrame( true ).GetMethod().ReflectedType ) )
 		{
 		}
 	}

@@ -24,7 +24,7 @@ namespace Calteto.Diagnostics
 		public CaltetoBooksInUseException( string BooksTitle, 
 			string DataFolder, 
 			string InUseBy )
-			: base( string.Format( ErrorText( ((MethodBase)new StackFrame( true ).GetMethod()).ReflectedType ), BooksTitle, DataFolder, InUseBy ) )
+			: base( string.Format( ErrorText( new StackFrame( true ).GetMethod().ReflectedType ), BooksTitle, DataFolder, InUseBy ) )
 		{
 			this.InUseBy = InUseBy;
 			this.DataFolder = DataFolder;
@@ -45,7 +45,7 @@ namespace Calteto.Diagnostics
 		/// <param name="Inner">The exception that details what actually happened.</param>
 		public CaltetoObtainFileLockException( string FileName,
 			Exception Inner )
-			: base( string.Format( ErrorText( ((MethodBase)new StackFrame( true ).GetMethod()).ReflectedType ), FileName ), Inner )
+			: base( string.Format( ErrorText( new StackFrame( true ).GetMethod().ReflectedType ), FileName ), Inner )
 		{
 			this.FileName = FileName;
 		}
@@ -60,7 +60,7 @@ namespace Calteto.Diagnostics
 		/// An Exception thrown when 'some other,' application menu comand handler already has exclusively opened some
 		/// data instance for usage (that we really need to).
 		/// </summary>
-		public CaltetoBooksExclusivlyOpenedException( string BooksTitle, string SelectedMenu, string LockedByMenu ) : base( string.Format( ErrorText( ((MethodBase)new StackFrame( true ).GetMethod()).ReflectedType ), SelectedMenu, BooksTitle, LockedByMenu ) )
+		public CaltetoBooksExclusivlyOpenedException( string BooksTitle, string SelectedMenu, string LockedByMenu ) : base( string.Format( ErrorText( new StackFrame( true ).GetMethod().ReflectedType ), SelectedMenu, BooksTitle, LockedByMenu ) )
 		{
 			this.SelectedMenu = SelectedMenu;
 			this.BooksTitle = BooksTitle;
@@ -73,7 +73,7 @@ namespace Calteto.Diagnostics
 		public readonly string SelectedMenu;
 		public readonly string BooksTitle;
 
-		public CaltetoExclusiveOpenDeniedException( string BooksTitle, string SelectedMenu ) : base( string.Format( ErrorText( ((MethodBase)new StackFrame( true ).GetMethod()).ReflectedType ), BooksTitle, SelectedMenu ) )
+		public CaltetoExclusiveOpenDeniedException( string BooksTitle, string SelectedMenu ) : base( string.Format( ErrorText( new StackFrame( true ).GetMethod().ReflectedType ), BooksTitle, SelectedMenu ) )
 		{
 			this.BooksTitle = BooksTitle;
 			this.SelectedMenu = SelectedMenu;
@@ -96,7 +96,7 @@ namespace Calteto.Diagnostics
 		/// Exception thrown when we attempt to use a data folder that does not exist.
 		/// </summary>
 		/// <param name="DataSpec">Conventional Name of the data folder, (ie AccData, BookData etc).</param>
-		public CaltetoNoDataFoldersException( string DataSpec ) : base( string.Format( ErrorText( ((MethodBase)new StackFrame( true ).GetMethod()).ReflectedType ), DataSpec ) )
+		public CaltetoNoDataFoldersException( string DataSpec ) : base( string.Format( ErrorText( new StackFrame( true ).GetMethod().ReflectedType ), DataSpec ) )
 		{
 			this.DataSpec = DataSpec;
 		}
@@ -118,7 +118,7 @@ namespace Calteto.Diagnostics
 		/// An exception thrown when we attempt to use a from non-existent program folder.
 		/// </summary>
 		/// <param name="DataSpec">The conventional name of a data folder (AccData, BookData etc).</param>
-		public CaltetoNoProgramFolderException( string DataSpec ) : base( string.Format( ErrorText( ((MethodBase)new StackFrame( true ).GetMethod()).ReflectedType ), DataSpec ) )
+		public CaltetoNoProgramFolderException( string DataSpec ) : base( string.Format( ErrorText( new StackFrame( true ).GetMethod().ReflectedType ), DataSpec ) )
 		{
 			this.DataSpec = DataSpec;
 		}
@@ -147,7 +147,7 @@ namespace Calteto.Diagnostics
 		}
 
 		protected CaltetoFileNotFoundException( string FileDetails,
-			FileInfo File ) : base( string.Format( ErrorText( ((MethodBase)new StackFrame( true ).GetMethod()).ReflectedType ), FileDetails, File.Name, File.DirectoryName ))
+			FileInfo File ) : base( string.Format( ErrorText( new StackFrame( true ).GetMethod().ReflectedType ), FileDetails, File.Name, File.DirectoryName ))
 		{
 			_File = File;
 		}
@@ -158,7 +158,7 @@ namespace Calteto.Diagnostics
 		/// <summary>
 		/// Exception for not finding the Manbooks batch file.
 		/// </summary>
-		public AccBatchFileNotFoundException() : base( ErrorText( ((MethodBase)new StackFrame( true ).GetMethod()).ReflectedType ), new FileInfo( Environment.CurrentDirectory + @"\smtl.bat" ) )
+		public AccBatchFileNotFoundException() : base( ErrorText( new StackFrame( true ).GetMethod().ReflectedType ), new FileInfo( Environment.CurrentDirectory + @"\smtl.bat" ) )
 		{
 		}
 	}
@@ -169,7 +169,7 @@ namespace Calteto.Diagnostics
 		/// An exception thrown when a package's .exe cannot be found.
 		/// </summary>
 		/// <param name="PackageExe">The full path and filename the package's exe should have been in.</param>
-		public AccPackageExeFileNotFoundException( string PackageExe ) : base( ErrorText( ((MethodBase)new StackFrame( true ).GetMethod()).ReflectedType ), new FileInfo( PackageExe ) )
+		public AccPackageExeFileNotFoundException( string PackageExe ) : base( ErrorText( new StackFrame( true ).GetMethod().ReflectedType ), new FileInfo( PackageExe ) )
 		{
 		}
 	}
@@ -180,7 +180,7 @@ namespace Calteto.Diagnostics
 		/// An exception thrown when we cannot find a package's .sec file.
 		/// </summary>
 		/// <param name="SecFile">Fully qualified path and filename of the expected .sec file.</param>
-		public AccSecFileNotFoundException( string SecFile ) : base( string.Format( ErrorText( ((MethodBase)new StackFrame( true ).GetMethod()).ReflectedType ), SecFile ), new FileInfo( SecFile ) )
+		public AccSecFileNotFoundException( string SecFile ) : base( string.Format( ErrorText( new StackFrame( true ).GetMethod().ReflectedType ), SecFile ), new FileInfo( SecFile ) )
 		{
 		}
 	}
@@ -199,14 +199,14 @@ namespace Calteto.Diagnostics
 	public class CaltetoNoPrintersDefinedException : EvviRioExceptionBase
 	{
 		public CaltetoNoPrintersDefinedException()
-			: base( ErrorText( ((MethodBase)new StackFrame( true ).GetMethod()).ReflectedType ) )
+			: base( ErrorText( new StackFrame( true ).GetMethod().ReflectedType ) )
 		{
 		}
 	}
 
 	public class CaltetoNoPrintersException : EvviRioExceptionBase
 	{
-		public CaltetoNoPrintersException( Exception Inner ) : base( string.Format( ErrorText( ((MethodBase)new StackFrame( true ).GetMethod()).ReflectedType ), Inner.Message ), Inner )
+		public CaltetoNoPrintersException( Exception Inner ) : base( string.Format( ErrorText( new StackFrame( true ).GetMethod().ReflectedType ), Inner.Message ), Inner )
 		{
 		}
 	}
@@ -217,7 +217,7 @@ namespace Calteto.Diagnostics
 		public readonly int MinRange;
 		public readonly int MaxRange;
 
-		public CaltetoPageLengthException( string PageLength, int Max, int Min ) : base( string.Format( ErrorText( ((MethodBase)new StackFrame( true ).GetMethod()).ReflectedType ), PageLength, Min, Max ) )
+		public CaltetoPageLengthException( string PageLength, int Max, int Min ) : base( string.Format( ErrorText( new StackFrame( true ).GetMethod().ReflectedType ), PageLength, Min, Max ) )
 		{
 			MaxRange = Max;
 			MinRange = Min;
@@ -243,7 +243,7 @@ namespace Calteto.Diagnostics
 		/// </summary>
 		/// <param name="PortfolioTitle">The name of the 'portfolio' (book set) we were attempting to reference.</param>
 		/// <param name="PortfolioFolder">The folder (supposedly) at the root of the data folders.</param>
-		public CaltetoNoRootDataFolderException( string PortfolioTitle, DirectoryInfo PortfolioFolder ) : base( string.Format( ErrorText( ((MethodBase)new StackFrame( true ).GetMethod()).ReflectedType ), PortfolioTitle, PortfolioFolder ) )
+		public CaltetoNoRootDataFolderException( string PortfolioTitle, DirectoryInfo PortfolioFolder ) : base( string.Format( ErrorText( new StackFrame( true ).GetMethod().ReflectedType ), PortfolioTitle, PortfolioFolder ) )
 		{
 			this.PortfolioTitle = PortfolioTitle;
 			this.PortfolioFolder = PortfolioFolder;
