@@ -21,14 +21,14 @@ namespace Calteto.Diagnostics
 			}
 		}
 
-		protected static string ErrorText(Type Obj)
+		protected static string ErrorText(Type ExceptionType)
 		{
 			String strMessage = String.Empty;
 			try
 			{
 				// The key is the type name plus the suffix, so a type named Foo reads
 				// Foo_ERROR_TEXT; on failure the error is reported and its own message returned.
-				strMessage = ResourcesStrings.GetString(Obj.Name + ERROR_TEXT_EXTENSION);
+				strMessage = ResourcesStrings.GetString(ExceptionType.Name + ERROR_TEXT_EXTENSION);
 			}
 			catch (Exception x)
 			{
