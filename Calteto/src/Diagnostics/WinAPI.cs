@@ -299,9 +299,9 @@ namespace Calteto.Diagnostics
 
       public static string ToLongFileName(string Name)
       {
-         StringBuilder ShortPath = new StringBuilder(255);
-         int Length = WinAPI.GetLongPathName(Name, ShortPath, 255);
-         return Length == 0 || Length > 255 ? Name : ShortPath.ToString();
+         StringBuilder LongPath = new StringBuilder(255);
+         int Length = WinAPI.GetLongPathName(Name, LongPath, 255);
+         return Length == 0 || Length > 255 ? Name : LongPath.ToString();
       }
 
       public static string GetTempPath()
