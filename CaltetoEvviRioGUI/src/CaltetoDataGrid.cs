@@ -90,8 +90,7 @@ namespace Calteto.EvviRio.GUI
 				return true;
 			isEditing=false;
 			try {
-				string displayText = CustomComboBox.Text;
-				SetColumnValueAtRow(dataSource,rowNum,displayText);
+				SetColumnValueAtRow(dataSource,rowNum,CustomComboBox.Text);
 			} catch (System.Exception) { 
 				Abort(rowNum); 
 				return false; 
@@ -192,8 +191,7 @@ namespace Calteto.EvviRio.GUI
 				return true;
 			isEditing=false;
 			try {
-				string displayText = CustomLabel.Text;
-				SetColumnValueAtRow(dataSource,rowNum,displayText);
+				SetColumnValueAtRow(dataSource,rowNum,CustomLabel.Text);
 			} catch (Exception) { 
 				Abort(rowNum); 
 				return false; 
