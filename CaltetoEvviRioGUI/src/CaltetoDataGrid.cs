@@ -289,11 +289,11 @@ namespace Calteto.EvviRio.GUI
 			lvHiTest.pt.y=hitPoint.Y; 
 			if(Helpers.SendMessage(Handle,4153,0,ref lvHiTest)!=-1) 
 			{ 
-				bool lv_hitOnSelection=((lvHiTest.flags&0x01)!=0); 
+				bool lv_hitNowhere=((lvHiTest.flags&0x01)!=0); 
 			 
 				bool lv_hitOn=((lvHiTest.flags&0x0e)!=0); 
 			 
-				if(lv_hitOn && !lv_hitOnSelection) 
+				if(lv_hitOn && !lv_hitNowhere) 
 				{ 
 					row = lvHiTest.iItem; 
 					column=lvHiTest.iSubItem; 
