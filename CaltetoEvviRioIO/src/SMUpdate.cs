@@ -185,9 +185,8 @@ namespace Calteto.EvviRio.IO
 
         MemoryStream WorkingCopy=new MemoryStream();
         Zip.CopyTo(WorkingCopy);
-        byte[] buffer=WorkingCopy.ToArray();
 
-        _BaseStream=new MemoryStream(buffer);
+        _BaseStream=new MemoryStream(WorkingCopy.ToArray());
         _Reader=new BinaryReader(_BaseStream);
       }
       finally
