@@ -296,7 +296,7 @@ namespace Calteto.EvviRio.IO
         {
             get
             {
-                object o = null;
+                object field = null;
 
                 if (index > _Fields.Count - 1)
                 {
@@ -307,30 +307,30 @@ namespace Calteto.EvviRio.IO
                 switch ((CaltetoTIT.FieldPositions)index)
                 {
                     case CaltetoTIT.FieldPositions.BooksTitle:
-                        o = this.BooksTitle;
+                        field = this.BooksTitle;
                         break;
                     case CaltetoTIT.FieldPositions.BooksYear:
-                        o = this.BooksYear;
+                        field = this.BooksYear;
                         break;
                     case CaltetoTIT.FieldPositions.BooksMonth:
-                        o = this.BooksMonth;
+                        field = this.BooksMonth;
                         break;
                     case CaltetoTIT.FieldPositions.Spare:
-                        o = this.Spare;
+                        field = this.Spare;
                         break;
                     case CaltetoTIT.FieldPositions.BackupDateTime:
-                        o = this.BackupDateTime;
+                        field = this.BackupDateTime;
                         break;
                     case CaltetoTIT.FieldPositions.BackupProgram:
-                        o = this.BackupProgram;
+                        field = this.BackupProgram;
                         break;
                     case CaltetoTIT.FieldPositions.BackupVersion:
-                        o = this.BackupVersion;
+                        field = this.BackupVersion;
                         break;
                     default:
                         break;
                 }
-                return o;
+                return field;
             }
             set
             {

@@ -125,7 +125,7 @@ namespace Calteto.EvviRio.IO
         { 
             get 
             {
-                object o = null;
+                object field = null;
 
                 if (index > _Fields.Count - 1)
                 {
@@ -136,33 +136,33 @@ namespace Calteto.EvviRio.IO
                 switch ((ManBooks.FieldPositions)index)
                 {
                     case ManBooks.FieldPositions.BooksShortTitle:
-                        o = this.BooksShortTitle;
+                        field = this.BooksShortTitle;
                         break;
                     case ManBooks.FieldPositions.Ignore:
-                        o = this.Ignore;
+                        field = this.Ignore;
                         break;
                     case ManBooks.FieldPositions.Manger:
-                        o = this.Manger;
+                        field = this.Manger;
                         break;
                     case ManBooks.FieldPositions.MenuRefresh:
-                        o = this.MenuRefresh;
+                        field = this.MenuRefresh;
                         break;
                     case ManBooks.FieldPositions.Office:
-                        o = this.Office;
+                        field = this.Office;
                         break;
                     case ManBooks.FieldPositions.Owner:
-                        o = this.Owner;
+                        field = this.Owner;
                         break;
                     case ManBooks.FieldPositions.PackagePrefix:
-                        o = this.PackagePrefix;
+                        field = this.PackagePrefix;
                         break;
                     case ManBooks.FieldPositions.RefreshVersion:
-                        o = this.RefreshVersion;
+                        field = this.RefreshVersion;
                         break;
                     default:
                         break;
                 }
-                return o; 
+                return field; 
             } 
             set 
             {
