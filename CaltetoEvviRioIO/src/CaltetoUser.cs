@@ -139,9 +139,9 @@ namespace Calteto.EvviRio.IO
       byte Position=0;
 
       _RecordFields=new CaltetoDataFields();
-      _RecordFields.Add(FieldNames[0], new CaltetoDataFields.CaltetoDataField(System.Type.GetType("System.String"), FieldNames[0], MAX_USERNAME_LENGTH, MAX_USERNAME_LENGTH, Position++));
-      _RecordFields.Add(FieldNames[1], new CaltetoDataFields.CaltetoDataField(System.Type.GetType("System.UInt16"), FieldNames[1], 2, 6, Position++));
-      _RecordFields.Add(FieldNames[2], new CaltetoDataFields.CaltetoDataField(System.Type.GetType("System.Char"), FieldNames[2], 2, 1, Position++));
+      _RecordFields.Add(FieldNames[(int)FieldPositions.UserName], new CaltetoDataFields.CaltetoDataField(System.Type.GetType("System.String"), FieldNames[(int)FieldPositions.UserName], MAX_USERNAME_LENGTH, MAX_USERNAME_LENGTH, Position++));
+      _RecordFields.Add(FieldNames[(int)FieldPositions.GroupLevel], new CaltetoDataFields.CaltetoDataField(System.Type.GetType("System.UInt16"), FieldNames[(int)FieldPositions.GroupLevel], 2, 6, Position++));
+      _RecordFields.Add(FieldNames[(int)FieldPositions.UserType], new CaltetoDataFields.CaltetoDataField(System.Type.GetType("System.Char"), FieldNames[(int)FieldPositions.UserType], 2, 1, Position++));
     }
 
     public CaltetoUser( string FilePath ) : base( Path.Combine( FilePath, FILE_NAME ), REC_LENGTH, FileMode.Open, FileAccess.Read )  // Open readonly

@@ -162,10 +162,10 @@ namespace Calteto.EvviRio.IO
       byte Position=0;
 
       _RecordFields=new CaltetoDataFields();
-      _RecordFields.Add(FieldNames[0], new CaltetoDataFields.CaltetoDataField(System.Type.GetType("System.String"), FieldNames[0], MAX_SUFFIX, MAX_SUFFIX, Position++));
-      _RecordFields.Add(FieldNames[1], new CaltetoDataFields.CaltetoDataField(System.Type.GetType("System.String"), FieldNames[1], MAX_PACKAGE_PREFIX, MAX_PACKAGE_PREFIX, Position++));
-      _RecordFields.Add(FieldNames[2], new CaltetoDataFields.CaltetoDataField(System.Type.GetType("System.String"), FieldNames[2], MAX_SHORT_TITLE, MAX_SHORT_TITLE, Position++));
-      _RecordFields.Add(FieldNames[3], new CaltetoDataFields.CaltetoDataField(System.Type.GetType("System.String"), FieldNames[3], MAX_PACKAGE_TITLE, MAX_PACKAGE_TITLE, Position++));
+      _RecordFields.Add(FieldNames[(int)FieldPositions.Suffix], new CaltetoDataFields.CaltetoDataField(System.Type.GetType("System.String"), FieldNames[(int)FieldPositions.Suffix], MAX_SUFFIX, MAX_SUFFIX, Position++));
+      _RecordFields.Add(FieldNames[(int)FieldPositions.PackagePrefix], new CaltetoDataFields.CaltetoDataField(System.Type.GetType("System.String"), FieldNames[(int)FieldPositions.PackagePrefix], MAX_PACKAGE_PREFIX, MAX_PACKAGE_PREFIX, Position++));
+      _RecordFields.Add(FieldNames[(int)FieldPositions.ShortTitle], new CaltetoDataFields.CaltetoDataField(System.Type.GetType("System.String"), FieldNames[(int)FieldPositions.ShortTitle], MAX_SHORT_TITLE, MAX_SHORT_TITLE, Position++));
+      _RecordFields.Add(FieldNames[(int)FieldPositions.PackageTitle], new CaltetoDataFields.CaltetoDataField(System.Type.GetType("System.String"), FieldNames[(int)FieldPositions.PackageTitle], MAX_PACKAGE_TITLE, MAX_PACKAGE_TITLE, Position++));
     }
 
     public SMUpdate(string FilePath) : base(Path.Combine(FilePath, SMUPDATE_FILENAME), REC_LENGTH, FileMode.Open)
