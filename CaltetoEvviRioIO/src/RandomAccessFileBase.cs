@@ -53,9 +53,9 @@ namespace Calteto.EvviRio.IO
 
 		private CaltetoDataFields SubclassDataFields()
 		{
-			PropertyInfo Fields = GetType().GetProperty("DataFields",
+			PropertyInfo DataFieldsProperty = GetType().GetProperty("DataFields",
 				BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
-			return Fields == null ? null : (CaltetoDataFields)Fields.GetValue(null, null);
+			return DataFieldsProperty == null ? null : (CaltetoDataFields)DataFieldsProperty.GetValue(null, null);
 		}
 
 		public abstract object this[uint index] { get; set; }
