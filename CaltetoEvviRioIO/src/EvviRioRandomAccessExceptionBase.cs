@@ -7,8 +7,6 @@ using Calteto.Diagnostics;
 
 namespace Calteto.EvviRio.IO
 {
-    #region Work under profile
-
     public abstract class EvviRioRandomAccessExceptionBase : EvviRioExceptionBase
     {
         protected EvviRioRandomAccessExceptionBase(string Message, Exception ex)
@@ -48,5 +46,4 @@ namespace Calteto.EvviRio.IO
         }
         #endregion
     }
-    #endregion
 }
