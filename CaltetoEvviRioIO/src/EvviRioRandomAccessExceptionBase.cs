@@ -14,13 +14,13 @@ namespace Calteto.EvviRio.IO
         protected EvviRioRandomAccessExceptionBase(string Message)
             : base(Message) { }
 
-        protected static string ErrorText(Type Obj)
+        protected static string ErrorText(Type ExceptionType)
         {
             string str = string.Empty;
             // If the lookup throws, the failure is reported and its own message becomes the text,
             // so a string is still returned.
             try
-            { str = ResourcesStrings.GetString(Obj.Name + "_ERROR_TEXT"); }
+            { str = ResourcesStrings.GetString(ExceptionType.Name + "_ERROR_TEXT"); }
             catch (Exception ex)
             { CaltetoDiag.ProcessTopLevelError(ex); str = ex.Message; }
             return str;
