@@ -101,7 +101,7 @@ namespace Calteto.EvviRio.Admin
 		/// Must run after the grid's DataSource is set and before SizeTheGrid, since the sizer is
 		/// created here and is null until then.
 		/// </summary>
-		private void SetupPrinterDataGrid()
+		private void SetupDataRootsGrid()
 		{
 			CaltetoDiag.ProgTraceEnter();		
 			
@@ -441,7 +441,7 @@ namespace Calteto.EvviRio.Admin
 				this._CM.ItemChanged += new ItemChangedEventHandler(this.OnCMItemChanged);				
 
 
-				SetupPrinterDataGrid();				
+				SetupDataRootsGrid();				
 				_Sizer.SizeTheGrid();
 
 				if (_MasterDataSpec.MasterDriveSpec.Rows.Count > 0)
