@@ -408,7 +408,7 @@ namespace Calteto.EvviRio.Admin
 			this.dgManagedFolders.Size = new System.Drawing.Size(490, 161);
 			this.dgManagedFolders.TabIndex = 0;
 			this.dgManagedFolders.MouseUp += new System.Windows.Forms.MouseEventHandler(this.dgManagedFolders_MouseUp);
-			this.dgManagedFolders.OnCommandKeyDown += new System.Windows.Forms.KeyEventHandler(this.OnPrinterGridCommandKeyDown);
+			this.dgManagedFolders.OnCommandKeyDown += new System.Windows.Forms.KeyEventHandler(this.OnFoldersGridCommandKeyDown);
 			// 
 			// frmSelectedFolders
 			// 
@@ -512,7 +512,7 @@ namespace Calteto.EvviRio.Admin
 		/// are swallowed at the first and last row. Tab moves focus out of the grid to OK, or to
 		/// Cancel when OK cannot take it.
 		/// </summary>
-		private void OnPrinterGridCommandKeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+		private void OnFoldersGridCommandKeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
 			CaltetoDiag.ProgTraceEnter();
 			try
