@@ -58,7 +58,7 @@ namespace Calteto.EvviRio.Admin
 		/// Built once, when the type is first used, by joining the per-user application folder with
 		/// the same file name as the constant above; every read and write goes through this path.
 		/// </summary>
-		public static readonly String MASTER_SPEC_FILENAME = Path.Combine(TheApp.UserAppRootFolderForWindows, "MasterDataSpec.xml");
+		public static readonly String MASTER_SPEC_FILENAME = Path.Combine(TheApp.UserAppRootFolderForWindows, FILENAME_FOR_MASTER_SPEC);
 		#endregion Class constants
 		#region Class fields
         CurrencyManager _CM = null;

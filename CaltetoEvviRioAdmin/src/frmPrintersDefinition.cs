@@ -60,7 +60,7 @@ namespace Calteto.EvviRio.Admin
 				string PrintersXML 
 					= Path.Combine(
 					TheApp.UserAppRootFolderForWindows,
-					"Printers.xml"
+					frmPrintersSelection.PRINTERS_XML_FILENAME
 					);
 				
 				if(!File.Exists(PrintersXML))
