@@ -126,7 +126,7 @@ namespace Calteto.EvviRio.Admin
           // Replaces the string type set in InitializeComponent, so this header reports DateTime
           // values.
           this.chLockedDate.ValueType = System.Type.GetType("System.DateTime");
-          this.HasLockedBooks = lvLockedBooks.Items.Count > 0;
+          this.HasLockedBooks = lvLockedBooks.Items.Count > NO_LOCKED_BOOKS;
 
           // The first display is ordered by the suffix column.
           lvLockedBooks.ListViewItemSorter = new ListViewItemComparer(chBooksSuffix.Index);
