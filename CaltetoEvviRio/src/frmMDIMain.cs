@@ -1974,7 +1974,7 @@ namespace Calteto.EvviRio
 							result = frm.ShowDialog(this);
 							if (result == DialogResult.OK)
 							{
-								SelectedBooks = frm.SelectedBooksPrefix;
+								SelectedBooks = frm.SelectedLockedBooks;
 							}
 						}
 						else

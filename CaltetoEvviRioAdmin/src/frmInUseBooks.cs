@@ -3,7 +3,7 @@
  * package and book details. The constructor shows a progress window, then calls Populate once per
  * folder. Populate reads the lock and book records side by side by record number and adds a row
  * for each qualifying lock. Column clicks re-sort the list and move an arrow label over the
- * clicked header. When the caller allows it, OK copies the selected row into SelectedBooksPrefix
+ * clicked header. When the caller allows it, OK copies the selected row into SelectedLockedBooks
  * and closes the dialogue with DialogResult.OK.
  */
 using System;
@@ -56,14 +56,14 @@ namespace Calteto.EvviRio.Admin
     /// <summary>
     /// Stays a default struct with null fields unless OK is pressed while a row is selected.
     /// </summary>
-    private SelectedLockedBooksDetails _SelectedBooksPrefix;
+    private SelectedLockedBooksDetails _SelectedLockedBooks;
     private SortedColumnHeader chPortfolioLocation;
 
     public readonly bool HasLockedBooks;
 
-    public SelectedLockedBooksDetails SelectedBooksPrefix
+    public SelectedLockedBooksDetails SelectedLockedBooks
     {
-      get { return _SelectedBooksPrefix; }
+      get { return _SelectedLockedBooks; }
     }
 
     /// <summary>
@@ -563,13 +563,13 @@ namespace Calteto.EvviRio.Admin
           if (lvLockedBooks.SelectedItems.Count > 0)
           {
             // NONE_SELECTED is used as index 0, the single selected row, since MultiSelect is off.
-            _SelectedBooksPrefix.BooksSuffix = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chBooksSuffix.Index].Text;
-            _SelectedBooksPrefix.BooksShortTitle = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chShortTitle.Index].Text;
-            _SelectedBooksPrefix.LockDateTime = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chLockedDate.Index].Text;
-            _SelectedBooksPrefix.LockedBy = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chLockedBy.Index].Text;
-            _SelectedBooksPrefix.PackagePrefix = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chPackagePrefix.Index].Text;
-            _SelectedBooksPrefix.PackageTitle = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chPackageTitle.Index].Text;
-            _SelectedBooksPrefix.PortfolioLocation = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chPortfolioLocation.Index].Text;
+            _SelectedLockedBooks.BooksSuffix = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chBooksSuffix.Index].Text;
+            _SelectedLockedBooks.BooksShortTitle = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chShortTitle.Index].Text;
+            _SelectedLockedBooks.LockDateTime = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chLockedDate.Index].Text;
+            _SelectedLockedBooks.LockedBy = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chLockedBy.Index].Text;
+            _SelectedLockedBooks.PackagePrefix = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chPackagePrefix.Index].Text;
+            _SelectedLockedBooks.PackageTitle = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chPackageTitle.Index].Text;
+            _SelectedLockedBooks.PortfolioLocation = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chPortfolioLocation.Index].Text;
 
             // Setting DialogResult closes a modal dialogue; with nothing selected, the dialogue
             // stays open.
