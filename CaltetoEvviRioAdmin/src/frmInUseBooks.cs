@@ -36,7 +36,7 @@ namespace Calteto.EvviRio.Admin
     }
 
     private const int NO_LOCKED_BOOKS = 0;
-    private const int NONE_SELECTED = 0;
+    private const int FIRST_SELECTED = 0;
     private System.Windows.Forms.Label lblDataForder;
     private System.Windows.Forms.Label label1;
     private System.Windows.Forms.ListView lvLockedBooks;
@@ -562,14 +562,14 @@ namespace Calteto.EvviRio.Admin
         {
           if (lvLockedBooks.SelectedItems.Count > 0)
           {
-            // NONE_SELECTED is used as index 0, the single selected row, since MultiSelect is off.
-            _SelectedLockedBooks.BooksSuffix = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chBooksSuffix.Index].Text;
-            _SelectedLockedBooks.BooksShortTitle = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chShortTitle.Index].Text;
-            _SelectedLockedBooks.LockDateTime = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chLockedDate.Index].Text;
-            _SelectedLockedBooks.LockedBy = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chLockedBy.Index].Text;
-            _SelectedLockedBooks.PackagePrefix = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chPackagePrefix.Index].Text;
-            _SelectedLockedBooks.PackageTitle = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chPackageTitle.Index].Text;
-            _SelectedLockedBooks.PortfolioLocation = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chPortfolioLocation.Index].Text;
+            // FIRST_SELECTED is used as index 0, the single selected row, since MultiSelect is off.
+            _SelectedLockedBooks.BooksSuffix = lvLockedBooks.SelectedItems[FIRST_SELECTED].SubItems[this.chBooksSuffix.Index].Text;
+            _SelectedLockedBooks.BooksShortTitle = lvLockedBooks.SelectedItems[FIRST_SELECTED].SubItems[this.chShortTitle.Index].Text;
+            _SelectedLockedBooks.LockDateTime = lvLockedBooks.SelectedItems[FIRST_SELECTED].SubItems[this.chLockedDate.Index].Text;
+            _SelectedLockedBooks.LockedBy = lvLockedBooks.SelectedItems[FIRST_SELECTED].SubItems[this.chLockedBy.Index].Text;
+            _SelectedLockedBooks.PackagePrefix = lvLockedBooks.SelectedItems[FIRST_SELECTED].SubItems[this.chPackagePrefix.Index].Text;
+            _SelectedLockedBooks.PackageTitle = lvLockedBooks.SelectedItems[FIRST_SELECTED].SubItems[this.chPackageTitle.Index].Text;
+            _SelectedLockedBooks.PortfolioLocation = lvLockedBooks.SelectedItems[FIRST_SELECTED].SubItems[this.chPortfolioLocation.Index].Text;
 
             // Setting DialogResult closes a modal dialogue; with nothing selected, the dialogue
             // stays open.
