@@ -406,7 +406,7 @@ namespace Calteto.EvviRio.Admin
             IndLock.RecordPosition = i;
             IndLock.ReadCurrentRecord();
 
-            string DateTime = String.Empty;
+            string LockDateTime = String.Empty;
             string LockedBy = String.Empty;
             string PackagePrefix = String.Empty;
             string BooksShortTitle = String.Empty;
@@ -423,7 +423,7 @@ namespace Calteto.EvviRio.Admin
 
               // An empty lock date leaves the cell blank; otherwise the converted date is shown as
               // culture-formatted text.
-              DateTime =
+              LockDateTime =
                 ((IndLock.LockDateTime == String.Empty)
                 ? String.Empty
                 : Manlock.FromDosDate(IndLock.LockDateTime).ToString());
@@ -453,7 +453,7 @@ namespace Calteto.EvviRio.Admin
               }
 
               item[this.chLockedBy.Index] = LockedBy;
-              item[this.chLockedDate.Index] = DateTime;
+              item[this.chLockedDate.Index] = LockDateTime;
               item[this.chPackagePrefix.Index] = PackagePrefix;
               item[this.chPackageTitle.Index] = PackageTitle;
               item[this.chShortTitle.Index] = BooksShortTitle;
