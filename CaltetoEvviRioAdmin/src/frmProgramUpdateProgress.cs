@@ -323,7 +323,7 @@ namespace Calteto.EvviRio.Admin
 					OnDialogThread(delegate { this.lblSourceZipFilesProgress.Text = z.Name; });
 			
 					// Set the sub progress bar maximum to no of entries in archive to extract
-					OnDialogThread(delegate { this.pbZipFilesProgress.Maximum = (int)z.Size; });
+					OnDialogThread(delegate { this.pbZipFilesProgress.Maximum = z.Size; });
 				
 					// Unzip file into Temp Folder
 					System.Collections.IEnumerator Entries = z.GetEnumerator();
@@ -543,12 +543,12 @@ namespace Calteto.EvviRio.Admin
 					// Ensure we only get zip files
 					ArrayList sortedBackUps = new ArrayList(this._BackupFolder.GetFiles("*.zip"));
 					// See if too many back ups
-					if(sortedBackUps.Count > (int)MaxBackups)
+					if(sortedBackUps.Count > MaxBackups)
 					{
 						// Sort the Zip files, newest first
 						sortedBackUps.Sort(new BackupZipsComparer());
 						// Remove the oldest beyond the maximum
-						for(int i = sortedBackUps.Count -1; i >= (int)MaxBackups; i--)
+						for(int i = sortedBackUps.Count -1; i >= MaxBackups; i--)
 						{
 							// Wrap this in try catch in case the file is locked.
 							try
@@ -830,7 +830,7 @@ namespace Calteto.EvviRio.Admin
 							// Check for Menu Update
 							if(MenuUpdates.ContainsKey(BookFile.PackagePrefix) == true)
 							{
-								BookFile.MenuRefresh = (byte)1;
+								BookFile.MenuRefresh = 1;
 								BookFile.RefreshVersion += 1;
 								BookFile.WriteRecord();
 							}
