@@ -461,13 +461,13 @@ namespace Calteto.EvviRio.Admin
 						try
 						{ 
 							byte[] TheFileAsBytes = new byte[TheStreamToZip.Length];
-							TheStreamToZip.Read(TheFileAsBytes, NO_BYTES_READ, TheFileAsBytes.Length);
+							TheStreamToZip.Read(TheFileAsBytes, BUFFER_START, TheFileAsBytes.Length);
 							//
 							// Create file in Zip
 							//
 							ICSharpCode.SharpZipLib.Zip.ZipEntry TheFileAsZipEntry = new ZipEntry(TheFile.Name);
 							StreamToZip.PutNextEntry(TheFileAsZipEntry);
-							StreamToZip.Write(TheFileAsBytes, NO_BYTES_READ, TheFileAsBytes.Length);
+							StreamToZip.Write(TheFileAsBytes, BUFFER_START, TheFileAsBytes.Length);
 
 							TheStreamToZip.Close();
 							OnDialogThread(delegate { this.pbZipFilesProgress.Value++; });
@@ -892,7 +892,7 @@ namespace Calteto.EvviRio.Admin
 		private const string TEMP_FOLDER_NAME = "EvviRio.tmp";	// The name of the temp extraction folder
 		public  const string Operation = "Program Update";	// Message box
 		private const int PROGRESS_START = 0;
-		private const int NO_BYTES_READ = 0;
+		private const int BUFFER_START = 0;
 
 		#endregion Attributes
 
