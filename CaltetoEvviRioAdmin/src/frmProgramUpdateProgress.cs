@@ -494,9 +494,9 @@ namespace Calteto.EvviRio.Admin
 				}
 
 				// Move zip to a backup folder
-				FileInfo ZipFile = new System.IO.FileInfo(TempZipFilePath);
+				FileInfo BackupZip = new System.IO.FileInfo(TempZipFilePath);
 				// Lets try to use a well known format that allows for easier WILD card searching for updates.
-				ZipFile.MoveTo( Path.Combine(this._BackupFolder.FullName, string.Format("{0} {1}.zip", Environment.UserName, DateTime.Now.ToString(@"yyyyMMddHHmmssfff"))) );
+				BackupZip.MoveTo( Path.Combine(this._BackupFolder.FullName, string.Format("{0} {1}.zip", Environment.UserName, DateTime.Now.ToString(@"yyyyMMddHHmmssfff"))) );
 			}
 			catch(Exception ex)
 			{
@@ -553,8 +553,8 @@ namespace Calteto.EvviRio.Admin
 							// Wrap this in try catch in case the file is locked.
 							try
 							{
-								FileInfo BackupFolder = (FileInfo)sortedBackUps[i];
-								BackupFolder.Delete();
+								FileInfo OldBackup = (FileInfo)sortedBackUps[i];
+								OldBackup.Delete();
 							}
 							catch(Exception ex)
 							{
