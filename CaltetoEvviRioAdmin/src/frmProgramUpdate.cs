@@ -421,14 +421,14 @@ namespace Calteto.EvviRio.Admin
 					if (DR == DialogResult.OK)
 					{
 						DirectoryInfo di = new DirectoryInfo(Select.SelectedPath);
-						FileInfo[] GetDatabaseFile = di.GetFiles("*exe.zip");
+						FileInfo[] UpdateFiles = di.GetFiles("*exe.zip");
 
-						if (GetDatabaseFile.Length > 0)
+						if (UpdateFiles.Length > 0)
 						{
 							DisposeSelectedZipFiles();
 							cmdUpdate.Enabled = false;
 							sbpSelected.Text = "0";
-							foreach (FileInfo fi in GetDatabaseFile)
+							foreach (FileInfo fi in UpdateFiles)
 							{
 
 								ZipFile zipFile = new ZipFile(fi.FullName);
