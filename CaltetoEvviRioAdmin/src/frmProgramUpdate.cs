@@ -532,16 +532,16 @@ namespace Calteto.EvviRio.Admin
 				lvPogramUpdates.Items[e.Index].Selected = true;
 				if (e.NewValue != e.CurrentValue)
 				{
-					int Inc = (e.NewValue == CheckState.Checked)?1:-1;
+					int CheckedCount = (e.NewValue == CheckState.Checked)?1:-1;
 					foreach (ListViewItem item in lvPogramUpdates.Items)
 					{
 						if (item.Checked)
 						{
-							Inc++;
+							CheckedCount++;
 						}
 					}
-					cmdUpdate.Enabled = (Inc > 0);
-					sbpSelected.Text = Inc.ToString();
+					cmdUpdate.Enabled = (CheckedCount > 0);
+					sbpSelected.Text = CheckedCount.ToString();
 					lvPogramUpdates.Items[e.Index].ForeColor = (e.NewValue == CheckState.Checked)?SystemColors.WindowText:SystemColors.GrayText;
 				}
 			}
