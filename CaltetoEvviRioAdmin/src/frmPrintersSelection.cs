@@ -215,7 +215,7 @@ namespace Calteto.EvviRio.Admin
 			CaltetoDiag.ProgTraceEnter();
 			
 			DataGridTableStyle dgTableStyle = null;
-			DataGridBoolColumn nmPrinterColumn = null;
+			DataGridBoolColumn boolDefault = null;
 			DataGridLabelColumn lblPrinterName = null;
 			DataGridLabelColumn lblPrinterTitle = null;
 			DataGridLabelColumn lblLayout = null;
@@ -231,16 +231,16 @@ namespace Calteto.EvviRio.Admin
 				dgTableStyle.MappingName = "Printer";
 
 				
-                nmPrinterColumn = new DataGridBoolColumn();
-				nmPrinterColumn.MappingName = "Default";
-				nmPrinterColumn.HeaderText = "Default";
-				nmPrinterColumn.NullValue = false;
-				nmPrinterColumn.AllowNull = false;
-				nmPrinterColumn.ReadOnly = true;
-				nmPrinterColumn.Width = 40;
-				nmPrinterColumn.NullValue = false;
-				nmPrinterColumn.Alignment = HorizontalAlignment.Center;
-				dgTableStyle.GridColumnStyles.Add(nmPrinterColumn);
+                boolDefault = new DataGridBoolColumn();
+				boolDefault.MappingName = "Default";
+				boolDefault.HeaderText = "Default";
+				boolDefault.NullValue = false;
+				boolDefault.AllowNull = false;
+				boolDefault.ReadOnly = true;
+				boolDefault.Width = 40;
+				boolDefault.NullValue = false;
+				boolDefault.Alignment = HorizontalAlignment.Center;
+				dgTableStyle.GridColumnStyles.Add(boolDefault);
 
 				lblPrinterName = new DataGridLabelColumn();
 				lblPrinterName.MappingName = "PrinterName";
