@@ -575,19 +575,19 @@ namespace Calteto.EvviRio.Admin
 			{
 				// CurrentRowIndex is -1 when the grid has no current row, which disables OK, Edit
 				// and Delete.
-				bool bValue = (this.dgPrinters.CurrentRowIndex != -1);
+				bool HasCurrentRow = (this.dgPrinters.CurrentRowIndex != -1);
 				
-				cmdOK.Enabled = bValue;
-				tbbDelete.Visible = bValue;
-				tbbEdit.Visible = bValue;
+				cmdOK.Enabled = HasCurrentRow;
+				tbbDelete.Visible = HasCurrentRow;
+				tbbEdit.Visible = HasCurrentRow;
 
-				mnuDelete.Enabled = bValue;
-				mnuEdit.Enabled = bValue;
+				mnuDelete.Enabled = HasCurrentRow;
+				mnuEdit.Enabled = HasCurrentRow;
 
 				tbbNew.Enabled = PrintersComboBox.PrinterCount > 0;
 				mnuNew.Enabled = tbbNew.Enabled;
 				
-				if (bValue && _Printers.Printer.Rows.Count > 0)
+				if (HasCurrentRow && _Printers.Printer.Rows.Count > 0)
 					this.dgPrinters.Select(this.dgPrinters.CurrentRowIndex);
 			}
 			catch (Exception err)
