@@ -435,7 +435,7 @@ namespace Calteto.EvviRio.Admin
 						{
 							// Only checks that the text parses, so typing "6x" after "6" throws
 							// and Undo reverts to "6".
-							int val = int.Parse(this.txtPageLength.Text);
+							int.Parse(this.txtPageLength.Text);
 						}
 						catch(Exception)
 						{
