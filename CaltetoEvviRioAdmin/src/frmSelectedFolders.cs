@@ -574,24 +574,24 @@ namespace Calteto.EvviRio.Admin
 			try
 			{
 				int	RetryCount = 0;
-				Exception XmlException = null;
+				Exception WriteError = null;
 
-				FileInfo ManagedDir =new		FileInfo (Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows, _RootDataSpecTitle),
+				FileInfo FoldersFile =new		FileInfo (Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows, _RootDataSpecTitle),
 																						FOLDERS_FILE_NAME));
-				if (!ManagedDir.Directory.Exists)
+				if (!FoldersFile.Directory.Exists)
 				{
-					ManagedDir.Directory.Create();
+					FoldersFile.Directory.Create();
 				}
 				do
 				{
-					XmlException = null;
+					WriteError = null;
 					try
 					{
 						if (!_LocalRootFolder.Exists)
 						{
 							_LocalRootFolder.Create();
 						}
-						_ManagedFolders.WriteXml(ManagedDir.FullName);
+						_ManagedFolders.WriteXml(FoldersFile.FullName);
 					}
 					catch (Exception Err)
 					{
@@ -600,14 +600,14 @@ namespace Calteto.EvviRio.Admin
 							throw;
 						}
 						string ErrorMessage = string.Format("Error {0} occured writing to the managed folders XML file {1}.\nRetry Count ={2}.",
-							Err.Message, ManagedDir.FullName, RetryCount);
+							Err.Message, FoldersFile.FullName, RetryCount);
 						CaltetoDiag.TraceError(ErrorMessage);
 						RetryCount ++;
-						XmlException = Err;
+						WriteError = Err;
 						System.Threading.Thread.Sleep(1000);
 					}
 				}
-				while (XmlException != null);
+				while (WriteError != null);
 			}
 			catch (Exception)
 			{
