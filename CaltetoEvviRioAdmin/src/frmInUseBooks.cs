@@ -71,7 +71,7 @@ namespace Calteto.EvviRio.Admin
     /// </summary>
     private Hashtable _Packages = null;
     private bool _AllowOK = false;
-    private frmInUseBooksProgress _frm = null;
+    private frmInUseBooksProgress _Progress = null;
 
     /// <summary>
     /// Builds the dialogue to show locked packages
@@ -85,9 +85,9 @@ namespace Calteto.EvviRio.Admin
         _Packages = Packages;
         _AllowOK = AllowOK;
 
-        // The progress window lives only for this block, and Populate reports to it through _frm,
+        // The progress window lives only for this block, and Populate reports to it through _Progress,
         // so every scan must happen inside the using.
-        using (frmInUseBooksProgress frm = _frm = new frmInUseBooksProgress(DataFolder.Length, CabinetLocation))
+        using (frmInUseBooksProgress frm = _Progress = new frmInUseBooksProgress(DataFolder.Length, CabinetLocation))
         {
           frm.Show();
           frm.BringToFront();
@@ -111,7 +111,7 @@ namespace Calteto.EvviRio.Admin
             // scanned so far.
             int TotalLockedBooks = lvLockedBooks.Items.Count;
 
-            _frm.UpdateProgress(FolderNumber, Folder, TotalLockedBooks);
+            _Progress.UpdateProgress(FolderNumber, Folder, TotalLockedBooks);
 
             Populate(di);
 
@@ -400,7 +400,7 @@ namespace Calteto.EvviRio.Admin
           {
             // Pumping messages for each record keeps the progress window painted during a long
             // scan.
-            this._frm.Refresh();
+            this._Progress.Refresh();
             System.Windows.Forms.Application.DoEvents();
 
             IndLock.RecordPosition = i;
@@ -463,7 +463,7 @@ namespace Calteto.EvviRio.Admin
               ListViewItem lvItem = new ListViewItem(item);
               lvLockedBooks.Items.Add(lvItem);
 
-              _frm.UpdateProgress(DataFolder.FullName, this.lvLockedBooks.Items.Count);
+              _Progress.UpdateProgress(DataFolder.FullName, this.lvLockedBooks.Items.Count);
             }
           }
         }
