@@ -139,14 +139,14 @@ namespace Calteto.EvviRio.Admin
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
-				ManagedDirectories _ManagedFolders = new ManagedDirectories();
+				ManagedDirectories ManagedFolders = new ManagedDirectories();
 				// A saved list keeps the user's earlier Include choices; without it every row
 				// starts from the defaults set below.
 				if	(File.Exists(Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows,
 																		SelectedRootDataSpecTitle), 
 																FOLDERS_FILE_NAME)))	
 				{
-					_ManagedFolders.ReadXml	(Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows,
+					ManagedFolders.ReadXml	(Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows,
 																	SelectedRootDataSpecTitle), 
 															FOLDERS_FILE_NAME));
 				}
@@ -156,9 +156,9 @@ namespace Calteto.EvviRio.Admin
 
 				// Single quotes are doubled so a path containing one stays a valid filter literal,
 				// e.g. O'Neil becomes Path='...O''Neil'.
-				if (_ManagedFolders.Directory.Select("Path='" + RootFolder.FullName.Replace("'", "''") + "'").Length == 0)
+				if (ManagedFolders.Directory.Select("Path='" + RootFolder.FullName.Replace("'", "''") + "'").Length == 0)
 				{
-					_ManagedFolders.Directory.AddDirectoryRow(RootFolder.FullName, "Root", true);
+					ManagedFolders.Directory.AddDirectoryRow(RootFolder.FullName, "Root", true);
 				}
 
 				// The root row is added before this check, but the table is discarded when the
@@ -173,15 +173,15 @@ namespace Calteto.EvviRio.Admin
 				// unticked and take the folder name as title.
 				foreach (DirectoryInfo Folder in RootFolder.GetDirectories())
 				{
-					if (_ManagedFolders.Directory.Select("Path='" + Folder.FullName.Replace("'", "''") + "'").Length == 0 &&
+					if (ManagedFolders.Directory.Select("Path='" + Folder.FullName.Replace("'", "''") + "'").Length == 0 &&
 							!IsReservedFolderName(Folder.Name) &&
 							Folder.GetFiles("manbooks.smt").Length > 0)
 					{
-						ManagedDirectories.DirectoryRow	row = _ManagedFolders.Directory.NewDirectoryRow();
+						ManagedDirectories.DirectoryRow	row = ManagedFolders.Directory.NewDirectoryRow();
 						row.Path = Folder.FullName;
 						row.Include = false;
 						row.Title = Folder.Name;
-						_ManagedFolders.Directory.AddDirectoryRow(row);
+						ManagedFolders.Directory.AddDirectoryRow(row);
 					}
 					foreach (DirectoryInfo SubFolder in Folder.GetDirectories())
 					{
@@ -189,16 +189,16 @@ namespace Calteto.EvviRio.Admin
 						// with the next one.
 						try
 						{
-							if (_ManagedFolders.Directory.Select("Path='" + SubFolder.FullName.Replace("'", "''") + "'").Length == 0 &&
+							if (ManagedFolders.Directory.Select("Path='" + SubFolder.FullName.Replace("'", "''") + "'").Length == 0 &&
 									!IsReservedFolderName(Folder.Name) &&
 									!IsReservedFolderName(SubFolder.Name) &&
 									SubFolder.GetFiles("manbooks.smt").Length > 0)
 							{
-								ManagedDirectories.DirectoryRow	row = _ManagedFolders.Directory.NewDirectoryRow();
+								ManagedDirectories.DirectoryRow	row = ManagedFolders.Directory.NewDirectoryRow();
 								row.Path = SubFolder.FullName;
 								row.Include = false;
 								row.Title = SubFolder.Name;
-								_ManagedFolders.Directory.AddDirectoryRow(row);
+								ManagedFolders.Directory.AddDirectoryRow(row);
 							}
 						}
 						catch (Exception e )
@@ -215,22 +215,22 @@ namespace Calteto.EvviRio.Admin
 
 				// Remove directories that are not need this machine
 
-				for (int i = _ManagedFolders.Directory.Rows.Count - 1 ; i != -1 ; i -- )
+				for (int i = ManagedFolders.Directory.Rows.Count - 1 ; i != -1 ; i -- )
 				{
 					// Runs from the last row down so removing a row does not shift the rows still
 					// to visit; saved rows whose folder is gone or lacks manbooks.smt are dropped,
 					// the root row included.
-					DirectoryInfo FolderInfo = new DirectoryInfo(_ManagedFolders.Directory[i].Path);
+					DirectoryInfo FolderInfo = new DirectoryInfo(ManagedFolders.Directory[i].Path);
 					if (!FolderInfo.Exists || 
 									FolderInfo.GetFiles("manbooks.smt").Length == 0)
 					{
-						_ManagedFolders.Directory.Rows[i].Delete();
+						ManagedFolders.Directory.Rows[i].Delete();
 					}
 				}
 
 				// Zero rows means there is no usable folder at all, and the exception reports the
 				// root path.
-				if	(_ManagedFolders.Directory.Rows.Count == 0)
+				if	(ManagedFolders.Directory.Rows.Count == 0)
 				{
 					throw new CaltetoNoDataFoldersException(RootFolder.FullName);
 				}
@@ -241,24 +241,24 @@ namespace Calteto.EvviRio.Admin
 				{
 					// For user type 'L' a row survives only when its folder is lookup.lkp under
 					// the network root or a direct child of it, compared without regard to case.
-					for (int i = _ManagedFolders.Directory.Rows.Count - 1 ; i >= 0 ; i -- )
+					for (int i = ManagedFolders.Directory.Rows.Count - 1 ; i >= 0 ; i -- )
 					{
 						string	LookUpPath = Path.Combine(NetworkDataRoot, "lookup.lkp");
 
-						ManagedDirectories.DirectoryRow		row = _ManagedFolders.Directory[i];
+						ManagedDirectories.DirectoryRow		row = ManagedFolders.Directory[i];
 						DirectoryInfo Folder = new DirectoryInfo(row.Path);
 						if	(string.Compare(Folder.Parent.FullName, LookUpPath, true) != 0 &&
 								 string.Compare(Folder.FullName, LookUpPath, true) != 0)
 						{
-							_ManagedFolders.Directory.RemoveDirectoryRow(row);
+							ManagedFolders.Directory.RemoveDirectoryRow(row);
 						}
 					}
 				}
 
 				// Sorts the view the grid shows; the order of rows in the table is left unchanged.
-				_ManagedFolders.Directory.DefaultView.Sort = "Title, Path, Include";
+				ManagedFolders.Directory.DefaultView.Sort = "Title, Path, Include";
 
-				return _ManagedFolders;
+				return ManagedFolders;
 			}
 			finally
 			{
