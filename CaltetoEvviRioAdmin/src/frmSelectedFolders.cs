@@ -633,14 +633,14 @@ namespace Calteto.EvviRio.Admin
 				{
 					Include = true;
 				}
-				ManagedDirectories.DirectoryDataTable	_DataTable = (ManagedDirectories.DirectoryDataTable)dgManagedFolders.DataSource;
-				if	(_DataTable.Rows.Count > 0)
+				ManagedDirectories.DirectoryDataTable	Table = (ManagedDirectories.DirectoryDataTable)dgManagedFolders.DataSource;
+				if	(Table.Rows.Count > 0)
 				{
-					foreach (ManagedDirectories.DirectoryRow row in _DataTable.Rows)
+					foreach (ManagedDirectories.DirectoryRow row in Table.Rows)
 					{
 						row.Include = Include;
 					}
-					_DataTable.AcceptChanges();
+					Table.AcceptChanges();
 				}
 				dgManagedFolders.Focus();
 			}
@@ -666,9 +666,9 @@ namespace Calteto.EvviRio.Admin
 					if	(LastRow != dgManagedFolders.CurrentCell.RowNumber)
 					{
 						LastRow = dgManagedFolders.CurrentCell.RowNumber;
-						ManagedDirectories.DirectoryDataTable	_DataTable = (ManagedDirectories.DirectoryDataTable)dgManagedFolders.DataSource;
-						CurrencyManager currencyManager1 =  (CurrencyManager)this.BindingContext[_DataTable];
-						DataRowView currentRow = (DataRowView)currencyManager1.Current;
+						ManagedDirectories.DirectoryDataTable	Table = (ManagedDirectories.DirectoryDataTable)dgManagedFolders.DataSource;
+						CurrencyManager CM =  (CurrencyManager)this.BindingContext[Table];
+						DataRowView currentRow = (DataRowView)CM.Current;
 						// change value of cell
 						currentRow[2] = !((bool)(currentRow[2]));
 					}
