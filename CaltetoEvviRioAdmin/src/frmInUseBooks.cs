@@ -76,7 +76,7 @@ namespace Calteto.EvviRio.Admin
     /// <summary>
     /// Builds the dialogue to show locked packages
     /// </summary>
-    public frmInUseBooks(Hashtable Packages, string[] DataFolder, string CabinetLocation, bool AllowOK)
+    public frmInUseBooks(Hashtable Packages, string[] DataFolders, string CabinetLocation, bool AllowOK)
     {
       CaltetoDiag.ProgTraceEnter();
 
@@ -87,7 +87,7 @@ namespace Calteto.EvviRio.Admin
 
         // The progress window lives only for this block, and Populate reports to it through _Progress,
         // so every scan must happen inside the using.
-        using (frmInUseBooksProgress frm = _Progress = new frmInUseBooksProgress(DataFolder.Length, CabinetLocation))
+        using (frmInUseBooksProgress frm = _Progress = new frmInUseBooksProgress(DataFolders.Length, CabinetLocation))
         {
           frm.Show();
           frm.BringToFront();
@@ -98,7 +98,7 @@ namespace Calteto.EvviRio.Admin
 
           int FolderNumber = 1;
 
-          foreach (string Folder in DataFolder)
+          foreach (string Folder in DataFolders)
           {
             DirectoryInfo di = new DirectoryInfo(Folder);
 
@@ -118,9 +118,9 @@ namespace Calteto.EvviRio.Admin
             FolderNumber++;
           }
 
-          // An empty DataFolder array reaches DataFolder[0] and throws, so callers must pass at
+          // An empty DataFolders array reaches DataFolders[0] and throws, so callers must pass at
           // least one folder.
-          lblDataForder.Text = (DataFolder.Length > 1 ? "All" : DataFolder[0]);
+          lblDataForder.Text = (DataFolders.Length > 1 ? "All" : DataFolders[0]);
           
 
           // Replaces the string type set in InitializeComponent, so this header reports DateTime
