@@ -34,13 +34,13 @@ namespace Calteto.EvviRio.Admin {
     private System.Windows.Forms.StatusBar sbMain;
     
     /// <summary>Member Variable</summary>
-    private System.Windows.Forms.StatusBarPanel sbpPortfolioCountTextText;
+    private System.Windows.Forms.StatusBarPanel sbpPortfolioCurrentText;
     
     /// <summary>Member Variable</summary>
     private System.Windows.Forms.StatusBarPanel sbpPortfolioCount;
     
     /// <summary>Member Variable</summary>
-    private System.Windows.Forms.StatusBarPanel sbpPortfolioCountText2;
+    private System.Windows.Forms.StatusBarPanel sbpPortfolioCountText;
     
     /// <summary>Member Variable</summary>
     private System.Windows.Forms.StatusBarPanel sbpPortfolioCurrent;
@@ -185,9 +185,9 @@ namespace Calteto.EvviRio.Admin {
       this.sbMain = new System.Windows.Forms.StatusBar();
       this.sbpPortfolioLockedText = new System.Windows.Forms.StatusBarPanel();
       this.sbpPortfolioLocked = new System.Windows.Forms.StatusBarPanel();
-      this.sbpPortfolioCountTextText = new System.Windows.Forms.StatusBarPanel();
+      this.sbpPortfolioCurrentText = new System.Windows.Forms.StatusBarPanel();
       this.sbpPortfolioCurrent = new System.Windows.Forms.StatusBarPanel();
-      this.sbpPortfolioCountText2 = new System.Windows.Forms.StatusBarPanel();
+      this.sbpPortfolioCountText = new System.Windows.Forms.StatusBarPanel();
       this.sbpPortfolioCount = new System.Windows.Forms.StatusBarPanel();
       this.sbpPortfolioProgress = new System.Windows.Forms.StatusBarPanel();
       this.pbProgress = new System.Windows.Forms.ProgressBar();
@@ -196,9 +196,9 @@ namespace Calteto.EvviRio.Admin {
       this.pictureBox1 = new System.Windows.Forms.PictureBox();
       ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioLockedText)).BeginInit();
       ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioLocked)).BeginInit();
-      ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioCountTextText)).BeginInit();
+      ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioCurrentText)).BeginInit();
       ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioCurrent)).BeginInit();
-      ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioCountText2)).BeginInit();
+      ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioCountText)).BeginInit();
       ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioCount)).BeginInit();
       ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioProgress)).BeginInit();
       this.SuspendLayout();
@@ -230,9 +230,9 @@ namespace Calteto.EvviRio.Admin {
       this.sbMain.Panels.AddRange(new System.Windows.Forms.StatusBarPanel[] {
                                                                               this.sbpPortfolioLockedText,
                                                                               this.sbpPortfolioLocked,
-                                                                              this.sbpPortfolioCountTextText,
+                                                                              this.sbpPortfolioCurrentText,
                                                                               this.sbpPortfolioCurrent,
-                                                                              this.sbpPortfolioCountText2,
+                                                                              this.sbpPortfolioCountText,
                                                                               this.sbpPortfolioCount,
                                                                               this.sbpPortfolioProgress});
       this.sbMain.ShowPanels = true;
@@ -254,12 +254,12 @@ namespace Calteto.EvviRio.Admin {
       this.sbpPortfolioLocked.Text = "0";
       this.sbpPortfolioLocked.Width = 20;
       // 
-      // sbpPortfolioCountTextText
+      // sbpPortfolioCurrentText
       // 
-      this.sbpPortfolioCountTextText.AutoSize = System.Windows.Forms.StatusBarPanelAutoSize.Contents;
-      this.sbpPortfolioCountTextText.BorderStyle = System.Windows.Forms.StatusBarPanelBorderStyle.Raised;
-      this.sbpPortfolioCountTextText.Text = "Processing";
-      this.sbpPortfolioCountTextText.Width = 70;
+      this.sbpPortfolioCurrentText.AutoSize = System.Windows.Forms.StatusBarPanelAutoSize.Contents;
+      this.sbpPortfolioCurrentText.BorderStyle = System.Windows.Forms.StatusBarPanelBorderStyle.Raised;
+      this.sbpPortfolioCurrentText.Text = "Processing";
+      this.sbpPortfolioCurrentText.Width = 70;
       // 
       // sbpPortfolioCurrent
       // 
@@ -268,12 +268,12 @@ namespace Calteto.EvviRio.Admin {
       this.sbpPortfolioCurrent.Text = "0";
       this.sbpPortfolioCurrent.Width = 20;
       // 
-      // sbpPortfolioCountText2
+      // sbpPortfolioCountText
       // 
-      this.sbpPortfolioCountText2.AutoSize = System.Windows.Forms.StatusBarPanelAutoSize.Contents;
-      this.sbpPortfolioCountText2.BorderStyle = System.Windows.Forms.StatusBarPanelBorderStyle.Raised;
-      this.sbpPortfolioCountText2.Text = "of";
-      this.sbpPortfolioCountText2.Width = 24;
+      this.sbpPortfolioCountText.AutoSize = System.Windows.Forms.StatusBarPanelAutoSize.Contents;
+      this.sbpPortfolioCountText.BorderStyle = System.Windows.Forms.StatusBarPanelBorderStyle.Raised;
+      this.sbpPortfolioCountText.Text = "of";
+      this.sbpPortfolioCountText.Width = 24;
       // 
       // sbpPortfolioCount
       // 
@@ -347,9 +347,9 @@ namespace Calteto.EvviRio.Admin {
       this.Load += new System.EventHandler(this.OnFormLoad);
       ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioLockedText)).EndInit();
       ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioLocked)).EndInit();
-      ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioCountTextText)).EndInit();
+      ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioCurrentText)).EndInit();
       ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioCurrent)).EndInit();
-      ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioCountText2)).EndInit();
+      ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioCountText)).EndInit();
       ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioCount)).EndInit();
       ((System.ComponentModel.ISupportInitialize)(this.sbpPortfolioProgress)).EndInit();
       this.ResumeLayout(false);
