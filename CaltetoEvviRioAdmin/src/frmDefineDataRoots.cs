@@ -58,7 +58,7 @@ namespace Calteto.EvviRio.Admin
 		/// Built once, when the type is first used, by joining the per-user application folder with
 		/// the same file name as the constant above; every read and write goes through this path.
 		/// </summary>
-		public static readonly String MASTER_SPEC_FILENAME = Path.Combine(TheApp.UserAppRootFolderForWindows, "MasterDataSpec.xml");
+		public static readonly String MASTER_SPEC_FILENAME = Path.Combine(TheApp.UserAppRootFolderForWindows, FILENAME_FOR_MASTER_SPEC);
 		#endregion Class constants
 		#region Class fields
         CurrencyManager _CM = null;
@@ -101,7 +101,7 @@ namespace Calteto.EvviRio.Admin
 		/// Must run after the grid's DataSource is set and before SizeTheGrid, since the sizer is
 		/// created here and is null until then.
 		/// </summary>
-		private void SetupPrinterDataGrid()
+		private void SetupDataRootsGrid()
 		{
 			CaltetoDiag.ProgTraceEnter();		
 			
@@ -441,7 +441,7 @@ namespace Calteto.EvviRio.Admin
 				this._CM.ItemChanged += new ItemChangedEventHandler(this.OnCMItemChanged);				
 
 
-				SetupPrinterDataGrid();				
+				SetupDataRootsGrid();				
 				_Sizer.SizeTheGrid();
 
 				if (_MasterDataSpec.MasterDriveSpec.Rows.Count > 0)

@@ -3,7 +3,7 @@
  * package and book details. The constructor shows a progress window, then calls Populate once per
  * folder. Populate reads the lock and book records side by side by record number and adds a row
  * for each qualifying lock. Column clicks re-sort the list and move an arrow label over the
- * clicked header. When the caller allows it, OK copies the selected row into SelectedBooksPrefix
+ * clicked header. When the caller allows it, OK copies the selected row into SelectedLockedBooks
  * and closes the dialogue with DialogResult.OK.
  */
 using System;
@@ -36,7 +36,7 @@ namespace Calteto.EvviRio.Admin
     }
 
     private const int NO_LOCKED_BOOKS = 0;
-    private const int NONE_SELECTED = 0;
+    private const int FIRST_SELECTED = 0;
     private System.Windows.Forms.Label lblDataForder;
     private System.Windows.Forms.Label label1;
     private System.Windows.Forms.ListView lvLockedBooks;
@@ -56,14 +56,14 @@ namespace Calteto.EvviRio.Admin
     /// <summary>
     /// Stays a default struct with null fields unless OK is pressed while a row is selected.
     /// </summary>
-    private SelectedLockedBooksDetails _SelectedBooksPrefix;
+    private SelectedLockedBooksDetails _SelectedLockedBooks;
     private SortedColumnHeader chPortfolioLocation;
 
     public readonly bool HasLockedBooks;
 
-    public SelectedLockedBooksDetails SelectedBooksPrefix
+    public SelectedLockedBooksDetails SelectedLockedBooks
     {
-      get { return _SelectedBooksPrefix; }
+      get { return _SelectedLockedBooks; }
     }
 
     /// <summary>
@@ -71,12 +71,12 @@ namespace Calteto.EvviRio.Admin
     /// </summary>
     private Hashtable _Packages = null;
     private bool _AllowOK = false;
-    private frmInUseBooksProgress _frm = null;
+    private frmInUseBooksProgress _Progress = null;
 
     /// <summary>
     /// Builds the dialogue to show locked packages
     /// </summary>
-    public frmInUseBooks(Hashtable Packages, string[] DataFolder, string CabinetLocation, bool AllowOK)
+    public frmInUseBooks(Hashtable Packages, string[] DataFolders, string CabinetLocation, bool AllowOK)
     {
       CaltetoDiag.ProgTraceEnter();
 
@@ -85,9 +85,9 @@ namespace Calteto.EvviRio.Admin
         _Packages = Packages;
         _AllowOK = AllowOK;
 
-        // The progress window lives only for this block, and Populate reports to it through _frm,
+        // The progress window lives only for this block, and Populate reports to it through _Progress,
         // so every scan must happen inside the using.
-        using (frmInUseBooksProgress frm = _frm = new frmInUseBooksProgress(DataFolder.Length, CabinetLocation))
+        using (frmInUseBooksProgress frm = _Progress = new frmInUseBooksProgress(DataFolders.Length, CabinetLocation))
         {
           frm.Show();
           frm.BringToFront();
@@ -98,7 +98,7 @@ namespace Calteto.EvviRio.Admin
 
           int FolderNumber = 1;
 
-          foreach (string Folder in DataFolder)
+          foreach (string Folder in DataFolders)
           {
             DirectoryInfo di = new DirectoryInfo(Folder);
 
@@ -111,22 +111,22 @@ namespace Calteto.EvviRio.Admin
             // scanned so far.
             int TotalLockedBooks = lvLockedBooks.Items.Count;
 
-            _frm.UpdateProgress(FolderNumber, Folder, TotalLockedBooks);
+            _Progress.UpdateProgress(FolderNumber, Folder, TotalLockedBooks);
 
             Populate(di);
 
             FolderNumber++;
           }
 
-          // An empty DataFolder array reaches DataFolder[0] and throws, so callers must pass at
+          // An empty DataFolders array reaches DataFolders[0] and throws, so callers must pass at
           // least one folder.
-          lblDataForder.Text = (DataFolder.Length > 1 ? "All" : DataFolder[0]);
+          lblDataForder.Text = (DataFolders.Length > 1 ? "All" : DataFolders[0]);
           
 
           // Replaces the string type set in InitializeComponent, so this header reports DateTime
           // values.
           this.chLockedDate.ValueType = System.Type.GetType("System.DateTime");
-          this.HasLockedBooks = lvLockedBooks.Items.Count > 0;
+          this.HasLockedBooks = lvLockedBooks.Items.Count > NO_LOCKED_BOOKS;
 
           // The first display is ordered by the suffix column.
           lvLockedBooks.ListViewItemSorter = new ListViewItemComparer(chBooksSuffix.Index);
@@ -400,13 +400,13 @@ namespace Calteto.EvviRio.Admin
           {
             // Pumping messages for each record keeps the progress window painted during a long
             // scan.
-            this._frm.Refresh();
+            this._Progress.Refresh();
             System.Windows.Forms.Application.DoEvents();
 
             IndLock.RecordPosition = i;
             IndLock.ReadCurrentRecord();
 
-            string DateTime = String.Empty;
+            string LockDateTime = String.Empty;
             string LockedBy = String.Empty;
             string PackagePrefix = String.Empty;
             string BooksShortTitle = String.Empty;
@@ -423,7 +423,7 @@ namespace Calteto.EvviRio.Admin
 
               // An empty lock date leaves the cell blank; otherwise the converted date is shown as
               // culture-formatted text.
-              DateTime =
+              LockDateTime =
                 ((IndLock.LockDateTime == String.Empty)
                 ? String.Empty
                 : Manlock.FromDosDate(IndLock.LockDateTime).ToString());
@@ -453,7 +453,7 @@ namespace Calteto.EvviRio.Admin
               }
 
               item[this.chLockedBy.Index] = LockedBy;
-              item[this.chLockedDate.Index] = DateTime;
+              item[this.chLockedDate.Index] = LockDateTime;
               item[this.chPackagePrefix.Index] = PackagePrefix;
               item[this.chPackageTitle.Index] = PackageTitle;
               item[this.chShortTitle.Index] = BooksShortTitle;
@@ -463,7 +463,7 @@ namespace Calteto.EvviRio.Admin
               ListViewItem lvItem = new ListViewItem(item);
               lvLockedBooks.Items.Add(lvItem);
 
-              _frm.UpdateProgress(DataFolder.FullName, this.lvLockedBooks.Items.Count);
+              _Progress.UpdateProgress(DataFolder.FullName, this.lvLockedBooks.Items.Count);
             }
           }
         }
@@ -562,14 +562,14 @@ namespace Calteto.EvviRio.Admin
         {
           if (lvLockedBooks.SelectedItems.Count > 0)
           {
-            // NONE_SELECTED is used as index 0, the single selected row, since MultiSelect is off.
-            _SelectedBooksPrefix.BooksSuffix = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chBooksSuffix.Index].Text;
-            _SelectedBooksPrefix.BooksShortTitle = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chShortTitle.Index].Text;
-            _SelectedBooksPrefix.LockDateTime = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chLockedDate.Index].Text;
-            _SelectedBooksPrefix.LockedBy = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chLockedBy.Index].Text;
-            _SelectedBooksPrefix.PackagePrefix = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chPackagePrefix.Index].Text;
-            _SelectedBooksPrefix.PackageTitle = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chPackageTitle.Index].Text;
-            _SelectedBooksPrefix.PortfolioLocation = lvLockedBooks.SelectedItems[NONE_SELECTED].SubItems[this.chPortfolioLocation.Index].Text;
+            // FIRST_SELECTED is used as index 0, the single selected row, since MultiSelect is off.
+            _SelectedLockedBooks.BooksSuffix = lvLockedBooks.SelectedItems[FIRST_SELECTED].SubItems[this.chBooksSuffix.Index].Text;
+            _SelectedLockedBooks.BooksShortTitle = lvLockedBooks.SelectedItems[FIRST_SELECTED].SubItems[this.chShortTitle.Index].Text;
+            _SelectedLockedBooks.LockDateTime = lvLockedBooks.SelectedItems[FIRST_SELECTED].SubItems[this.chLockedDate.Index].Text;
+            _SelectedLockedBooks.LockedBy = lvLockedBooks.SelectedItems[FIRST_SELECTED].SubItems[this.chLockedBy.Index].Text;
+            _SelectedLockedBooks.PackagePrefix = lvLockedBooks.SelectedItems[FIRST_SELECTED].SubItems[this.chPackagePrefix.Index].Text;
+            _SelectedLockedBooks.PackageTitle = lvLockedBooks.SelectedItems[FIRST_SELECTED].SubItems[this.chPackageTitle.Index].Text;
+            _SelectedLockedBooks.PortfolioLocation = lvLockedBooks.SelectedItems[FIRST_SELECTED].SubItems[this.chPortfolioLocation.Index].Text;
 
             // Setting DialogResult closes a modal dialogue; with nothing selected, the dialogue
             // stays open.

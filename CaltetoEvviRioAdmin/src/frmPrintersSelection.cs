@@ -215,7 +215,7 @@ namespace Calteto.EvviRio.Admin
 			CaltetoDiag.ProgTraceEnter();
 			
 			DataGridTableStyle dgTableStyle = null;
-			DataGridBoolColumn nmPrinterColumn = null;
+			DataGridBoolColumn boolDefault = null;
 			DataGridLabelColumn lblPrinterName = null;
 			DataGridLabelColumn lblPrinterTitle = null;
 			DataGridLabelColumn lblLayout = null;
@@ -231,16 +231,16 @@ namespace Calteto.EvviRio.Admin
 				dgTableStyle.MappingName = "Printer";
 
 				
-                nmPrinterColumn = new DataGridBoolColumn();
-				nmPrinterColumn.MappingName = "Default";
-				nmPrinterColumn.HeaderText = "Default";
-				nmPrinterColumn.NullValue = false;
-				nmPrinterColumn.AllowNull = false;
-				nmPrinterColumn.ReadOnly = true;
-				nmPrinterColumn.Width = 40;
-				nmPrinterColumn.NullValue = false;
-				nmPrinterColumn.Alignment = HorizontalAlignment.Center;
-				dgTableStyle.GridColumnStyles.Add(nmPrinterColumn);
+                boolDefault = new DataGridBoolColumn();
+				boolDefault.MappingName = "Default";
+				boolDefault.HeaderText = "Default";
+				boolDefault.NullValue = false;
+				boolDefault.AllowNull = false;
+				boolDefault.ReadOnly = true;
+				boolDefault.Width = 40;
+				boolDefault.NullValue = false;
+				boolDefault.Alignment = HorizontalAlignment.Center;
+				dgTableStyle.GridColumnStyles.Add(boolDefault);
 
 				lblPrinterName = new DataGridLabelColumn();
 				lblPrinterName.MappingName = "PrinterName";
@@ -575,19 +575,19 @@ namespace Calteto.EvviRio.Admin
 			{
 				// CurrentRowIndex is -1 when the grid has no current row, which disables OK, Edit
 				// and Delete.
-				bool bValue = (this.dgPrinters.CurrentRowIndex != -1);
+				bool HasCurrentRow = (this.dgPrinters.CurrentRowIndex != -1);
 				
-				cmdOK.Enabled = bValue;
-				tbbDelete.Visible = bValue;
-				tbbEdit.Visible = bValue;
+				cmdOK.Enabled = HasCurrentRow;
+				tbbDelete.Visible = HasCurrentRow;
+				tbbEdit.Visible = HasCurrentRow;
 
-				mnuDelete.Enabled = bValue;
-				mnuEdit.Enabled = bValue;
+				mnuDelete.Enabled = HasCurrentRow;
+				mnuEdit.Enabled = HasCurrentRow;
 
 				tbbNew.Enabled = PrintersComboBox.PrinterCount > 0;
 				mnuNew.Enabled = tbbNew.Enabled;
 				
-				if (bValue && _Printers.Printer.Rows.Count > 0)
+				if (HasCurrentRow && _Printers.Printer.Rows.Count > 0)
 					this.dgPrinters.Select(this.dgPrinters.CurrentRowIndex);
 			}
 			catch (Exception err)

@@ -421,14 +421,14 @@ namespace Calteto.EvviRio.Admin
 					if (DR == DialogResult.OK)
 					{
 						DirectoryInfo di = new DirectoryInfo(Select.SelectedPath);
-						FileInfo[] GetDatabaseFile = di.GetFiles("*exe.zip");
+						FileInfo[] UpdateFiles = di.GetFiles("*exe.zip");
 
-						if (GetDatabaseFile.Length > 0)
+						if (UpdateFiles.Length > 0)
 						{
 							DisposeSelectedZipFiles();
 							cmdUpdate.Enabled = false;
 							sbpSelected.Text = "0";
-							foreach (FileInfo fi in GetDatabaseFile)
+							foreach (FileInfo fi in UpdateFiles)
 							{
 
 								ZipFile zipFile = new ZipFile(fi.FullName);
@@ -532,16 +532,16 @@ namespace Calteto.EvviRio.Admin
 				lvPogramUpdates.Items[e.Index].Selected = true;
 				if (e.NewValue != e.CurrentValue)
 				{
-					int Inc = (e.NewValue == CheckState.Checked)?1:-1;
+					int CheckedCount = (e.NewValue == CheckState.Checked)?1:-1;
 					foreach (ListViewItem item in lvPogramUpdates.Items)
 					{
 						if (item.Checked)
 						{
-							Inc++;
+							CheckedCount++;
 						}
 					}
-					cmdUpdate.Enabled = (Inc > 0);
-					sbpSelected.Text = Inc.ToString();
+					cmdUpdate.Enabled = (CheckedCount > 0);
+					sbpSelected.Text = CheckedCount.ToString();
 					lvPogramUpdates.Items[e.Index].ForeColor = (e.NewValue == CheckState.Checked)?SystemColors.WindowText:SystemColors.GrayText;
 				}
 			}

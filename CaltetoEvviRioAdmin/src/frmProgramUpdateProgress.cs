@@ -323,7 +323,7 @@ namespace Calteto.EvviRio.Admin
 					OnDialogThread(delegate { this.lblSourceZipFilesProgress.Text = z.Name; });
 			
 					// Set the sub progress bar maximum to no of entries in archive to extract
-					OnDialogThread(delegate { this.pbZipFilesProgress.Maximum = (int)z.Size; });
+					OnDialogThread(delegate { this.pbZipFilesProgress.Maximum = z.Size; });
 				
 					// Unzip file into Temp Folder
 					System.Collections.IEnumerator Entries = z.GetEnumerator();
@@ -461,13 +461,13 @@ namespace Calteto.EvviRio.Admin
 						try
 						{ 
 							byte[] TheFileAsBytes = new byte[TheStreamToZip.Length];
-							TheStreamToZip.Read(TheFileAsBytes, NO_BYTES_READ, TheFileAsBytes.Length);
+							TheStreamToZip.Read(TheFileAsBytes, BUFFER_START, TheFileAsBytes.Length);
 							//
 							// Create file in Zip
 							//
 							ICSharpCode.SharpZipLib.Zip.ZipEntry TheFileAsZipEntry = new ZipEntry(TheFile.Name);
 							StreamToZip.PutNextEntry(TheFileAsZipEntry);
-							StreamToZip.Write(TheFileAsBytes, NO_BYTES_READ, TheFileAsBytes.Length);
+							StreamToZip.Write(TheFileAsBytes, BUFFER_START, TheFileAsBytes.Length);
 
 							TheStreamToZip.Close();
 							OnDialogThread(delegate { this.pbZipFilesProgress.Value++; });
@@ -494,9 +494,9 @@ namespace Calteto.EvviRio.Admin
 				}
 
 				// Move zip to a backup folder
-				FileInfo ZipFile = new System.IO.FileInfo(TempZipFilePath);
+				FileInfo BackupZip = new System.IO.FileInfo(TempZipFilePath);
 				// Lets try to use a well known format that allows for easier WILD card searching for updates.
-				ZipFile.MoveTo( Path.Combine(this._BackupFolder.FullName, string.Format("{0} {1}.zip", Environment.UserName, DateTime.Now.ToString(@"yyyyMMddHHmmssfff"))) );
+				BackupZip.MoveTo( Path.Combine(this._BackupFolder.FullName, string.Format("{0} {1}.zip", Environment.UserName, DateTime.Now.ToString(@"yyyyMMddHHmmssfff"))) );
 			}
 			catch(Exception ex)
 			{
@@ -543,18 +543,18 @@ namespace Calteto.EvviRio.Admin
 					// Ensure we only get zip files
 					ArrayList sortedBackUps = new ArrayList(this._BackupFolder.GetFiles("*.zip"));
 					// See if too many back ups
-					if(sortedBackUps.Count > (int)MaxBackups)
+					if(sortedBackUps.Count > MaxBackups)
 					{
 						// Sort the Zip files, newest first
 						sortedBackUps.Sort(new BackupZipsComparer());
 						// Remove the oldest beyond the maximum
-						for(int i = sortedBackUps.Count -1; i >= (int)MaxBackups; i--)
+						for(int i = sortedBackUps.Count -1; i >= MaxBackups; i--)
 						{
 							// Wrap this in try catch in case the file is locked.
 							try
 							{
-								FileInfo BackupFolder = (FileInfo)sortedBackUps[i];
-								BackupFolder.Delete();
+								FileInfo OldBackup = (FileInfo)sortedBackUps[i];
+								OldBackup.Delete();
 							}
 							catch(Exception ex)
 							{
@@ -830,7 +830,7 @@ namespace Calteto.EvviRio.Admin
 							// Check for Menu Update
 							if(MenuUpdates.ContainsKey(BookFile.PackagePrefix) == true)
 							{
-								BookFile.MenuRefresh = (byte)1;
+								BookFile.MenuRefresh = 1;
 								BookFile.RefreshVersion += 1;
 								BookFile.WriteRecord();
 							}
@@ -892,7 +892,7 @@ namespace Calteto.EvviRio.Admin
 		private const string TEMP_FOLDER_NAME = "EvviRio.tmp";	// The name of the temp extraction folder
 		public  const string Operation = "Program Update";	// Message box
 		private const int PROGRESS_START = 0;
-		private const int NO_BYTES_READ = 0;
+		private const int BUFFER_START = 0;
 
 		#endregion Attributes
 

@@ -139,14 +139,14 @@ namespace Calteto.EvviRio.Admin
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
-				ManagedDirectories _ManagedFolders = new ManagedDirectories();
+				ManagedDirectories ManagedFolders = new ManagedDirectories();
 				// A saved list keeps the user's earlier Include choices; without it every row
 				// starts from the defaults set below.
 				if	(File.Exists(Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows,
 																		SelectedRootDataSpecTitle), 
 																FOLDERS_FILE_NAME)))	
 				{
-					_ManagedFolders.ReadXml	(Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows,
+					ManagedFolders.ReadXml	(Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows,
 																	SelectedRootDataSpecTitle), 
 															FOLDERS_FILE_NAME));
 				}
@@ -156,9 +156,9 @@ namespace Calteto.EvviRio.Admin
 
 				// Single quotes are doubled so a path containing one stays a valid filter literal,
 				// e.g. O'Neil becomes Path='...O''Neil'.
-				if (_ManagedFolders.Directory.Select("Path='" + RootFolder.FullName.Replace("'", "''") + "'").Length == 0)
+				if (ManagedFolders.Directory.Select("Path='" + RootFolder.FullName.Replace("'", "''") + "'").Length == 0)
 				{
-					_ManagedFolders.Directory.AddDirectoryRow(RootFolder.FullName, "Root", true);
+					ManagedFolders.Directory.AddDirectoryRow(RootFolder.FullName, "Root", true);
 				}
 
 				// The root row is added before this check, but the table is discarded when the
@@ -173,15 +173,15 @@ namespace Calteto.EvviRio.Admin
 				// unticked and take the folder name as title.
 				foreach (DirectoryInfo Folder in RootFolder.GetDirectories())
 				{
-					if (_ManagedFolders.Directory.Select("Path='" + Folder.FullName.Replace("'", "''") + "'").Length == 0 &&
+					if (ManagedFolders.Directory.Select("Path='" + Folder.FullName.Replace("'", "''") + "'").Length == 0 &&
 							!IsReservedFolderName(Folder.Name) &&
 							Folder.GetFiles("manbooks.smt").Length > 0)
 					{
-						ManagedDirectories.DirectoryRow	row = _ManagedFolders.Directory.NewDirectoryRow();
+						ManagedDirectories.DirectoryRow	row = ManagedFolders.Directory.NewDirectoryRow();
 						row.Path = Folder.FullName;
 						row.Include = false;
 						row.Title = Folder.Name;
-						_ManagedFolders.Directory.AddDirectoryRow(row);
+						ManagedFolders.Directory.AddDirectoryRow(row);
 					}
 					foreach (DirectoryInfo SubFolder in Folder.GetDirectories())
 					{
@@ -189,16 +189,16 @@ namespace Calteto.EvviRio.Admin
 						// with the next one.
 						try
 						{
-							if (_ManagedFolders.Directory.Select("Path='" + SubFolder.FullName.Replace("'", "''") + "'").Length == 0 &&
+							if (ManagedFolders.Directory.Select("Path='" + SubFolder.FullName.Replace("'", "''") + "'").Length == 0 &&
 									!IsReservedFolderName(Folder.Name) &&
 									!IsReservedFolderName(SubFolder.Name) &&
 									SubFolder.GetFiles("manbooks.smt").Length > 0)
 							{
-								ManagedDirectories.DirectoryRow	row = _ManagedFolders.Directory.NewDirectoryRow();
+								ManagedDirectories.DirectoryRow	row = ManagedFolders.Directory.NewDirectoryRow();
 								row.Path = SubFolder.FullName;
 								row.Include = false;
 								row.Title = SubFolder.Name;
-								_ManagedFolders.Directory.AddDirectoryRow(row);
+								ManagedFolders.Directory.AddDirectoryRow(row);
 							}
 						}
 						catch (Exception e )
@@ -215,22 +215,22 @@ namespace Calteto.EvviRio.Admin
 
 				// Remove directories that are not need this machine
 
-				for (int i = _ManagedFolders.Directory.Rows.Count - 1 ; i != -1 ; i -- )
+				for (int i = ManagedFolders.Directory.Rows.Count - 1 ; i != -1 ; i -- )
 				{
 					// Runs from the last row down so removing a row does not shift the rows still
 					// to visit; saved rows whose folder is gone or lacks manbooks.smt are dropped,
 					// the root row included.
-					DirectoryInfo FolderInfo = new DirectoryInfo(_ManagedFolders.Directory[i].Path);
+					DirectoryInfo FolderInfo = new DirectoryInfo(ManagedFolders.Directory[i].Path);
 					if (!FolderInfo.Exists || 
 									FolderInfo.GetFiles("manbooks.smt").Length == 0)
 					{
-						_ManagedFolders.Directory.Rows[i].Delete();
+						ManagedFolders.Directory.Rows[i].Delete();
 					}
 				}
 
 				// Zero rows means there is no usable folder at all, and the exception reports the
 				// root path.
-				if	(_ManagedFolders.Directory.Rows.Count == 0)
+				if	(ManagedFolders.Directory.Rows.Count == 0)
 				{
 					throw new CaltetoNoDataFoldersException(RootFolder.FullName);
 				}
@@ -241,24 +241,24 @@ namespace Calteto.EvviRio.Admin
 				{
 					// For user type 'L' a row survives only when its folder is lookup.lkp under
 					// the network root or a direct child of it, compared without regard to case.
-					for (int i = _ManagedFolders.Directory.Rows.Count - 1 ; i >= 0 ; i -- )
+					for (int i = ManagedFolders.Directory.Rows.Count - 1 ; i >= 0 ; i -- )
 					{
 						string	LookUpPath = Path.Combine(NetworkDataRoot, "lookup.lkp");
 
-						ManagedDirectories.DirectoryRow		row = _ManagedFolders.Directory[i];
+						ManagedDirectories.DirectoryRow		row = ManagedFolders.Directory[i];
 						DirectoryInfo Folder = new DirectoryInfo(row.Path);
 						if	(string.Compare(Folder.Parent.FullName, LookUpPath, true) != 0 &&
 								 string.Compare(Folder.FullName, LookUpPath, true) != 0)
 						{
-							_ManagedFolders.Directory.RemoveDirectoryRow(row);
+							ManagedFolders.Directory.RemoveDirectoryRow(row);
 						}
 					}
 				}
 
 				// Sorts the view the grid shows; the order of rows in the table is left unchanged.
-				_ManagedFolders.Directory.DefaultView.Sort = "Title, Path, Include";
+				ManagedFolders.Directory.DefaultView.Sort = "Title, Path, Include";
 
-				return _ManagedFolders;
+				return ManagedFolders;
 			}
 			finally
 			{
@@ -408,7 +408,7 @@ namespace Calteto.EvviRio.Admin
 			this.dgManagedFolders.Size = new System.Drawing.Size(490, 161);
 			this.dgManagedFolders.TabIndex = 0;
 			this.dgManagedFolders.MouseUp += new System.Windows.Forms.MouseEventHandler(this.dgManagedFolders_MouseUp);
-			this.dgManagedFolders.OnCommandKeyDown += new System.Windows.Forms.KeyEventHandler(this.OnPrinterGridCommandKeyDown);
+			this.dgManagedFolders.OnCommandKeyDown += new System.Windows.Forms.KeyEventHandler(this.OnFoldersGridCommandKeyDown);
 			// 
 			// frmSelectedFolders
 			// 
@@ -512,7 +512,7 @@ namespace Calteto.EvviRio.Admin
 		/// are swallowed at the first and last row. Tab moves focus out of the grid to OK, or to
 		/// Cancel when OK cannot take it.
 		/// </summary>
-		private void OnPrinterGridCommandKeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+		private void OnFoldersGridCommandKeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
 			CaltetoDiag.ProgTraceEnter();
 			try
@@ -574,24 +574,24 @@ namespace Calteto.EvviRio.Admin
 			try
 			{
 				int	RetryCount = 0;
-				Exception XmlException = null;
+				Exception WriteError = null;
 
-				FileInfo ManagedDir =new		FileInfo (Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows, _RootDataSpecTitle),
+				FileInfo FoldersFile =new		FileInfo (Path.Combine(Path.Combine(TheApp.UserAppRootFolderForWindows, _RootDataSpecTitle),
 																						FOLDERS_FILE_NAME));
-				if (!ManagedDir.Directory.Exists)
+				if (!FoldersFile.Directory.Exists)
 				{
-					ManagedDir.Directory.Create();
+					FoldersFile.Directory.Create();
 				}
 				do
 				{
-					XmlException = null;
+					WriteError = null;
 					try
 					{
 						if (!_LocalRootFolder.Exists)
 						{
 							_LocalRootFolder.Create();
 						}
-						_ManagedFolders.WriteXml(ManagedDir.FullName);
+						_ManagedFolders.WriteXml(FoldersFile.FullName);
 					}
 					catch (Exception Err)
 					{
@@ -600,14 +600,14 @@ namespace Calteto.EvviRio.Admin
 							throw;
 						}
 						string ErrorMessage = string.Format("Error {0} occured writing to the managed folders XML file {1}.\nRetry Count ={2}.",
-							Err.Message, ManagedDir.FullName, RetryCount);
+							Err.Message, FoldersFile.FullName, RetryCount);
 						CaltetoDiag.TraceError(ErrorMessage);
 						RetryCount ++;
-						XmlException = Err;
+						WriteError = Err;
 						System.Threading.Thread.Sleep(1000);
 					}
 				}
-				while (XmlException != null);
+				while (WriteError != null);
 			}
 			catch (Exception)
 			{
@@ -633,14 +633,14 @@ namespace Calteto.EvviRio.Admin
 				{
 					Include = true;
 				}
-				ManagedDirectories.DirectoryDataTable	_DataTable = (ManagedDirectories.DirectoryDataTable)dgManagedFolders.DataSource;
-				if	(_DataTable.Rows.Count > 0)
+				ManagedDirectories.DirectoryDataTable	Table = (ManagedDirectories.DirectoryDataTable)dgManagedFolders.DataSource;
+				if	(Table.Rows.Count > 0)
 				{
-					foreach (ManagedDirectories.DirectoryRow row in _DataTable.Rows)
+					foreach (ManagedDirectories.DirectoryRow row in Table.Rows)
 					{
 						row.Include = Include;
 					}
-					_DataTable.AcceptChanges();
+					Table.AcceptChanges();
 				}
 				dgManagedFolders.Focus();
 			}
@@ -666,9 +666,9 @@ namespace Calteto.EvviRio.Admin
 					if	(LastRow != dgManagedFolders.CurrentCell.RowNumber)
 					{
 						LastRow = dgManagedFolders.CurrentCell.RowNumber;
-						ManagedDirectories.DirectoryDataTable	_DataTable = (ManagedDirectories.DirectoryDataTable)dgManagedFolders.DataSource;
-						CurrencyManager currencyManager1 =  (CurrencyManager)this.BindingContext[_DataTable];
-						DataRowView currentRow = (DataRowView)currencyManager1.Current;
+						ManagedDirectories.DirectoryDataTable	Table = (ManagedDirectories.DirectoryDataTable)dgManagedFolders.DataSource;
+						CurrencyManager CM =  (CurrencyManager)this.BindingContext[Table];
+						DataRowView currentRow = (DataRowView)CM.Current;
 						// change value of cell
 						currentRow[2] = !((bool)(currentRow[2]));
 					}
