@@ -269,7 +269,7 @@ namespace Calteto.EvviRio
 					}
 					if (!this.HasExited)
 					{
-						if (this._ProcessWindow==0)
+						if (this._ProcessWindow==WINDOW_NOT_CREATED)
 						{
 							CaltetoDiag.TraceWarning("The window handle for Process " + this._ProcessID + " could not be found.");
 						}

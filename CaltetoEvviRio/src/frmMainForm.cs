@@ -927,10 +927,10 @@ namespace Calteto.EvviRio
 								}
 							}
 						}
-						if (_ActivePackage.LastSelectedBooks.MenuRefresh == 1
+						if (_ActivePackage.LastSelectedBooks.MenuRefresh == EvviRioStartup.Refresh.delta
 							|| ((CaltetoMenuCommandNode)SelectedNode).PreLaunch())
 						{
-							if (_ActivePackage.LastSelectedBooks.MenuRefresh == 1)
+							if (_ActivePackage.LastSelectedBooks.MenuRefresh == EvviRioStartup.Refresh.delta)
 							{
 								if (_Processes.Count > 0)
 								{
