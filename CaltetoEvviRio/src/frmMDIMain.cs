@@ -1292,10 +1292,10 @@ namespace Calteto.EvviRio
 					CaltetoDiag.TraceInfo(screenname);
 				}
 				CaltetoDiag.TraceInfo(@"Obtaining previous app screen settings");
-				int X = (int) TheApp.UserAppKey.GetValue(LOCATION_X, (int)-1);
-				int Y = (int) TheApp.UserAppKey.GetValue(LOCATION_Y, (int)-1);
-				int H = (int) TheApp.UserAppKey.GetValue(SIZE_HEIGHT, (int)-1);
-				int W = (int) TheApp.UserAppKey.GetValue(SIZE_WIDTH, (int)-1);
+				int X = (int) TheApp.UserAppKey.GetValue(LOCATION_X, -1);
+				int Y = (int) TheApp.UserAppKey.GetValue(LOCATION_Y, -1);
+				int H = (int) TheApp.UserAppKey.GetValue(SIZE_HEIGHT, -1);
+				int W = (int) TheApp.UserAppKey.GetValue(SIZE_WIDTH, -1);
 				CaltetoDiag.TraceInfo(
 					string.Format(@"Previous app screen settings are LOCATION_X={0}, LOCATION_Y={1}, SIZE_HEIGHT={2}, SIZE_WIDTH={3}",
 					X,Y,H,W)
@@ -1829,7 +1829,7 @@ namespace Calteto.EvviRio
 								{
 									using (Manlock frmLock = new Manlock(selectedBooks.PortfolioLocation))
 									{
-										frmLock.RecordPosition = (long)Base36.FromBase36(selectedBooks.BooksSuffix);
+										frmLock.RecordPosition = Base36.FromBase36(selectedBooks.BooksSuffix);
 										frmLock.ReadCurrentRecord();
 										frmLock.LockedBy = string.Empty;
 										frmLock.LockDateTime = string.Empty;

@@ -126,9 +126,8 @@ namespace Calteto.EvviRio
 							PackageOption po = (PackageOption) ctl;
 							if (po.BookNodes.Length > 0)
 							{
-								foreach(object o in po.BookNodes)
+								foreach(BooksListItem bl in po.BookNodes)
 								{
-									BooksListItem bl = (BooksListItem) o;
 									Calteto.EvviRio.IO.BooksFileRecord rec = new Calteto.EvviRio.IO.BooksFileRecord(
 										bl.Title,
 										po.PackagePrefix,
@@ -934,9 +933,9 @@ namespace Calteto.EvviRio
 							{
 								if (_Processes.Count > 0)
 								{
-									foreach (object p2 in _Processes.Values)
+									foreach (CaltetoProcess p2 in _Processes.Values)
 									{
-										if (((CaltetoProcess)p2).Books == _ActivePackage.LastSelectedBooks)
+										if (p2.Books == _ActivePackage.LastSelectedBooks)
 										{
 											throw new CaltetoRefreshMenuAlreadyInvokedException();
 										}
@@ -1514,7 +1513,7 @@ namespace Calteto.EvviRio
 			try
 			{
 				SortOrder sortOrder = (SortOrder) Enum.Parse(typeof(SortOrder), (string) Admin.TheApp.UserAppKey.GetValue(_TVBooksSortOrderValue, SortOrder.Ascending.ToString()));
-				int columnNum = (int) Admin.TheApp.UserAppKey.GetValue(_TVBooksSortColumnValue, (int) 1);
+				int columnNum = (int) Admin.TheApp.UserAppKey.GetValue(_TVBooksSortColumnValue, 1);
 				tvBooks.ListViewItemSorter = new ListViewItemComparer( columnNum ) ;
 				ListViewItemComparer.LastSort = sortOrder;
 			}
