@@ -115,11 +115,9 @@ namespace Calteto.EvviRio
 			try
 			{
 				bool TestVariable=false;
-				System.Configuration.AppSettingsReader c;
 				try
 				{
-					c= new AppSettingsReader();
-					TestVariable = (bool)c.GetValue("Test",typeof(bool));
+					TestVariable = (bool)new AppSettingsReader().GetValue("Test",typeof(bool));
 				} 
 				catch (Exception  x)
 				{
@@ -273,10 +271,8 @@ namespace Calteto.EvviRio
 						{
 							CaltetoDiag.TraceWarning("The window handle for Process " + this._ProcessID + " could not be found.");
 						}
-						bool status;
-						status = CaltetoProcesses.SetWindowText(
-							new IntPtr(_ProcessWindow),ProcessCaption);
-						if (status) 
+						if (CaltetoProcesses.SetWindowText(
+							new IntPtr(_ProcessWindow),ProcessCaption))
 						{
 							this._IsCaptionSet=true;
 						} 

@@ -44,8 +44,7 @@ namespace Calteto.EvviRio
 				frmPrintersDefinition.EnsureDefaultPrinter();
 				try 
 				{
-					AppSettingsReader reader = new AppSettingsReader();
-					MonitorTimer.Interval = (double) reader.GetValue("TimerInterval",typeof(double));
+					MonitorTimer.Interval = (double) new AppSettingsReader().GetValue("TimerInterval",typeof(double));
 				}
 				catch (Exception) 
 				{
@@ -1042,9 +1041,8 @@ namespace Calteto.EvviRio
 					
 					try 
 					{
-						string recentFileName = RecentFileName(DataFolderPath);
 						FileInfo recent = new FileInfo(
-							Path.Combine(_Recent.FullName,recentFileName)
+							Path.Combine(_Recent.FullName,RecentFileName(DataFolderPath))
 							);
 						StreamWriter wr = recent.CreateText();
 						try
@@ -1677,13 +1675,12 @@ namespace Calteto.EvviRio
 						BooksFileRecord[] Books = frm.Books;
 						if (Books.Length > 0)
 						{
-							string BooksSuffix = frm.SelectedBooksSuffix;
 							frmRefreshTrainer AppHistory = new frmRefreshTrainer(
 								Books,
 								new DirectoryInfo(frm.DataFolderPath),
 								frm.DataFolderTitle,
 								SelectedRootDataSpec,
-								BooksSuffix);
+								frm.SelectedBooksSuffix);
 							try
 							{
 								AppHistory.ShowDialog(this);
@@ -1979,9 +1976,8 @@ namespace Calteto.EvviRio
 						}
 						else
 						{
-							string NoBooks = ResourcesStrings.GetString("NO_LOCKED_BOOKS_TEXT");
 							System.Windows.Forms.MessageBox.Show(
-								string.Format(NoBooks),
+								string.Format(ResourcesStrings.GetString("NO_LOCKED_BOOKS_TEXT")),
 								System.Windows.Forms.Application.ProductName,
 								MessageBoxButtons.OK,
 								MessageBoxIcon.Information

@@ -221,8 +221,7 @@ namespace Calteto.EvviRio
 				_DataFolderPath = DataFolderPath;
 				_DataFolderTitle = DataFolderTitle;
 
-				AppSettingsReader _Settings = new AppSettingsReader();
-				m_Moveable = (bool) _Settings.GetValue("Moveable", typeof(bool));
+				m_Moveable = (bool) new AppSettingsReader().GetValue("Moveable", typeof(bool));
 
 				m_Packages = new Hashtable(3);
 				//
@@ -857,8 +856,7 @@ namespace Calteto.EvviRio
 				}
 				else
 				{
-					Bitmap bmp = new Bitmap(this.Icon.ToBitmap(), 16, 16);
-					r.Image = bmp;
+					r.Image = new Bitmap(this.Icon.ToBitmap(), 16, 16);
 				}
 				r.Location = new System.Drawing.Point(0, 70);
 				r.Name = PackageTitle;
@@ -965,8 +963,7 @@ namespace Calteto.EvviRio
 						MessageBoxIcon.Information);
 					try
 					{
-						frmMDIMain x = (frmMDIMain) this.MdiParent;
-						x.MaintainPrinters();
+						((frmMDIMain) this.MdiParent).MaintainPrinters();
 					}
 					catch (Exception Y)
 					{
@@ -1050,16 +1047,14 @@ namespace Calteto.EvviRio
 					try
 					{
 						((PackageOption) m_Packages[p.Package]).LastSelectedBooks = p.Books;
-						BeginActivatePackage d1 = new BeginActivatePackage(this.ActivatePackage);
-						this.Invoke(d1, new object[] {p});
+						this.Invoke(new BeginActivatePackage(this.ActivatePackage), new object[] {p});
 						((PackageOption) m_Packages[p.Package]).LastSelectedBooks.Selected = true;
 						this.Invoke(new BeginActivateBooks(this.SwitchBooks), null);
 						this.tabsViews.SelectedTab = this.tabMenus;
 						this.tvMenus.Select();
 						if (p.Node != null)
 						{
-							TreeNode Node = p.Node;
-							this.tvMenus.SelectedNode = Node;
+							this.tvMenus.SelectedNode = p.Node;
 						}
 					}
 					finally
@@ -1117,9 +1112,8 @@ namespace Calteto.EvviRio
 						}
 						else
 						{
-							string Message = ResourcesStrings.GetString("NO_PROGRAM_FOR_BOOKS_TEXT");
 							MessageBox.Show
-								(string.Format(Message, _BooksFile.BooksShortTitle, _BooksFile.PackagePrefix, Path.Combine(Path.Combine(frmMDIMain.SelectedRootDataSpec.FullName, "Programs"), "MANPACKS.SMT"), Calteto.EvviRio.IO.Base36.ToBase36((int)_BooksFile.RecordPosition)),
+								(string.Format(ResourcesStrings.GetString("NO_PROGRAM_FOR_BOOKS_TEXT"), _BooksFile.BooksShortTitle, _BooksFile.PackagePrefix, Path.Combine(Path.Combine(frmMDIMain.SelectedRootDataSpec.FullName, "Programs"), "MANPACKS.SMT"), Calteto.EvviRio.IO.Base36.ToBase36((int)_BooksFile.RecordPosition)),
 								ResourcesStrings.GetString("NO_PROGRAM_FOR_BOOKS_CAPTION"),
 								MessageBoxButtons.OK, MessageBoxIcon.Information);
 						}
@@ -1771,8 +1765,7 @@ namespace Calteto.EvviRio
 					{
 						if (m_Packages.ContainsKey(a.Package))
 						{
-							PackageOption Temp = (PackageOption) m_Packages[a.Package];
-							Temp.Checked = true;
+							((PackageOption) m_Packages[a.Package]).Checked = true;
 						}
 					}
 					catch(Exception X)
@@ -1827,16 +1820,14 @@ namespace Calteto.EvviRio
 				BooksFileRecord[] books = this.Books;
 				if (books.Length > 0)
 				{
-					string selectedBooksSuffix = SelectedBooksSuffix;
-					frmBooksBackup b = new frmBooksBackup(books, new DirectoryInfo(_DataFolderPath), _DataFolderTitle, frmMDIMain.SelectedRootDataSpec, selectedBooksSuffix);
+					frmBooksBackup b = new frmBooksBackup(books, new DirectoryInfo(_DataFolderPath), _DataFolderTitle, frmMDIMain.SelectedRootDataSpec, SelectedBooksSuffix);
 					b.ShowDialog(this);
 					b.Dispose();
 					b = null;
 				}
 				else
 				{
-					string Message = string.Format(ResourcesStrings.GetString("BACKUP_NO_BOOKS_TEXT"), _DataFolderTitle);
-					MessageBox.Show(this, Message, ResourcesStrings.GetString("BACKUP_NO_BOOKS_CAPTION"),  MessageBoxButtons.OK, MessageBoxIcon.Information);
+					MessageBox.Show(this, string.Format(ResourcesStrings.GetString("BACKUP_NO_BOOKS_TEXT"), _DataFolderTitle), ResourcesStrings.GetString("BACKUP_NO_BOOKS_CAPTION"),  MessageBoxButtons.OK, MessageBoxIcon.Information);
 				}
 			}
 			catch(Exception X)
