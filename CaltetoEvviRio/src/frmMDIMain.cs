@@ -2181,7 +2181,7 @@ namespace Calteto.EvviRio
 			CaltetoDiag.ProgTraceLeave();
 		}
 
-		private void OnTest(object sender, EventArgs e)
+		private void OnRecentClick(object sender, EventArgs e)
 		{
 			MRUMenuItem menuSender = (MRUMenuItem) mnuRecent.MenuItems[((MenuItem) sender).Index];
 			this.DoOpenManagedFolderForm(
@@ -2226,7 +2226,7 @@ namespace Calteto.EvviRio
 							rd.Close();
 
 
-							MRUMenuItem item = new MRUMenuItem(strFile,strFolder,new EventHandler(this.OnTest));
+							MRUMenuItem item = new MRUMenuItem(strFile,strFolder,new EventHandler(this.OnRecentClick));
 							this.mnuRecent.MenuItems.Add(item);
 						}
 						else 

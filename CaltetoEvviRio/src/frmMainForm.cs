@@ -429,7 +429,7 @@ namespace Calteto.EvviRio
 			this.tvBooks.Size = new System.Drawing.Size(222, 535);
 			this.tvBooks.TabIndex = 0;
 			this.tvBooks.View = System.Windows.Forms.View.Details;
-			this.tvBooks.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.OnTVBooksKeyDown);
+			this.tvBooks.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.OnTVBooksKeyPress);
 			this.tvBooks.DoubleClick += new System.EventHandler(this.OnTVBooksDblClick);
 			this.tvBooks.ColumnClick += new System.Windows.Forms.ColumnClickEventHandler(this.OnTVColumnClick);
 			this.tvBooks.Enter += new System.EventHandler(this.OnTVBooksEnter);
@@ -1218,7 +1218,7 @@ namespace Calteto.EvviRio
 			}
 			CaltetoDiag.ProgTraceLeave();
 		}
-		private void OnTVBooksKeyDown(object sender, System.Windows.Forms.KeyPressEventArgs e)
+		private void OnTVBooksKeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
 			CaltetoDiag.ProgTraceEnter();
 			try
