@@ -602,7 +602,7 @@ namespace Calteto.EvviRio
 		private System.Windows.Forms.MenuItem menuItem3;
 		private System.Windows.Forms.MenuItem menuItem2;
 		private System.Windows.Forms.MenuItem mnuRecent;
-		private System.Windows.Forms.MenuItem menuItem5;
+		private System.Windows.Forms.MenuItem mnuMaintainPrinters;
 		private System.Windows.Forms.MenuItem mnuUtilities;
 		private System.Windows.Forms.MenuItem mnuLockedBooks;
 		private System.Windows.Forms.MenuItem mnuUnlockBooks;
@@ -652,7 +652,7 @@ namespace Calteto.EvviRio
 			this.mnuUnlockBooksAnyPortfolio = new System.Windows.Forms.MenuItem();
 			this.menuItem3 = new System.Windows.Forms.MenuItem();
 			this.mnuProgramUpdate = new System.Windows.Forms.MenuItem();
-			this.menuItem5 = new System.Windows.Forms.MenuItem();
+			this.mnuMaintainPrinters = new System.Windows.Forms.MenuItem();
 			this.mnuHelp = new System.Windows.Forms.MenuItem();
 			this.mnuAbout = new System.Windows.Forms.MenuItem();
 			this.menuItem4 = new System.Windows.Forms.MenuItem();
@@ -784,7 +784,7 @@ namespace Calteto.EvviRio
 																																								 this.mnuUnlockBooksAnyPortfolio,
 																																								 this.menuItem3,
 																																								 this.mnuProgramUpdate,
-																																								 this.menuItem5});
+																																								 this.mnuMaintainPrinters});
 			this.mnuUtilities.Text = "Utilities";
 			this.mnuUtilities.Select += new System.EventHandler(this.OnUtlitiesSelect);
 			// 
@@ -824,11 +824,11 @@ namespace Calteto.EvviRio
 			this.mnuProgramUpdate.Text = "Program Update";
 			this.mnuProgramUpdate.Click += new System.EventHandler(this.OnMenuProgramUpdate);
 			// 
-			// menuItem5
+			// mnuMaintainPrinters
 			// 
-			this.menuItem5.Index = 6;
-			this.menuItem5.Text = "Maintain Printers";
-			this.menuItem5.Click += new System.EventHandler(this.OnMaintainPrintersClick);
+			this.mnuMaintainPrinters.Index = 6;
+			this.mnuMaintainPrinters.Text = "Maintain Printers";
+			this.mnuMaintainPrinters.Click += new System.EventHandler(this.OnMaintainPrintersClick);
 			// 
 			// mnuHelp
 			// 

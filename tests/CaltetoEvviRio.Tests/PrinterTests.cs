@@ -150,7 +150,7 @@ namespace Calteto.EvviRio.Tests
 				}), Text => DialogResult.Yes))
 				using (frmMDIMain Main = new frmMDIMain())
 				{
-					Sandbox.Click(Main, "menuItem5");
+					Sandbox.Click(Main, "mnuMaintainPrinters");
 					Assert.Equal(new string[] {
 						new CaltetoPageLengthException("75", 70, 40).Message,
 						string.Format(AdminStrings.GetString("PRINTER_ADDED_TEXT"), "Null"),
@@ -195,7 +195,7 @@ namespace Calteto.EvviRio.Tests
 				})))
 				using (frmMDIMain Main = new frmMDIMain())
 				{
-					Sandbox.Click(Main, "menuItem5");
+					Sandbox.Click(Main, "mnuMaintainPrinters");
 					Assert.Empty(Driver.Messages);
 					Assert.Equal(2, Driver.Dialogs.Count);
 					Assert.Equal(DialogResult.OK, Driver.Dialogs[0].DialogResult);
