@@ -708,8 +708,8 @@ namespace Calteto.EvviRio
 		}
 		private void SetManLockFile(long RecordToLock, short LaunchNumber)
 		{
-			string _Books;
-			char _idicator = ' ';
+			string _LockedBy;
+			char _LockedByDos = ' ';
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
@@ -718,16 +718,16 @@ namespace Calteto.EvviRio
 				_ManLock.RecordPosition = RecordToLock;
 				_ManLock.LockRecord();
 				_ManLock.ReadCurrentRecord();
-				_Books = _ManLock.LockedBy;
-				if (_Books != String.Empty
-					&& CaltetoDiag.ThisUser != _Books)
+				_LockedBy = _ManLock.LockedBy;
+				if (_LockedBy != String.Empty
+					&& CaltetoDiag.ThisUser != _LockedBy)
 				{
-					throw new CaltetoBooksInUseException(_ActivePackage.LastSelectedBooks.Title, _DataFolderPath, _Books);
+					throw new CaltetoBooksInUseException(_ActivePackage.LastSelectedBooks.Title, _DataFolderPath, _LockedBy);
 				}
-				_idicator = _ManLock.LockedByDos;
-				if (_idicator == '1')
+				_LockedByDos = _ManLock.LockedByDos;
+				if (_LockedByDos == '1')
 				{
-					throw new CaltetoLockedByDosSessionException(_ActivePackage.LastSelectedBooks.Title, _DataFolderPath, _Books);
+					throw new CaltetoLockedByDosSessionException(_ActivePackage.LastSelectedBooks.Title, _DataFolderPath, _LockedBy);
 				}
 
 				string hashkey = (_DataFolderPath + _ActivePackage.LastSelectedBooks.Suffix).ToUpper();
@@ -905,16 +905,16 @@ namespace Calteto.EvviRio
 					if (! Found && SelectedNode is CaltetoMenuCommandNode)
 					{
 						Cursor.Current = Cursors.WaitCursor;
-						foreach (CaltetoProcess _X in _Processes.Values)
+						foreach (CaltetoProcess _Session in _Processes.Values)
 						{
-							if(_X.Books.Suffix == _ActivePackage.LastSelectedBooks.Suffix)
+							if(_Session.Books.Suffix == _ActivePackage.LastSelectedBooks.Suffix)
 							{
-								if(((CaltetoMenuCommandNode)_X.Node).ExclusiveAccess == '1')
+								if(((CaltetoMenuCommandNode)_Session.Node).ExclusiveAccess == '1')
 								{
 									throw new CaltetoBooksExclusivlyOpenedException(
 										_ActivePackage.LastSelectedBooks.Title,
 										SelectedNode.Tag.ToString(),
-										((CaltetoMenuCommandNode)_X.Node).Tag.ToString());
+										((CaltetoMenuCommandNode)_Session.Node).Tag.ToString());
 								}
 								if(((CaltetoMenuCommandNode)SelectedNode).ExclusiveAccess == '1')
 								{
@@ -1093,15 +1093,15 @@ namespace Calteto.EvviRio
 					throw new EvviRioBooksFileNotFoundException(_DataFolderInfo);
 				}
 				_BooksFile = new BooksFile(_FileInfos[0].FullName);
-				PackageOption Temp = null;
+				PackageOption Package = null;
 				while (_BooksFile.ReadNextRecord())
 				{
 					if (_BooksFile.Ignore == 'N')
 					{
-						Temp = (PackageOption) m_Packages[_BooksFile.PackagePrefix];
-						if (Temp != null)
+						Package = (PackageOption) m_Packages[_BooksFile.PackagePrefix];
+						if (Package != null)
 						{
-							Temp.AddBooks
+							Package.AddBooks
 								(new BooksListItem(
 								_BooksFile.BooksShortTitle,
 								Calteto.EvviRio.IO.Base36.ToBase36((int)_BooksFile.RecordPosition),
@@ -1242,8 +1242,8 @@ namespace Calteto.EvviRio
 						int start = tvBooks.FocusedItem != null ? tvBooks.FocusedItem.Index + 1 : 0;
 						for (int j = start; j < tvBooks.Items.Count;j++)
 						{
-							string Temp = e.KeyChar.ToString().ToUpper();
-							if (tvBooks.Items[j].SubItems[1].Text.ToUpper().StartsWith(Temp))
+							string Letter = e.KeyChar.ToString().ToUpper();
+							if (tvBooks.Items[j].SubItems[1].Text.ToUpper().StartsWith(Letter))
 							{
 								tvBooks.Items[j].Selected = true;
 								tvBooks.Items[j].Focused = true;
@@ -1256,8 +1256,8 @@ namespace Calteto.EvviRio
 						{
 							for (int k=0;k < start;k++)
 							{
-								string Temp = e.KeyChar.ToString().ToUpper();
-								if (tvBooks.Items[k].SubItems[1].Text.ToUpper().StartsWith(Temp))
+								string Letter = e.KeyChar.ToString().ToUpper();
+								if (tvBooks.Items[k].SubItems[1].Text.ToUpper().StartsWith(Letter))
 								{
 									tvBooks.Items[k].Selected = true;
 									tvBooks.Items[k].Focused = true;
@@ -1753,19 +1753,19 @@ namespace Calteto.EvviRio
 				CaltetoDiag.ProgTraceLeave();
 			}
 		}
-		private delegate void BeginActivatePackage(CaltetoProcess a);
-		private void ActivatePackage(CaltetoProcess a)
+		private delegate void BeginActivatePackage(CaltetoProcess Process);
+		private void ActivatePackage(CaltetoProcess Process)
 		{
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
-				if (a.Package != null)
+				if (Process.Package != null)
 				{
 					try
 					{
-						if (m_Packages.ContainsKey(a.Package))
+						if (m_Packages.ContainsKey(Process.Package))
 						{
-							((PackageOption) m_Packages[a.Package]).Checked = true;
+							((PackageOption) m_Packages[Process.Package]).Checked = true;
 						}
 					}
 					catch(Exception X)
