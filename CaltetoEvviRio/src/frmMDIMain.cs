@@ -149,16 +149,16 @@ namespace Calteto.EvviRio
 				else
 				{
 					// Ensure that the title is unique
-					Hashtable hash = new Hashtable(masterSpec.MasterDriveSpec.Rows.Count);
+					Hashtable folderNames = new Hashtable(masterSpec.MasterDriveSpec.Rows.Count);
 					foreach(MasterDataSpec.MasterDriveSpecRow row in masterSpec.MasterDriveSpec.Rows)
 					{
 						DirectoryInfo dataFolder = new DirectoryInfo(row.NetworkHome);
-						if (hash.ContainsKey(dataFolder.Name))
+						if (folderNames.ContainsKey(dataFolder.Name))
 						{
 							// Duplicate folder name.
 							throw new CaltetoDuplicateMasterDateSpecNameException(dataFolder.Name);
 						}
-						hash.Add(dataFolder.Name,dataFolder);
+						folderNames.Add(dataFolder.Name,dataFolder);
 					}
 					frmSelectRoot = new frmDefineDataRoots(false);
 
@@ -510,7 +510,7 @@ namespace Calteto.EvviRio
 		private class CaltetoDuplicateMasterDateSpecNameException : EvviRioExceptionBase
 		{
 			private static readonly string MESSAGE = @"Duplicate folder name {0} found in the {1} file. Please see your EvviRio Admin Manager";
-			public readonly string UserName;
+			public readonly string FolderName;
 				
 			public override string Title
 			{
@@ -530,7 +530,7 @@ namespace Calteto.EvviRio
 			internal CaltetoDuplicateMasterDateSpecNameException(string FolderName):
 				base(string.Format(MESSAGE,FolderName,frmDefineDataRoots.MASTER_SPEC_FILENAME))
 			{
-				UserName = FolderName;
+				this.FolderName = FolderName;
 			}			
 		}
 
@@ -1675,7 +1675,7 @@ namespace Calteto.EvviRio
 						BooksFileRecord[] Books = frm.Books;
 						if (Books.Length > 0)
 						{
-							frmRefreshTrainer AppHistory = new frmRefreshTrainer(
+							frmRefreshTrainer frmRefresh = new frmRefreshTrainer(
 								Books,
 								new DirectoryInfo(frm.DataFolderPath),
 								frm.DataFolderTitle,
@@ -1683,12 +1683,12 @@ namespace Calteto.EvviRio
 								frm.SelectedBooksSuffix);
 							try
 							{
-								AppHistory.ShowDialog(this);
+								frmRefresh.ShowDialog(this);
 							}
 							finally
 							{
-								AppHistory.Dispose();
-								AppHistory = null;
+								frmRefresh.Dispose();
+								frmRefresh = null;
 							}
 						}
 						else
@@ -1824,15 +1824,15 @@ namespace Calteto.EvviRio
 							{
 								try
 								{
-									using (Manlock frmLock = new Manlock(selectedBooks.PortfolioLocation))
+									using (Manlock manlock = new Manlock(selectedBooks.PortfolioLocation))
 									{
-										frmLock.RecordPosition = Base36.FromBase36(selectedBooks.BooksSuffix);
-										frmLock.ReadCurrentRecord();
-										frmLock.LockedBy = string.Empty;
-										frmLock.LockDateTime = string.Empty;
-										frmLock.LockedByDos = ' ';
-										frmLock.Occupied = ' ';
-										frmLock.WriteRecord();
+										manlock.RecordPosition = Base36.FromBase36(selectedBooks.BooksSuffix);
+										manlock.ReadCurrentRecord();
+										manlock.LockedBy = string.Empty;
+										manlock.LockDateTime = string.Empty;
+										manlock.LockedByDos = ' ';
+										manlock.Occupied = ' ';
+										manlock.WriteRecord();
 									}
 									string Completed = string.Format(
 										ResourcesStrings.GetString("UNLOCK_BOOKS_COMPLETED_TEXT"),
@@ -2222,11 +2222,11 @@ namespace Calteto.EvviRio
 						if (Directory.Exists(strFolder))
 						{
 							StreamReader rd = recent.OpenText();
-							string strFile  = rd.ReadLine();
+							string strTitle  = rd.ReadLine();
 							rd.Close();
 
 
-							MRUMenuItem item = new MRUMenuItem(strFile,strFolder,new EventHandler(this.OnRecentClick));
+							MRUMenuItem item = new MRUMenuItem(strTitle,strFolder,new EventHandler(this.OnRecentClick));
 							this.mnuRecent.MenuItems.Add(item);
 						}
 						else 
