@@ -198,7 +198,7 @@ namespace Calteto.EvviRio
 		}
 
 		[DllImport("user32", SetLastError=true)]
-		private static extern int GetSystemMenu(IntPtr hMenu,bool Revert);
+		private static extern int GetSystemMenu(IntPtr hWnd,bool Revert);
 		[DllImport("user32", SetLastError=true)]
 		private static extern bool RemoveMenu(int hMenu,uint Position,uint Flags);
 		[DllImport("user32", SetLastError=true)]
@@ -296,7 +296,7 @@ namespace Calteto.EvviRio
 
 		delegate bool CallBack(int hwnd, int lParam);
 		[DllImport("user32")]
-		private static extern int EnumWindows(CallBack x, int y);
+		private static extern int EnumWindows(CallBack lpEnumFunc, int lParam);
 		#endregion
 
 		internal void Run() 
