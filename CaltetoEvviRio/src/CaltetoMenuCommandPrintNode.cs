@@ -32,16 +32,16 @@ namespace Calteto.EvviRio
 			CaltetoDiag.ProgTraceEnter ();
 			try
 			{
-				int number = -1;
+				int printerNumber = -1;
 				frmPrintSelection = new frmPrintersSelection (false);
 				if (frmPrintSelection.PrinterDataSource.Printer.Rows.Count == 1)
-					number = 1;
+					printerNumber = 1;
 				else if (frmPrintSelection.ShowDialog() == DialogResult.OK)
-					number = frmPrintSelection.SelectedRow;
+					printerNumber = frmPrintSelection.SelectedRow;
 				
-				if (number != -1)
+				if (printerNumber != -1)
 				{
-					_Params["prP"] = "prP" + number.ToString();
+					_Params["prP"] = "prP" + printerNumber.ToString();
 					ret = base.PreLaunch();
 				}
 			}
