@@ -890,9 +890,9 @@ namespace Calteto.EvviRio
 					&& this.tvMenus.SelectedNode.Nodes.Count == 0)
 				{
 					MenusNode SelectedNode = (MenusNode) this.tvMenus.SelectedNode;
-					foreach (CaltetoProcess p1 in _Processes.Values)
+					foreach (CaltetoProcess _Session in _Processes.Values)
 					{
-						p = p1;
+						p = _Session;
 						if (SelectedNode == p.Node
 								&& _ActivePackage.LastSelectedBooks == p.Books)
 						{
@@ -931,9 +931,9 @@ namespace Calteto.EvviRio
 							{
 								if (_Processes.Count > 0)
 								{
-									foreach (CaltetoProcess p2 in _Processes.Values)
+									foreach (CaltetoProcess _Session in _Processes.Values)
 									{
-										if (p2.Books == _ActivePackage.LastSelectedBooks)
+										if (_Session.Books == _ActivePackage.LastSelectedBooks)
 										{
 											throw new CaltetoRefreshMenuAlreadyInvokedException();
 										}
