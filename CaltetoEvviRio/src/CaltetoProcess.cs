@@ -115,11 +115,9 @@ namespace Calteto.EvviRio
 			try
 			{
 				bool TestVariable=false;
-				System.Configuration.AppSettingsReader c;
 				try
 				{
-					c= new AppSettingsReader();
-					TestVariable = (bool)c.GetValue("Test",typeof(bool));
+					TestVariable = (bool)new AppSettingsReader().GetValue("Test",typeof(bool));
 				} 
 				catch (Exception  x)
 				{
@@ -200,7 +198,7 @@ namespace Calteto.EvviRio
 		}
 
 		[DllImport("user32", SetLastError=true)]
-		private static extern int GetSystemMenu(IntPtr hMenu,bool Revert);
+		private static extern int GetSystemMenu(IntPtr hWnd,bool Revert);
 		[DllImport("user32", SetLastError=true)]
 		private static extern bool RemoveMenu(int hMenu,uint Position,uint Flags);
 		[DllImport("user32", SetLastError=true)]
@@ -269,14 +267,12 @@ namespace Calteto.EvviRio
 					}
 					if (!this.HasExited)
 					{
-						if (this._ProcessWindow==0)
+						if (this._ProcessWindow==WINDOW_NOT_CREATED)
 						{
 							CaltetoDiag.TraceWarning("The window handle for Process " + this._ProcessID + " could not be found.");
 						}
-						bool status;
-						status = CaltetoProcesses.SetWindowText(
-							new IntPtr(_ProcessWindow),ProcessCaption);
-						if (status) 
+						if (CaltetoProcesses.SetWindowText(
+							new IntPtr(_ProcessWindow),ProcessCaption))
 						{
 							this._IsCaptionSet=true;
 						} 
@@ -300,7 +296,7 @@ namespace Calteto.EvviRio
 
 		delegate bool CallBack(int hwnd, int lParam);
 		[DllImport("user32")]
-		private static extern int EnumWindows(CallBack x, int y);
+		private static extern int EnumWindows(CallBack lpEnumFunc, int lParam);
 		#endregion
 
 		internal void Run() 

@@ -44,8 +44,7 @@ namespace Calteto.EvviRio
 				frmPrintersDefinition.EnsureDefaultPrinter();
 				try 
 				{
-					AppSettingsReader reader = new AppSettingsReader();
-					MonitorTimer.Interval = (double) reader.GetValue("TimerInterval",typeof(double));
+					MonitorTimer.Interval = (double) new AppSettingsReader().GetValue("TimerInterval",typeof(double));
 				}
 				catch (Exception) 
 				{
@@ -150,16 +149,16 @@ namespace Calteto.EvviRio
 				else
 				{
 					// Ensure that the title is unique
-					Hashtable hash = new Hashtable(masterSpec.MasterDriveSpec.Rows.Count);
+					Hashtable folderNames = new Hashtable(masterSpec.MasterDriveSpec.Rows.Count);
 					foreach(MasterDataSpec.MasterDriveSpecRow row in masterSpec.MasterDriveSpec.Rows)
 					{
 						DirectoryInfo dataFolder = new DirectoryInfo(row.NetworkHome);
-						if (hash.ContainsKey(dataFolder.Name))
+						if (folderNames.ContainsKey(dataFolder.Name))
 						{
 							// Duplicate folder name.
 							throw new CaltetoDuplicateMasterDateSpecNameException(dataFolder.Name);
 						}
-						hash.Add(dataFolder.Name,dataFolder);
+						folderNames.Add(dataFolder.Name,dataFolder);
 					}
 					frmSelectRoot = new frmDefineDataRoots(false);
 
@@ -511,7 +510,7 @@ namespace Calteto.EvviRio
 		private class CaltetoDuplicateMasterDateSpecNameException : EvviRioExceptionBase
 		{
 			private static readonly string MESSAGE = @"Duplicate folder name {0} found in the {1} file. Please see your EvviRio Admin Manager";
-			public readonly string UserName;
+			public readonly string FolderName;
 				
 			public override string Title
 			{
@@ -531,7 +530,7 @@ namespace Calteto.EvviRio
 			internal CaltetoDuplicateMasterDateSpecNameException(string FolderName):
 				base(string.Format(MESSAGE,FolderName,frmDefineDataRoots.MASTER_SPEC_FILENAME))
 			{
-				UserName = FolderName;
+				this.FolderName = FolderName;
 			}			
 		}
 
@@ -603,7 +602,7 @@ namespace Calteto.EvviRio
 		private System.Windows.Forms.MenuItem menuItem3;
 		private System.Windows.Forms.MenuItem menuItem2;
 		private System.Windows.Forms.MenuItem mnuRecent;
-		private System.Windows.Forms.MenuItem menuItem5;
+		private System.Windows.Forms.MenuItem mnuMaintainPrinters;
 		private System.Windows.Forms.MenuItem mnuUtilities;
 		private System.Windows.Forms.MenuItem mnuLockedBooks;
 		private System.Windows.Forms.MenuItem mnuUnlockBooks;
@@ -653,7 +652,7 @@ namespace Calteto.EvviRio
 			this.mnuUnlockBooksAnyPortfolio = new System.Windows.Forms.MenuItem();
 			this.menuItem3 = new System.Windows.Forms.MenuItem();
 			this.mnuProgramUpdate = new System.Windows.Forms.MenuItem();
-			this.menuItem5 = new System.Windows.Forms.MenuItem();
+			this.mnuMaintainPrinters = new System.Windows.Forms.MenuItem();
 			this.mnuHelp = new System.Windows.Forms.MenuItem();
 			this.mnuAbout = new System.Windows.Forms.MenuItem();
 			this.menuItem4 = new System.Windows.Forms.MenuItem();
@@ -785,7 +784,7 @@ namespace Calteto.EvviRio
 																																								 this.mnuUnlockBooksAnyPortfolio,
 																																								 this.menuItem3,
 																																								 this.mnuProgramUpdate,
-																																								 this.menuItem5});
+																																								 this.mnuMaintainPrinters});
 			this.mnuUtilities.Text = "Utilities";
 			this.mnuUtilities.Select += new System.EventHandler(this.OnUtlitiesSelect);
 			// 
@@ -825,11 +824,11 @@ namespace Calteto.EvviRio
 			this.mnuProgramUpdate.Text = "Program Update";
 			this.mnuProgramUpdate.Click += new System.EventHandler(this.OnMenuProgramUpdate);
 			// 
-			// menuItem5
+			// mnuMaintainPrinters
 			// 
-			this.menuItem5.Index = 6;
-			this.menuItem5.Text = "Maintain Printers";
-			this.menuItem5.Click += new System.EventHandler(this.OnMaintainPrintersClick);
+			this.mnuMaintainPrinters.Index = 6;
+			this.mnuMaintainPrinters.Text = "Maintain Printers";
+			this.mnuMaintainPrinters.Click += new System.EventHandler(this.OnMaintainPrintersClick);
 			// 
 			// mnuHelp
 			// 
@@ -1042,9 +1041,8 @@ namespace Calteto.EvviRio
 					
 					try 
 					{
-						string recentFileName = RecentFileName(DataFolderPath);
 						FileInfo recent = new FileInfo(
-							Path.Combine(_Recent.FullName,recentFileName)
+							Path.Combine(_Recent.FullName,RecentFileName(DataFolderPath))
 							);
 						StreamWriter wr = recent.CreateText();
 						try
@@ -1292,10 +1290,10 @@ namespace Calteto.EvviRio
 					CaltetoDiag.TraceInfo(screenname);
 				}
 				CaltetoDiag.TraceInfo(@"Obtaining previous app screen settings");
-				int X = (int) TheApp.UserAppKey.GetValue(LOCATION_X, (int)-1);
-				int Y = (int) TheApp.UserAppKey.GetValue(LOCATION_Y, (int)-1);
-				int H = (int) TheApp.UserAppKey.GetValue(SIZE_HEIGHT, (int)-1);
-				int W = (int) TheApp.UserAppKey.GetValue(SIZE_WIDTH, (int)-1);
+				int X = (int) TheApp.UserAppKey.GetValue(LOCATION_X, -1);
+				int Y = (int) TheApp.UserAppKey.GetValue(LOCATION_Y, -1);
+				int H = (int) TheApp.UserAppKey.GetValue(SIZE_HEIGHT, -1);
+				int W = (int) TheApp.UserAppKey.GetValue(SIZE_WIDTH, -1);
 				CaltetoDiag.TraceInfo(
 					string.Format(@"Previous app screen settings are LOCATION_X={0}, LOCATION_Y={1}, SIZE_HEIGHT={2}, SIZE_WIDTH={3}",
 					X,Y,H,W)
@@ -1677,21 +1675,20 @@ namespace Calteto.EvviRio
 						BooksFileRecord[] Books = frm.Books;
 						if (Books.Length > 0)
 						{
-							string BooksSuffix = frm.SelectedBooksSuffix;
-							frmRefreshTrainer AppHistory = new frmRefreshTrainer(
+							frmRefreshTrainer frmRefresh = new frmRefreshTrainer(
 								Books,
 								new DirectoryInfo(frm.DataFolderPath),
 								frm.DataFolderTitle,
 								SelectedRootDataSpec,
-								BooksSuffix);
+								frm.SelectedBooksSuffix);
 							try
 							{
-								AppHistory.ShowDialog(this);
+								frmRefresh.ShowDialog(this);
 							}
 							finally
 							{
-								AppHistory.Dispose();
-								AppHistory = null;
+								frmRefresh.Dispose();
+								frmRefresh = null;
 							}
 						}
 						else
@@ -1827,15 +1824,15 @@ namespace Calteto.EvviRio
 							{
 								try
 								{
-									using (Manlock frmLock = new Manlock(selectedBooks.PortfolioLocation))
+									using (Manlock manlock = new Manlock(selectedBooks.PortfolioLocation))
 									{
-										frmLock.RecordPosition = (long)Base36.FromBase36(selectedBooks.BooksSuffix);
-										frmLock.ReadCurrentRecord();
-										frmLock.LockedBy = string.Empty;
-										frmLock.LockDateTime = string.Empty;
-										frmLock.LockedByDos = ' ';
-										frmLock.Occupied = ' ';
-										frmLock.WriteRecord();
+										manlock.RecordPosition = Base36.FromBase36(selectedBooks.BooksSuffix);
+										manlock.ReadCurrentRecord();
+										manlock.LockedBy = string.Empty;
+										manlock.LockDateTime = string.Empty;
+										manlock.LockedByDos = ' ';
+										manlock.Occupied = ' ';
+										manlock.WriteRecord();
 									}
 									string Completed = string.Format(
 										ResourcesStrings.GetString("UNLOCK_BOOKS_COMPLETED_TEXT"),
@@ -1979,9 +1976,8 @@ namespace Calteto.EvviRio
 						}
 						else
 						{
-							string NoBooks = ResourcesStrings.GetString("NO_LOCKED_BOOKS_TEXT");
 							System.Windows.Forms.MessageBox.Show(
-								string.Format(NoBooks),
+								string.Format(ResourcesStrings.GetString("NO_LOCKED_BOOKS_TEXT")),
 								System.Windows.Forms.Application.ProductName,
 								MessageBoxButtons.OK,
 								MessageBoxIcon.Information
@@ -2185,7 +2181,7 @@ namespace Calteto.EvviRio
 			CaltetoDiag.ProgTraceLeave();
 		}
 
-		private void OnTest(object sender, EventArgs e)
+		private void OnRecentClick(object sender, EventArgs e)
 		{
 			MRUMenuItem menuSender = (MRUMenuItem) mnuRecent.MenuItems[((MenuItem) sender).Index];
 			this.DoOpenManagedFolderForm(
@@ -2226,11 +2222,11 @@ namespace Calteto.EvviRio
 						if (Directory.Exists(strFolder))
 						{
 							StreamReader rd = recent.OpenText();
-							string strFile  = rd.ReadLine();
+							string strTitle  = rd.ReadLine();
 							rd.Close();
 
 
-							MRUMenuItem item = new MRUMenuItem(strFile,strFolder,new EventHandler(this.OnTest));
+							MRUMenuItem item = new MRUMenuItem(strTitle,strFolder,new EventHandler(this.OnRecentClick));
 							this.mnuRecent.MenuItems.Add(item);
 						}
 						else 

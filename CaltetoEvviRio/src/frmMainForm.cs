@@ -126,9 +126,8 @@ namespace Calteto.EvviRio
 							PackageOption po = (PackageOption) ctl;
 							if (po.BookNodes.Length > 0)
 							{
-								foreach(object o in po.BookNodes)
+								foreach(BooksListItem bl in po.BookNodes)
 								{
-									BooksListItem bl = (BooksListItem) o;
 									Calteto.EvviRio.IO.BooksFileRecord rec = new Calteto.EvviRio.IO.BooksFileRecord(
 										bl.Title,
 										po.PackagePrefix,
@@ -222,8 +221,7 @@ namespace Calteto.EvviRio
 				_DataFolderPath = DataFolderPath;
 				_DataFolderTitle = DataFolderTitle;
 
-				AppSettingsReader _Settings = new AppSettingsReader();
-				m_Moveable = (bool) _Settings.GetValue("Moveable", typeof(bool));
+				m_Moveable = (bool) new AppSettingsReader().GetValue("Moveable", typeof(bool));
 
 				m_Packages = new Hashtable(3);
 				//
@@ -431,7 +429,7 @@ namespace Calteto.EvviRio
 			this.tvBooks.Size = new System.Drawing.Size(222, 535);
 			this.tvBooks.TabIndex = 0;
 			this.tvBooks.View = System.Windows.Forms.View.Details;
-			this.tvBooks.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.OnTVBooksKeyDown);
+			this.tvBooks.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.OnTVBooksKeyPress);
 			this.tvBooks.DoubleClick += new System.EventHandler(this.OnTVBooksDblClick);
 			this.tvBooks.ColumnClick += new System.Windows.Forms.ColumnClickEventHandler(this.OnTVColumnClick);
 			this.tvBooks.Enter += new System.EventHandler(this.OnTVBooksEnter);
@@ -710,8 +708,8 @@ namespace Calteto.EvviRio
 		}
 		private void SetManLockFile(long RecordToLock, short LaunchNumber)
 		{
-			string _Books;
-			char _idicator = ' ';
+			string _LockedBy;
+			char _LockedByDos = ' ';
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
@@ -720,16 +718,16 @@ namespace Calteto.EvviRio
 				_ManLock.RecordPosition = RecordToLock;
 				_ManLock.LockRecord();
 				_ManLock.ReadCurrentRecord();
-				_Books = _ManLock.LockedBy;
-				if (_Books != String.Empty
-					&& CaltetoDiag.ThisUser != _Books)
+				_LockedBy = _ManLock.LockedBy;
+				if (_LockedBy != String.Empty
+					&& CaltetoDiag.ThisUser != _LockedBy)
 				{
-					throw new CaltetoBooksInUseException(_ActivePackage.LastSelectedBooks.Title, _DataFolderPath, _Books);
+					throw new CaltetoBooksInUseException(_ActivePackage.LastSelectedBooks.Title, _DataFolderPath, _LockedBy);
 				}
-				_idicator = _ManLock.LockedByDos;
-				if (_idicator == '1')
+				_LockedByDos = _ManLock.LockedByDos;
+				if (_LockedByDos == '1')
 				{
-					throw new CaltetoLockedByDosSessionException(_ActivePackage.LastSelectedBooks.Title, _DataFolderPath, _Books);
+					throw new CaltetoLockedByDosSessionException(_ActivePackage.LastSelectedBooks.Title, _DataFolderPath, _LockedBy);
 				}
 
 				string hashkey = (_DataFolderPath + _ActivePackage.LastSelectedBooks.Suffix).ToUpper();
@@ -858,8 +856,7 @@ namespace Calteto.EvviRio
 				}
 				else
 				{
-					Bitmap bmp = new Bitmap(this.Icon.ToBitmap(), 16, 16);
-					r.Image = bmp;
+					r.Image = new Bitmap(this.Icon.ToBitmap(), 16, 16);
 				}
 				r.Location = new System.Drawing.Point(0, 70);
 				r.Name = PackageTitle;
@@ -893,9 +890,9 @@ namespace Calteto.EvviRio
 					&& this.tvMenus.SelectedNode.Nodes.Count == 0)
 				{
 					MenusNode SelectedNode = (MenusNode) this.tvMenus.SelectedNode;
-					foreach (CaltetoProcess p1 in _Processes.Values)
+					foreach (CaltetoProcess _Session in _Processes.Values)
 					{
-						p = p1;
+						p = _Session;
 						if (SelectedNode == p.Node
 								&& _ActivePackage.LastSelectedBooks == p.Books)
 						{
@@ -908,16 +905,16 @@ namespace Calteto.EvviRio
 					if (! Found && SelectedNode is CaltetoMenuCommandNode)
 					{
 						Cursor.Current = Cursors.WaitCursor;
-						foreach (CaltetoProcess _X in _Processes.Values)
+						foreach (CaltetoProcess _Session in _Processes.Values)
 						{
-							if(_X.Books.Suffix == _ActivePackage.LastSelectedBooks.Suffix)
+							if(_Session.Books.Suffix == _ActivePackage.LastSelectedBooks.Suffix)
 							{
-								if(((CaltetoMenuCommandNode)_X.Node).ExclusiveAccess == '1')
+								if(((CaltetoMenuCommandNode)_Session.Node).ExclusiveAccess == '1')
 								{
 									throw new CaltetoBooksExclusivlyOpenedException(
 										_ActivePackage.LastSelectedBooks.Title,
 										SelectedNode.Tag.ToString(),
-										((CaltetoMenuCommandNode)_X.Node).Tag.ToString());
+										((CaltetoMenuCommandNode)_Session.Node).Tag.ToString());
 								}
 								if(((CaltetoMenuCommandNode)SelectedNode).ExclusiveAccess == '1')
 								{
@@ -927,16 +924,16 @@ namespace Calteto.EvviRio
 								}
 							}
 						}
-						if (_ActivePackage.LastSelectedBooks.MenuRefresh == 1
+						if (_ActivePackage.LastSelectedBooks.MenuRefresh == EvviRioStartup.Refresh.delta
 							|| ((CaltetoMenuCommandNode)SelectedNode).PreLaunch())
 						{
-							if (_ActivePackage.LastSelectedBooks.MenuRefresh == 1)
+							if (_ActivePackage.LastSelectedBooks.MenuRefresh == EvviRioStartup.Refresh.delta)
 							{
 								if (_Processes.Count > 0)
 								{
-									foreach (object p2 in _Processes.Values)
+									foreach (CaltetoProcess _Session in _Processes.Values)
 									{
-										if (((CaltetoProcess)p2).Books == _ActivePackage.LastSelectedBooks)
+										if (_Session.Books == _ActivePackage.LastSelectedBooks)
 										{
 											throw new CaltetoRefreshMenuAlreadyInvokedException();
 										}
@@ -966,8 +963,7 @@ namespace Calteto.EvviRio
 						MessageBoxIcon.Information);
 					try
 					{
-						frmMDIMain x = (frmMDIMain) this.MdiParent;
-						x.MaintainPrinters();
+						((frmMDIMain) this.MdiParent).MaintainPrinters();
 					}
 					catch (Exception Y)
 					{
@@ -1051,16 +1047,14 @@ namespace Calteto.EvviRio
 					try
 					{
 						((PackageOption) m_Packages[p.Package]).LastSelectedBooks = p.Books;
-						BeginActivatePackage d1 = new BeginActivatePackage(this.ActivatePackage);
-						this.Invoke(d1, new object[] {p});
+						this.Invoke(new BeginActivatePackage(this.ActivatePackage), new object[] {p});
 						((PackageOption) m_Packages[p.Package]).LastSelectedBooks.Selected = true;
 						this.Invoke(new BeginActivateBooks(this.SwitchBooks), null);
 						this.tabsViews.SelectedTab = this.tabMenus;
 						this.tvMenus.Select();
 						if (p.Node != null)
 						{
-							TreeNode Node = p.Node;
-							this.tvMenus.SelectedNode = Node;
+							this.tvMenus.SelectedNode = p.Node;
 						}
 					}
 					finally
@@ -1099,15 +1093,15 @@ namespace Calteto.EvviRio
 					throw new EvviRioBooksFileNotFoundException(_DataFolderInfo);
 				}
 				_BooksFile = new BooksFile(_FileInfos[0].FullName);
-				PackageOption Temp = null;
+				PackageOption Package = null;
 				while (_BooksFile.ReadNextRecord())
 				{
 					if (_BooksFile.Ignore == 'N')
 					{
-						Temp = (PackageOption) m_Packages[_BooksFile.PackagePrefix];
-						if (Temp != null)
+						Package = (PackageOption) m_Packages[_BooksFile.PackagePrefix];
+						if (Package != null)
 						{
-							Temp.AddBooks
+							Package.AddBooks
 								(new BooksListItem(
 								_BooksFile.BooksShortTitle,
 								Calteto.EvviRio.IO.Base36.ToBase36((int)_BooksFile.RecordPosition),
@@ -1118,9 +1112,8 @@ namespace Calteto.EvviRio
 						}
 						else
 						{
-							string Message = ResourcesStrings.GetString("NO_PROGRAM_FOR_BOOKS_TEXT");
 							MessageBox.Show
-								(string.Format(Message, _BooksFile.BooksShortTitle, _BooksFile.PackagePrefix, Path.Combine(Path.Combine(frmMDIMain.SelectedRootDataSpec.FullName, "Programs"), "MANPACKS.SMT"), Calteto.EvviRio.IO.Base36.ToBase36((int)_BooksFile.RecordPosition)),
+								(string.Format(ResourcesStrings.GetString("NO_PROGRAM_FOR_BOOKS_TEXT"), _BooksFile.BooksShortTitle, _BooksFile.PackagePrefix, Path.Combine(Path.Combine(frmMDIMain.SelectedRootDataSpec.FullName, "Programs"), "MANPACKS.SMT"), Calteto.EvviRio.IO.Base36.ToBase36((int)_BooksFile.RecordPosition)),
 								ResourcesStrings.GetString("NO_PROGRAM_FOR_BOOKS_CAPTION"),
 								MessageBoxButtons.OK, MessageBoxIcon.Information);
 						}
@@ -1225,7 +1218,7 @@ namespace Calteto.EvviRio
 			}
 			CaltetoDiag.ProgTraceLeave();
 		}
-		private void OnTVBooksKeyDown(object sender, System.Windows.Forms.KeyPressEventArgs e)
+		private void OnTVBooksKeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
 			CaltetoDiag.ProgTraceEnter();
 			try
@@ -1249,8 +1242,8 @@ namespace Calteto.EvviRio
 						int start = tvBooks.FocusedItem != null ? tvBooks.FocusedItem.Index + 1 : 0;
 						for (int j = start; j < tvBooks.Items.Count;j++)
 						{
-							string Temp = e.KeyChar.ToString().ToUpper();
-							if (tvBooks.Items[j].SubItems[1].Text.ToUpper().StartsWith(Temp))
+							string Letter = e.KeyChar.ToString().ToUpper();
+							if (tvBooks.Items[j].SubItems[1].Text.ToUpper().StartsWith(Letter))
 							{
 								tvBooks.Items[j].Selected = true;
 								tvBooks.Items[j].Focused = true;
@@ -1263,8 +1256,8 @@ namespace Calteto.EvviRio
 						{
 							for (int k=0;k < start;k++)
 							{
-								string Temp = e.KeyChar.ToString().ToUpper();
-								if (tvBooks.Items[k].SubItems[1].Text.ToUpper().StartsWith(Temp))
+								string Letter = e.KeyChar.ToString().ToUpper();
+								if (tvBooks.Items[k].SubItems[1].Text.ToUpper().StartsWith(Letter))
 								{
 									tvBooks.Items[k].Selected = true;
 									tvBooks.Items[k].Focused = true;
@@ -1514,7 +1507,7 @@ namespace Calteto.EvviRio
 			try
 			{
 				SortOrder sortOrder = (SortOrder) Enum.Parse(typeof(SortOrder), (string) Admin.TheApp.UserAppKey.GetValue(_TVBooksSortOrderValue, SortOrder.Ascending.ToString()));
-				int columnNum = (int) Admin.TheApp.UserAppKey.GetValue(_TVBooksSortColumnValue, (int) 1);
+				int columnNum = (int) Admin.TheApp.UserAppKey.GetValue(_TVBooksSortColumnValue, 1);
 				tvBooks.ListViewItemSorter = new ListViewItemComparer( columnNum ) ;
 				ListViewItemComparer.LastSort = sortOrder;
 			}
@@ -1760,20 +1753,19 @@ namespace Calteto.EvviRio
 				CaltetoDiag.ProgTraceLeave();
 			}
 		}
-		private delegate void BeginActivatePackage(CaltetoProcess a);
-		private void ActivatePackage(CaltetoProcess a)
+		private delegate void BeginActivatePackage(CaltetoProcess Process);
+		private void ActivatePackage(CaltetoProcess Process)
 		{
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
-				if (a.Package != null)
+				if (Process.Package != null)
 				{
 					try
 					{
-						if (m_Packages.ContainsKey(a.Package))
+						if (m_Packages.ContainsKey(Process.Package))
 						{
-							PackageOption Temp = (PackageOption) m_Packages[a.Package];
-							Temp.Checked = true;
+							((PackageOption) m_Packages[Process.Package]).Checked = true;
 						}
 					}
 					catch(Exception X)
@@ -1828,16 +1820,14 @@ namespace Calteto.EvviRio
 				BooksFileRecord[] books = this.Books;
 				if (books.Length > 0)
 				{
-					string selectedBooksSuffix = SelectedBooksSuffix;
-					frmBooksBackup b = new frmBooksBackup(books, new DirectoryInfo(_DataFolderPath), _DataFolderTitle, frmMDIMain.SelectedRootDataSpec, selectedBooksSuffix);
+					frmBooksBackup b = new frmBooksBackup(books, new DirectoryInfo(_DataFolderPath), _DataFolderTitle, frmMDIMain.SelectedRootDataSpec, SelectedBooksSuffix);
 					b.ShowDialog(this);
 					b.Dispose();
 					b = null;
 				}
 				else
 				{
-					string Message = string.Format(ResourcesStrings.GetString("BACKUP_NO_BOOKS_TEXT"), _DataFolderTitle);
-					MessageBox.Show(this, Message, ResourcesStrings.GetString("BACKUP_NO_BOOKS_CAPTION"),  MessageBoxButtons.OK, MessageBoxIcon.Information);
+					MessageBox.Show(this, string.Format(ResourcesStrings.GetString("BACKUP_NO_BOOKS_TEXT"), _DataFolderTitle), ResourcesStrings.GetString("BACKUP_NO_BOOKS_CAPTION"),  MessageBoxButtons.OK, MessageBoxIcon.Information);
 				}
 			}
 			catch(Exception X)
