@@ -1332,7 +1332,7 @@ namespace Calteto.EvviRio
 				if (!r.Checked)
 				{
 					r.ForeColor = SystemColors.WindowText;
-					r.Font = r.Font = new Font(r.Font, FontStyle.Regular);
+					r.Font = new Font(r.Font, FontStyle.Regular);
 				}
 				else
 				{
