@@ -219,7 +219,7 @@ namespace Calteto.EvviRio.Admin
 
 				if( _BackupFolder == null )
 				{
-					Result = SelectBackupLopcation();
+					Result = SelectBackupLocation();
 				}
 
 				if( Result == DialogResult.OK )
@@ -296,10 +296,10 @@ namespace Calteto.EvviRio.Admin
 
 		private void OnSelectBackupLocation(object sender, System.EventArgs e)
 		{
-			SelectBackupLopcation();
+			SelectBackupLocation();
 		}
 
-		private DialogResult SelectBackupLopcation()
+		private DialogResult SelectBackupLocation()
 		{
 			CaltetoDiag.ProgTraceEnter();
 
@@ -505,7 +505,7 @@ namespace Calteto.EvviRio.Admin
 
 			if( e.Control && e.KeyCode == Keys.O )
 			{
-				SelectBackupLopcation();
+				SelectBackupLocation();
 			}
 
 			CaltetoDiag.ProgTraceLeave();

@@ -250,12 +250,12 @@ namespace Calteto.EvviRio.Tests
 				using (frmBooksBackup Backup = new frmBooksBackup(new BooksFileRecord[] { Record("NLG", "001") }, new DirectoryInfo(Root), "Root", new DirectoryInfo(Root), ""))
 				{
 					TheApp.LastBackupPathSelected = Path.Combine(Root, "branch");
-					Assert.Equal(DialogResult.Cancel, Sandbox.Call(Backup, "SelectBackupLopcation"));
+					Assert.Equal(DialogResult.Cancel, Sandbox.Call(Backup, "SelectBackupLocation"));
 					Assert.Equal(new string[] { Text("CaltetoBackupLocationIsDataSpecException_ERROR_TEXT", Path.Combine(Root, "branch")) }, Driver.Messages.ToArray());
 					Assert.Null(Sandbox.Field<DirectoryInfo>(Backup, "_BackupFolder"));
 
 					TheApp.LastBackupPathSelected = Directory.CreateDirectory(Root + "bak").FullName;
-					Assert.Equal(DialogResult.OK, Sandbox.Call(Backup, "SelectBackupLopcation"));
+					Assert.Equal(DialogResult.OK, Sandbox.Call(Backup, "SelectBackupLocation"));
 					Assert.Equal(Root + "bak", Sandbox.Field<DirectoryInfo>(Backup, "_BackupFolder").FullName);
 					Assert.Single(Driver.Messages);
 				}
