@@ -237,7 +237,7 @@ namespace Calteto.EvviRio.Admin
 						booksToBackup = 
 							string.Format("the Books under the package {0} for {1}",
 										  ((BooksFileRecord)lvBooks.CheckedItems[0].Tag).PackageTitle,
-											lvBooks.CheckedItems[0].SubItems[2].Text);
+											lvBooks.CheckedItems[0].SubItems[COLUMN_BOOKS_TITLE].Text);
 					}
 				
 				
@@ -400,7 +400,7 @@ namespace Calteto.EvviRio.Admin
 			Item = Hit.Item == null ? -1 : Hit.Item.Index;
 			Sub = Hit.Item == null ? -1 : Hit.Item.SubItems.IndexOf( Hit.SubItem );
 			
-			if( Sub == 3 )
+			if( Sub == COLUMN_ZIP_COMMENT )
 			{
 				ListViewItem item = lvBooks.Items[Item];
 
@@ -411,8 +411,8 @@ namespace Calteto.EvviRio.Admin
 
 					Rectangle rect = item.GetBounds(ItemBoundsPortion.ItemOnly);
 					
-					rect.Width -= lvBooks.Columns[0].Width + lvBooks.Columns[1].Width + lvBooks.Columns[2].Width;
-					rect.X += lvBooks.Columns[0].Width + lvBooks.Columns[1].Width + lvBooks.Columns[2].Width;
+					rect.Width -= lvBooks.Columns[COLUMN_BOOKS_SUFFIX].Width + lvBooks.Columns[COLUMN_PACKAGE].Width + lvBooks.Columns[COLUMN_BOOKS_TITLE].Width;
+					rect.X += lvBooks.Columns[COLUMN_BOOKS_SUFFIX].Width + lvBooks.Columns[COLUMN_PACKAGE].Width + lvBooks.Columns[COLUMN_BOOKS_TITLE].Width;
 
 					rect.Offset(lvBooks.Location);
 					this.txtComment.SetBounds(rect.X, rect.Y, rect.Width, rect.Height);
@@ -446,7 +446,7 @@ namespace Calteto.EvviRio.Admin
 
 		private void ExchangeComment()
 		{
-			lvBooks.FocusedItem.SubItems[3].Text = this.txtComment.Text;
+			lvBooks.FocusedItem.SubItems[COLUMN_ZIP_COMMENT].Text = this.txtComment.Text;
 			((BooksFileRecord)lvBooks.FocusedItem.Tag).Comment = this.txtComment.Text;
 
 			this.txtComment.Enabled = false;

@@ -304,7 +304,7 @@ namespace Calteto.EvviRio.Admin
 				{
 					cmdNewRestore.Enabled = !cmdOK.Enabled;
 				}
-				lblDataFolderTitle.Text = lvBooks.Items[e.Index].SubItems[2].Text + " in :-";
+				lblDataFolderTitle.Text = lvBooks.Items[e.Index].SubItems[COLUMN_BOOKS_TITLE].Text + " in :-";
 			}
 			catch (Exception ex)
 			{
@@ -332,7 +332,7 @@ namespace Calteto.EvviRio.Admin
 					{
 						BooksFileRecord SelectedBooksRecord = (BooksFileRecord)lvBooks.CheckedItems[0].Tag;
 						frmProgress = new frmBooksRestoreProgress( _RestoreFile, _BooksFolder.FullName
-							, lvBooks.CheckedItems[0].SubItems[2].Text, SelectedBooksRecord.PackagePrefix
+							, lvBooks.CheckedItems[0].SubItems[COLUMN_BOOKS_TITLE].Text, SelectedBooksRecord.PackagePrefix
 							, SelectedBooksRecord.BooksSuffix, SelectedBooksRecord.BooksShortTitle);
 					}
 					else
@@ -399,7 +399,7 @@ namespace Calteto.EvviRio.Admin
 		{
 			CaltetoDiag.ProgTraceEnter();
 			if (lvBooks.CheckedItems.Count > 0 && MessageBox.Show(this
-				, string.Format(ResourcesStrings.GetString("PROMPT_RESTORE_TEXT"), lvBooks.CheckedItems[0].SubItems[2].Text)
+				, string.Format(ResourcesStrings.GetString("PROMPT_RESTORE_TEXT"), lvBooks.CheckedItems[0].SubItems[COLUMN_BOOKS_TITLE].Text)
 				, Operation, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 			{
 				if (Restore())
@@ -573,7 +573,7 @@ namespace Calteto.EvviRio.Admin
 						{
 							BooksFileRecord Record = (BooksFileRecord)lvBooks.CheckedItems[0].Tag;
 							frmFileSel = new frmSelectBackupFile(BackupPath.SelectedPath, Record.PackagePrefix
-								, lvBooks.CheckedItems[0].SubItems[0].Text);
+								, lvBooks.CheckedItems[0].SubItems[COLUMN_BOOKS_SUFFIX].Text);
 						}
 						using (frmFileSel)
 						{

@@ -156,7 +156,7 @@ namespace Calteto.EvviRio.Admin
 							string RefreshedBooksList = string.Empty;
 							foreach(ListViewItem Lvi in lvBooks.CheckedItems)
 							{
-								RefreshedBooksList += Lvi.SubItems[2].Text + Environment.NewLine;
+								RefreshedBooksList += Lvi.SubItems[COLUMN_BOOKS_TITLE].Text + Environment.NewLine;
 							}
 							_Completed = true;
 							MessageBox.Show(

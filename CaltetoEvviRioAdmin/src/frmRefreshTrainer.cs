@@ -153,7 +153,7 @@ namespace Calteto.EvviRio.Admin
 							string sBooksCopied = string.Empty;
 							foreach (ListViewItem li in this.lvBooks.CheckedItems)
 							{
-								sBooksCopied += li.SubItems[2].Text + Environment.NewLine;
+								sBooksCopied += li.SubItems[COLUMN_BOOKS_TITLE].Text + Environment.NewLine;
 							}
 
 							string sm = string.Format(ResourcesStrings.GetString("RESTORE_TRAINER_COMPLETED_TEXT"), sBooksCopied, Path.Combine(_BooksFolder.FullName, this.DestinationFolderName));
