@@ -140,7 +140,7 @@ namespace Calteto.EvviRio.Admin
 							currentFile = tittitInfo.CopyTo(Path.Combine(WinAPI.GetTempPath(), tittitInfo.Name), true);
 
 							CaltetoTIT Bookstit = null;
-							int doit = 0;
+							int retry = 0;
 							while (true)
 							{
 								try 
@@ -156,9 +156,9 @@ namespace Calteto.EvviRio.Admin
 								}
 								catch (Exception e)
 								{
-									if (doit++ > 5)
+									if (retry++ > 5)
 									{
-										string m = string.Format("Max retry [{0}] reach while trying to set tit data for {1}.\n last error was {2}.", doit, currentFile.FullName, e.Message);
+										string m = string.Format("Max retry [{0}] reach while trying to set tit data for {1}.\n last error was {2}.", retry, currentFile.FullName, e.Message);
 										CaltetoDiag.TraceError(m);
 										throw;
 									}
