@@ -62,7 +62,7 @@ namespace Calteto.EvviRio.Admin
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
-				int RetryCount = 0;
+				int RetryCount = FIRST_RETRY;
 				BinaryWriter FileW = null;
 				BinaryReader ZipR = null;
 
@@ -105,7 +105,7 @@ namespace Calteto.EvviRio.Admin
 					}
 					catch(Exception ex)
 					{
-						if(RetryCount++ > 5)
+						if(RetryCount++ > MAX_RETRIES)
 						{
 							// propagate exception up if retry count reached
 							throw;

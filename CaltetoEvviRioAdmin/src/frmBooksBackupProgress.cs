@@ -140,7 +140,7 @@ namespace Calteto.EvviRio.Admin
 							currentFile = tittitInfo.CopyTo(Path.Combine(WinAPI.GetTempPath(), tittitInfo.Name), true);
 
 							CaltetoTIT Bookstit = null;
-							int retry = 0;
+							int retry = FIRST_RETRY;
 							while (true)
 							{
 								try 
@@ -156,7 +156,7 @@ namespace Calteto.EvviRio.Admin
 								}
 								catch (Exception e)
 								{
-									if (retry++ > 5)
+									if (retry++ > MAX_RETRIES)
 									{
 										string m = string.Format("Max retry [{0}] reach while trying to set tit data for {1}.\n last error was {2}.", retry, currentFile.FullName, e.Message);
 										CaltetoDiag.TraceError(m);
@@ -292,7 +292,7 @@ namespace Calteto.EvviRio.Admin
 						{
 							FileInfo zippedfile = de.Key as FileInfo;
 							FileInfo book = de.Value as FileInfo;
-							int retry = 0;
+							int retry = FIRST_RETRY;
 							while (true)
 							{
 								try
@@ -305,7 +305,7 @@ namespace Calteto.EvviRio.Admin
 								catch (System.Exception error)
 								{
 									Calteto.Diagnostics.CaltetoDiag.TraceError(string.Format("Unable to move {0} back to {1}. Reason:-\n{2}", zippedfile.FullName,book.Directory.FullName, error.Message));
-									if (retry++ > 5)
+									if (retry++ > MAX_RETRIES)
 									{
 										break;
 									}
