@@ -251,7 +251,7 @@ namespace Calteto.EvviRio.Admin
 				RecoveryFiles.AddRange(GetFiles(_BooksFolder, _PackagePrefix+PACKAGE_000_MASK));
 		
 				OnDialogThread(delegate { pbFileProgress.Maximum = RecoveryFiles.Count; });
-				OnDialogThread(delegate { pbFileProgress.Value = 0; });
+				OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
 
 				foreach(object O in RecoveryFiles)
 				{
@@ -273,7 +273,7 @@ namespace Calteto.EvviRio.Admin
 			finally
 			{
 				OnDialogThread(delegate { lblFilesProgress.Text = string.Empty; });
-				OnDialogThread(delegate { pbFileProgress.Value = 0; });
+				OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
 				if (RecoveryFiles != null)
 				{
 					RecoveryFiles.Clear();
@@ -301,7 +301,7 @@ namespace Calteto.EvviRio.Admin
 					{
 						OnDialogThread(delegate { lblBooksProgress.Text = "Extracting...."; });
 						OnDialogThread(delegate { lblBooksProgress.Text = _ZipFile.Name; });
-						OnDialogThread(delegate { pbFileProgress.Value = 0; });
+						OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
 						OnDialogThread(delegate { pbFileProgress.Maximum = _ZipFile.Size; });
 
 						//	Extract zip into temp folder
@@ -597,7 +597,7 @@ namespace Calteto.EvviRio.Admin
 					{
 
 						OnDialogThread(delegate { lblBooksProgress.Text = _ZipFile.Name; });
-						OnDialogThread(delegate { pbFileProgress.Value = 0; });
+						OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
 						OnDialogThread(delegate { pbFileProgress.Maximum = _FilesToRestore.Count; });
 
 						//	Copy extracted files into books folder

@@ -138,9 +138,9 @@ namespace Calteto.EvviRio.Admin
             {
 
                 OnDialogThread(delegate { pbBooksProgress.Maximum = _BooksToProcess.Count; });
-                OnDialogThread(delegate { pbBooksProgress.Value = 0; });
+                OnDialogThread(delegate { pbBooksProgress.Value = PROGRESS_START; });
                 zf = new ZipFile(_ZipFile);
-                OnDialogThread(delegate { pbFileProgress.Value = 0; });
+                OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
                 OnDialogThread(delegate { pbFileProgress.Maximum = zf.Size; }); // may not be accurate, but its the best we have
                 foreach (ZipEntry ze in zf)
                 {
@@ -212,7 +212,7 @@ namespace Calteto.EvviRio.Admin
                             // First copy the files to the install directoy.
 
                             FileInfo[] files = GetFiles(_Temp, BOOKS_MASK + (string)di.Key);
-                            OnDialogThread(delegate { pbFileProgress.Value = 0; });
+                            OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
                             OnDialogThread(delegate { pbFileProgress.Maximum = files.Length; });
                             foreach (FileInfo fi in files)
                             {

@@ -67,7 +67,7 @@ namespace Calteto.EvviRio.Admin
 				this.Cursor= System.Windows.Forms.Cursors.WaitCursor;
 				currentFile = null;
 				tittitInfo = null;
-				OnDialogThread(delegate { pbBooksProgress.Value = 0; });
+				OnDialogThread(delegate { pbBooksProgress.Value = PROGRESS_START; });
 
 				zippedFiles = new SysCol.ArrayList(50); // next to be zipped
 				createdZips = new SysCol.ArrayList(_BooksToProcess.Count);
@@ -192,7 +192,7 @@ namespace Calteto.EvviRio.Admin
 							}
 						}
 
-						OnDialogThread(delegate { pbFileProgress.Value = 0; });
+						OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
 						OnDialogThread(delegate { pbFileProgress.Maximum = zippedFiles.Count; });
 
 						foreach(FileInfo fi in zippedFiles)
@@ -479,7 +479,7 @@ namespace Calteto.EvviRio.Admin
 					{
 						while(true) //keep trying?
 						{
-							OnDialogThread(delegate { pbFileProgress.Value = 0; });
+							OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
 							try
 							{
 								foreach (FileInfo fi in ZippedFiles)

@@ -186,7 +186,7 @@ namespace Calteto.EvviRio.Admin
 			try
 			{
 				OnDialogThread(delegate { lblBooksProgress.Text = "Copying..."; });
-				OnDialogThread(delegate { pbFileProgress.Value = 0; });
+				OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
 				OnDialogThread(delegate { pbFileProgress.Maximum = _FilesToCopy.Count; });
 				foreach (FileInfo fi in _FilesToCopy)
 				{
@@ -210,7 +210,7 @@ namespace Calteto.EvviRio.Admin
 				_Moved = new Hashtable (100);
 				_FilesToCopy = new ArrayList (100);
 				OnDialogThread(delegate { this.pbBooksProgress.Maximum = _BooksToProcess.Count; });
-				OnDialogThread(delegate { this.pbBooksProgress.Value = 0; });
+				OnDialogThread(delegate { this.pbBooksProgress.Value = PROGRESS_START; });
 				OnDialogThread(delegate { this.lblBooksProgress.Text = string.Empty; });
 				OnDialogThread(delegate { this.cmdAbort.Enabled = false; });
 				ArrayList ap = new ArrayList (_BooksToProcess.Count);
@@ -247,7 +247,7 @@ namespace Calteto.EvviRio.Admin
 			try
 			{
 				fis = GetFiles(_BooksFolder, FileMask);
-				OnDialogThread(delegate { this.pbFileProgress.Value = 0; });
+				OnDialogThread(delegate { this.pbFileProgress.Value = PROGRESS_START; });
 				OnDialogThread(delegate { this.pbFileProgress.Maximum = fis.Length; });
 				foreach(FileInfo fi in fis)
 				{
@@ -318,7 +318,7 @@ namespace Calteto.EvviRio.Admin
 				ProcessManLockFile();
 
 				OnDialogThread(delegate { this.pbBooksProgress.Maximum = _BooksToProcess.Count; });
-				OnDialogThread(delegate { this.pbBooksProgress.Value = 0; });
+				OnDialogThread(delegate { this.pbBooksProgress.Value = PROGRESS_START; });
 				OnDialogThread(delegate { this.lblBooksProgress.Text = string.Empty; });
 				foreach (BooksFileRecord bfr in  _BooksToProcess.Values)
 				{
