@@ -148,7 +148,7 @@ namespace Calteto.EvviRio.Admin
 									Bookstit = new CaltetoTIT(currentFile.FullName);
 									Bookstit.RecordPosition = 1;
 									Bookstit.BackupDateTime = Manlock.ToDosDate();
-									Bookstit.BackupVersion = 1;
+									Bookstit.BackupVersion = frmBackupRestoreBase.BACKUP_VERSION;
 									Bookstit.BackupProgram = Application.ProductName;//backup program
 									Bookstit.WriteRecord();
 									break;
@@ -387,8 +387,8 @@ namespace Calteto.EvviRio.Admin
 									{
 										using(BinaryReader z = new BinaryReader(zip.GetInputStream(dtitEntry)))
 										{
-											byte[] tith = new byte[122];
-											z.Read(tith, 0, 122);
+											byte[] tith = new byte[CaltetoTIT.REC_LENGTH];
+											z.Read(tith, 0, CaltetoTIT.REC_LENGTH);
 											using(MemoryStream ms = new MemoryStream(tith))
 											{
 												using(CaltetoTIT previous = new CaltetoTIT(ms))
