@@ -139,7 +139,7 @@ namespace Calteto.EvviRio.Admin
 				frmNewLast = new frmNewRestoreFolder(_DestinationFolder, true, LAST_YEAR_FOLDER_EXTENTION);
 				while(frmNewLast.ShowDialog(this) == DialogResult.OK)
 				{
-					if( string.Compare(frmNewLast.SelectedFolder.Name,"trainer.trn", true) != 0)
+					if( string.Compare(frmNewLast.SelectedFolder.Name,frmRefreshTrainer.TRAINER_FOLDER_NAME, true) != 0)
 					{
 						_LastYearFolder = frmNewLast.SelectedFolder.FullName;
 						base.OnCopyClick(sender, e);
@@ -147,7 +147,7 @@ namespace Calteto.EvviRio.Admin
 					}
 					else
 					{
-						MessageBox.Show(this, string.Format(ResourcesStrings.GetString("COPY_TO_LAST_TRAINER_FOLDER_SELECTED_TEXT"), "trainer.trn"), ResourcesStrings.GetString("INVALID_FOLDER_CAPTION"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+						MessageBox.Show(this, string.Format(ResourcesStrings.GetString("COPY_TO_LAST_TRAINER_FOLDER_SELECTED_TEXT"), frmRefreshTrainer.TRAINER_FOLDER_NAME), ResourcesStrings.GetString("INVALID_FOLDER_CAPTION"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					}
 				}
 				
