@@ -410,12 +410,12 @@ namespace Calteto.EvviRio.Admin
           // Set Icons and tooltips
           if (!frmSelectedFolders.IsReservedFolderName(Folder.Name))
           {
-            if (Folder.Extension == ".trn")
+            if (Folder.Extension == frmRefreshTrainer.TRAINER_FOLDER_EXTENTION)
             {
               LVI.ImageIndex = TRAINER_ICON;
               LVI.Tag = "Trainer Folder";
             }
-            else if (Folder.Extension == ".lst")
+            else if (Folder.Extension == frmCopyToLast.LAST_YEAR_FOLDER_EXTENTION)
             {
               LVI.ImageIndex = LAST_YEAR_ICON;
               LVI.Tag = "Last Year Folder";
