@@ -326,7 +326,7 @@ namespace Calteto.EvviRio.Admin
 					booksLock = new Manlock (_CopyToFolder.FullName);
 					try
 					{
-						booksLock.RecordPosition = (long)Base36.FromBase36(bfr.BooksSuffix);
+						booksLock.RecordPosition = Base36.FromBase36(bfr.BooksSuffix);
 						booksLock.LockRecord();
 						if (booksLock.Occupied == 'A' || booksLock.Occupied == 'D')
 						{
