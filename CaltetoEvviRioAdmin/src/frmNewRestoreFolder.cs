@@ -461,7 +461,7 @@ namespace Calteto.EvviRio.Admin
         {
           Point Position = lvFolders.
             PointToClient(new Point(Cursor.Position.X, Cursor.Position.Y));
-          if (Helpers.HitTest(lvFolders.Handle, Position, out SubItemNo, out ItemNo))
+          if (Helpers.HitTest(lvFolders.Handle, Position, out ItemNo, out SubItemNo))
           {
             UpdateText();
           }
