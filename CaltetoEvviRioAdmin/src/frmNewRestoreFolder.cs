@@ -34,7 +34,7 @@ namespace Calteto.EvviRio.Admin
     private System.Windows.Forms.ListView lvFolders;
     private System.Windows.Forms.ColumnHeader chFolderName;
     private System.Windows.Forms.ImageList IL;
-    private System.Windows.Forms.ToolTip FormToolTop;
+    private System.Windows.Forms.ToolTip FormToolTip;
     private System.Windows.Forms.Label lblFolderNameText;
     private System.Windows.Forms.Label lblExtention;
 
@@ -155,7 +155,7 @@ namespace Calteto.EvviRio.Admin
       this.lvFolders = new System.Windows.Forms.ListView();
       this.chFolderName = new System.Windows.Forms.ColumnHeader();
       this.IL = new System.Windows.Forms.ImageList(this.components);
-      this.FormToolTop = new System.Windows.Forms.ToolTip(this.components);
+      this.FormToolTip = new System.Windows.Forms.ToolTip(this.components);
       this.lblExtention = new System.Windows.Forms.Label();
       this.SuspendLayout();
       // 
@@ -531,7 +531,7 @@ namespace Calteto.EvviRio.Admin
           Text = (string)lvFolders.Items[RowNum].Tag;
         }
         // Set the tooltip - hides empty tip
-        FormToolTop.SetToolTip(lvFolders, Text);
+        FormToolTip.SetToolTip(lvFolders, Text);
       }
       catch (Exception) { }
     }
