@@ -53,12 +53,12 @@ namespace Calteto.EvviRio.Admin
 		private System.ComponentModel.Container components = null;
 
         #region Construction, Destruction, Initialization
-        public frmSelectBackupFile(string BackupLocation, string PackagePrefix, string BooksPrefix)
+        public frmSelectBackupFile(string BackupLocation, string PackagePrefix, string BooksSuffix)
 		{
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
-                _BooksSuffix = BooksPrefix;
+                _BooksSuffix = BooksSuffix;
                 _PackagePrefix = PackagePrefix;
                 _BackupLocation = new DirectoryInfo(BackupLocation);
 
