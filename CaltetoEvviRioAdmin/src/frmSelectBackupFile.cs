@@ -370,10 +370,10 @@ namespace Calteto.EvviRio.Admin
             {
                 CaltetoZipFile = new ZipFile(ZipFileToCheck.FullName);
                 // Regex used to find tit files such as UXBdtit.md2, UXBdtit.mi2 & UXBdtit.mx2
-                Regex rxIgnore = new Regex(@"\w\w\wdtit.\w\w\w",RegexOptions.IgnoreCase);
+                Regex rxTitFile = new Regex(@"\w\w\wdtit.\w\w\w",RegexOptions.IgnoreCase);
                 foreach (ZipEntry titEntry in CaltetoZipFile )
                 {
-                    if (rxIgnore.IsMatch(titEntry.Name))
+                    if (rxTitFile.IsMatch(titEntry.Name))
                     {
                         // First need to write extracted entry to a temporary file
                         // so I can open it as a RandomAccessFileBase.
