@@ -104,7 +104,7 @@ namespace Calteto.EvviRio.Admin
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
-				PrepareBooksTorFolder();
+				PrepareCopyToFolder();
 				LockBooksToCopy();
 				RenameExistingBooksToCopy();		
 				CopyBookFiles();
@@ -164,7 +164,7 @@ namespace Calteto.EvviRio.Admin
 
 		#region Implementation
 
-		private void PrepareBooksTorFolder()
+		private void PrepareCopyToFolder()
 		{
 			CaltetoDiag.ProgTraceEnter();
 			try
