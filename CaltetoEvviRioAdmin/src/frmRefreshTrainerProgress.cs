@@ -139,7 +139,7 @@ namespace Calteto.EvviRio.Admin
 					while (wenu.MoveNext()==true)
 					{
 						FileInfo fiSav = (FileInfo)wenu.Value;
-						string fiOriginal = (string)wenu.Key;
+						string strOriginal = (string)wenu.Key;
 						try
 						{
 							if (fiSav.Exists)
@@ -149,7 +149,7 @@ namespace Calteto.EvviRio.Admin
 						}
 						catch(Exception excp)
 						{
-							CaltetoDiag.TraceWarning (string.Format("Error occured while removing original trainer file {0}, reason :-\n{1}",fiOriginal, excp.Message));
+							CaltetoDiag.TraceWarning (string.Format("Error occured while removing original trainer file {0}, reason :-\n{1}",strOriginal, excp.Message));
 						}
 					}
 					this._Moved.Clear();
@@ -377,10 +377,10 @@ namespace Calteto.EvviRio.Admin
 					while (wenu.MoveNext()==true)
 					{
 						FileInfo fiSav = (FileInfo)wenu.Value;
-						string fiOriginal = (string)wenu.Key;
+						string strOriginal = (string)wenu.Key;
 						try
 						{
-							FileInfo f = new FileInfo (fiOriginal);
+							FileInfo f = new FileInfo (strOriginal);
 							if (f.Exists == true)
 								f.Delete();
 							fiSav.MoveTo (Path.Combine (fiSav.Directory.FullName, f.Name));
