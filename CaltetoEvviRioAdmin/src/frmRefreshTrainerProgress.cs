@@ -135,11 +135,11 @@ namespace Calteto.EvviRio.Admin
 			{
 				if (this._Moved != null)
 				{
-					IDictionaryEnumerator wenu = this._Moved.GetEnumerator();
-					while (wenu.MoveNext()==true)
+					IDictionaryEnumerator itor = this._Moved.GetEnumerator();
+					while (itor.MoveNext()==true)
 					{
-						FileInfo fiSav = (FileInfo)wenu.Value;
-						string strOriginal = (string)wenu.Key;
+						FileInfo fiSav = (FileInfo)itor.Value;
+						string strOriginal = (string)itor.Key;
 						try
 						{
 							if (fiSav.Exists)
@@ -373,11 +373,11 @@ namespace Calteto.EvviRio.Admin
 				if (this._Moved != null)
 				{
 					int err = 0;
-					IDictionaryEnumerator wenu = this._Moved.GetEnumerator();
-					while (wenu.MoveNext()==true)
+					IDictionaryEnumerator itor = this._Moved.GetEnumerator();
+					while (itor.MoveNext()==true)
 					{
-						FileInfo fiSav = (FileInfo)wenu.Value;
-						string strOriginal = (string)wenu.Key;
+						FileInfo fiSav = (FileInfo)itor.Value;
+						string strOriginal = (string)itor.Key;
 						try
 						{
 							FileInfo f = new FileInfo (strOriginal);
