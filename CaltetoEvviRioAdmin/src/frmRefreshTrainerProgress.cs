@@ -213,23 +213,23 @@ namespace Calteto.EvviRio.Admin
 				OnDialogThread(delegate { this.pbBooksProgress.Value = PROGRESS_START; });
 				OnDialogThread(delegate { this.lblBooksProgress.Text = string.Empty; });
 				OnDialogThread(delegate { this.cmdAbort.Enabled = false; });
-				ArrayList ap = new ArrayList (_BooksToProcess.Count);
+				ArrayList Packages = new ArrayList (_BooksToProcess.Count);
 				foreach (BooksFileRecord bfr in  _BooksToProcess.Values)
 				{
-					if (ap.Contains(bfr.PackagePrefix)!=true)
+					if (Packages.Contains(bfr.PackagePrefix)!=true)
 					{
-						ap.Add (bfr.PackagePrefix);
+						Packages.Add (bfr.PackagePrefix);
 					}
 					OnDialogThread(delegate { lblBooksProgress.Text = "Refreshing " + bfr.BooksShortTitle; });
 					RenameExistingBookFiles(BOOKS_MASK + bfr.BooksSuffix);
 					OnDialogThread(delegate { pbBooksProgress.Value+=1; });
 				}
-				foreach (string strPack in ap)
+				foreach (string strPack in Packages)
 				{
 					RenameExistingBookFiles (strPack + PACKAGE_MASK);
 				}
 
-				foreach (string strPack in ap)
+				foreach (string strPack in Packages)
 				{
 					RenameExistingBookFiles (strPack + PACKAGE_000_MASK);
 				}
