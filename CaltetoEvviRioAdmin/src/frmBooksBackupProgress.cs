@@ -445,7 +445,7 @@ namespace Calteto.EvviRio.Admin
 			CaltetoDiag.ProgTraceEnter();
 			long totalSpaceNeeded = 0;
 			long freeSpaceAvailable = 0;
-			long temp1=0, temp2=0;
+			long totalSpace=0, totalFreeSpace=0;
 
 			try
 			{
@@ -463,7 +463,7 @@ namespace Calteto.EvviRio.Admin
 				string msg;
 				do
 				{
-					Calteto.EvviRio.IO.DriveInfo.GetDiskFreeSpaceEx(_BackupFolder.FullName, ref freeSpaceAvailable, ref temp1, ref temp2);					
+					Calteto.EvviRio.IO.DriveInfo.GetDiskFreeSpaceEx(_BackupFolder.FullName, ref freeSpaceAvailable, ref totalSpace, ref totalFreeSpace);					
 					if (freeSpaceAvailable < totalSpaceNeeded)
 					{
 						if (ShowMessage(this, 
