@@ -60,13 +60,13 @@ namespace Calteto.EvviRio.Admin
 			SysCol.ArrayList zippedFiles = null;
 			SysCol.ArrayList createdZips = null;
 			SysCol.Hashtable tits2restore = null;
-			FileInfo currentFile = null, tittitInfo = null;
+			FileInfo currentFile = null, titInfo = null;
 
 			try
 			{
 				this.Cursor= System.Windows.Forms.Cursors.WaitCursor;
 				currentFile = null;
-				tittitInfo = null;
+				titInfo = null;
 				OnDialogThread(delegate { pbBooksProgress.Value = PROGRESS_START; });
 
 				zippedFiles = new SysCol.ArrayList(50); // next to be zipped
@@ -118,15 +118,15 @@ namespace Calteto.EvviRio.Admin
 						CaltetoDiag.TraceAlways("Will back up these files"+Environment.NewLine+s	);
 
 						//tit seprate incase of rogue specVersion values, set back up values.
-						tittitInfo = new FileInfo(Path.Combine(_BooksFolder.FullName, BFR.PackagePrefix + "dtit." + BFR.BooksSuffix)); 
+						titInfo = new FileInfo(Path.Combine(_BooksFolder.FullName, BFR.PackagePrefix + "dtit." + BFR.BooksSuffix)); 
 
-						if (tittitInfo.Exists)
+						if (titInfo.Exists)
 						{
 							//should be last in list anyway, but just iterate and remove in case more dtits gets added later.(for some reason?)
 							bool removed = false;
 							foreach(FileInfo fi in zippedFiles)
 							{
-								if (string.Compare(tittitInfo.FullName, fi.FullName, true)==0)
+								if (string.Compare(titInfo.FullName, fi.FullName, true)==0)
 								{
 									zippedFiles.Remove(fi);
 									removed = true;
@@ -134,10 +134,10 @@ namespace Calteto.EvviRio.Admin
 								}
 							}
 
-							System.Diagnostics.Trace.WriteLineIf(!removed, string.Format("TitFile {0} not found in collection", tittitInfo.FullName));
+							System.Diagnostics.Trace.WriteLineIf(!removed, string.Format("TitFile {0} not found in collection", titInfo.FullName));
 
 							//copy tit to temp for amending and adding back to zipped members
-							currentFile = tittitInfo.CopyTo(Path.Combine(WinAPI.GetTempPath(), tittitInfo.Name), true);
+							currentFile = titInfo.CopyTo(Path.Combine(WinAPI.GetTempPath(), titInfo.Name), true);
 
 							CaltetoTIT Bookstit = null;
 							int retry = FIRST_RETRY;
@@ -173,7 +173,7 @@ namespace Calteto.EvviRio.Admin
 								}
 							}
 
-							zippedFiles.Add(currentFile);//add tittit to last item.
+							zippedFiles.Add(currentFile);//add tit to last item.
 							//add manpacks.smt control file
 							FileInfo packageManagerFile = new FileInfo(Path.Combine(_BooksFolder.FullName, "MANPACKS.SMT"));
 							if (packageManagerFile.Exists)
@@ -219,14 +219,14 @@ namespace Calteto.EvviRio.Admin
 						zipOut.Finish();
 						if (null != currentFile)
 						{
-							tits2restore.Add(currentFile, tittitInfo);
+							tits2restore.Add(currentFile, titInfo);
 						}
 
 					}
 					finally
 					{
 						currentFile = null;
-						tittitInfo = null;
+						titInfo = null;
 						zipOut.Close();
 						zipOut = null;
 					}
@@ -359,19 +359,19 @@ namespace Calteto.EvviRio.Admin
 			StringCollection deleteFilesList = new StringCollection();
 
 			string zipFilePrefix = string.Empty;
-			string titTitFile = string.Empty;
+			string titFile = string.Empty;
 			string zipFileMask = string.Empty;
 
 			try
 			{
 				zipFilePrefix = CurrentZipFileName.Substring(0,6);
 				zipFileMask = zipFilePrefix + "*.zip";
-				titTitFile = zipFilePrefix.Substring(0,3) + "dtit." + zipFilePrefix.Substring(3,3);
+				titFile = zipFilePrefix.Substring(0,3) + "dtit." + zipFilePrefix.Substring(3,3);
 				zipFiles = _BackupFolder.GetFiles(zipFileMask);
 
 				if (zipFiles.Length > 1) //only 1, current, so nothing previous to delete
 				{
-					using (CaltetoTIT currentTit = new CaltetoTIT(Path.Combine(_BooksFolder.FullName, titTitFile)))
+					using (CaltetoTIT currentTit = new CaltetoTIT(Path.Combine(_BooksFolder.FullName, titFile)))
 					{
 						foreach(FileInfo file in zipFiles)
 						{
@@ -382,7 +382,7 @@ namespace Calteto.EvviRio.Admin
 								{
 									zip = new ZipFile(file.FullName);
 									//get dtit entry
-									ZipEntry dtitEntry = zip.GetEntry(titTitFile);
+									ZipEntry dtitEntry = zip.GetEntry(titFile);
 									if (null != dtitEntry)
 									{
 										using(BinaryReader z = new BinaryReader(zip.GetInputStream(dtitEntry)))
