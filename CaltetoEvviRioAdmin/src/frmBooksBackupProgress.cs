@@ -385,11 +385,11 @@ namespace Calteto.EvviRio.Admin
 									ZipEntry dtitEntry = zip.GetEntry(titFile);
 									if (null != dtitEntry)
 									{
-										using(BinaryReader z = new BinaryReader(zip.GetInputStream(dtitEntry)))
+										using(BinaryReader zipRdr = new BinaryReader(zip.GetInputStream(dtitEntry)))
 										{
-											byte[] tith = new byte[CaltetoTIT.REC_LENGTH];
-											z.Read(tith, 0, CaltetoTIT.REC_LENGTH);
-											using(MemoryStream ms = new MemoryStream(tith))
+											byte[] titRecord = new byte[CaltetoTIT.REC_LENGTH];
+											zipRdr.Read(titRecord, 0, CaltetoTIT.REC_LENGTH);
+											using(MemoryStream ms = new MemoryStream(titRecord))
 											{
 												using(CaltetoTIT previous = new CaltetoTIT(ms))
 												{
