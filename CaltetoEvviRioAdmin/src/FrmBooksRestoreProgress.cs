@@ -321,15 +321,15 @@ namespace Calteto.EvviRio.Admin
 							_FilesToRestore.AddRange(_TempExtractLocation.GetFiles());
 						else
 						{
-							FileInfo[] smt=null;
-							FileInfo[] smt_00=null;
+							FileInfo[] Files=null;
+							FileInfo[] Files000=null;
 
-							smt = GetFiles(_TempExtractLocation, BOOKS_MASK+_BooksSuffix);
-							_FilesToRestore.AddRange(smt);
-							smt = GetFiles(_TempExtractLocation, _PackagePrefix+PACKAGE_MASK);
-							smt_00 = GetFiles(_TempExtractLocation, _PackagePrefix+PACKAGE_000_MASK);
+							Files = GetFiles(_TempExtractLocation, BOOKS_MASK+_BooksSuffix);
+							_FilesToRestore.AddRange(Files);
+							Files = GetFiles(_TempExtractLocation, _PackagePrefix+PACKAGE_MASK);
+							Files000 = GetFiles(_TempExtractLocation, _PackagePrefix+PACKAGE_000_MASK);
 
-							if(smt.Length + smt_00.Length > 0)
+							if(Files.Length + Files000.Length > 0)
 							{
 								if (ShowMessage(
 									this,
@@ -341,13 +341,13 @@ namespace Calteto.EvviRio.Admin
 								)
 								{
 									//	Include shared files to copy from temp folder to books folder
-									if(smt.Length > 0)
+									if(Files.Length > 0)
 									{
-										_FilesToRestore.AddRange(smt);
+										_FilesToRestore.AddRange(Files);
 									}
-									if(smt_00.Length> 0)
+									if(Files000.Length> 0)
 									{
-										_FilesToRestore.AddRange(smt_00);
+										_FilesToRestore.AddRange(Files000);
 									}
 									//	Restore MANPACKS.SMT
 									FileInfo[] Mpack = _TempExtractLocation.GetFiles("MANPACKS.SMT");
