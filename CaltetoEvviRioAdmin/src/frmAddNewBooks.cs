@@ -416,20 +416,20 @@ namespace Calteto.EvviRio.Admin
 						}
 						MessageBox.Show(this, string.Format(@"{0}", sb.ToString()), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
 					}
-					using (frmAddNewBooksProgress dlgace = new frmAddNewBooksProgress(BooksToAdd, 
+					using (frmAddNewBooksProgress dlgProgress = new frmAddNewBooksProgress(BooksToAdd, 
 							_DataFolder.FullName, _PortfolioTitle, 
 							System.IO.Path.Combine(this._SelectedFolder.FullName, 
 							this.lvUpdates.SelectedItems[0].Text)))
 					{
-						DialogResult dr = dlgace.ShowDialog(this);
-						dlgace.WaitForWorkerToEnd();
+						DialogResult dr = dlgProgress.ShowDialog(this);
+						dlgProgress.WaitForWorkerToEnd();
 						// formed closed properly
 						if(dr == DialogResult.OK)
 						{
-							MessageBoxIcon mbi = (dlgace.FailedCount == 0) ? MessageBoxIcon.Information : MessageBoxIcon.Warning;
+							MessageBoxIcon mbi = (dlgProgress.FailedCount == 0) ? MessageBoxIcon.Information : MessageBoxIcon.Warning;
 							string strMessage = string.Format(
 								"Add Books process complete.\nThere were {0} Books which could not be added.\n\n{1}",
-								dlgace.FailedCount, "The Portfolio will now be refreshed");
+								dlgProgress.FailedCount, "The Portfolio will now be refreshed");
 							MessageBox.Show(this, strMessage, this.Text, MessageBoxButtons.OK, mbi);
 							this.DialogResult = DialogResult.OK;
 							this.Close();
