@@ -213,10 +213,10 @@ namespace Calteto.EvviRio.Admin
 			try
 			{
 				base.OnBooksUpdateItemCheck (sender, e);
-				bool rv = false;
+				bool bEnabled = false;
 				if(e.NewValue == CheckState.Checked)
 				{
-					rv = true;
+					bEnabled = true;
 				}
 				else
 				{
@@ -224,12 +224,12 @@ namespace Calteto.EvviRio.Admin
 					{
 						if(Lvi.Checked && Lvi != lvBooks.Items[e.Index])
 						{
-							rv = true;
+							bEnabled = true;
 							break;
 						}
 					}
 				}
-				cmdOK.Enabled = rv;
+				cmdOK.Enabled = bEnabled;
 			}
 			catch(Exception ex)
 			{
