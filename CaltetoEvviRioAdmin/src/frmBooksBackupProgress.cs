@@ -81,7 +81,7 @@ namespace Calteto.EvviRio.Admin
 					ZipOutputStream zipOut = null;
 					try
 					{
-						zipFile = new FileInfo(Path.Combine(WinAPI.GetTempPath(), BFR.PackagePrefix + BFR.BooksSuffix + Manlock.ToDosDate().ToString() + ".zip"));
+						zipFile = new FileInfo(Path.Combine(WinAPI.GetTempPath(), BFR.PackagePrefix + BFR.BooksSuffix + Manlock.ToDosDate() + ".zip"));
 						createdZips.Add(zipFile);//keep track of zips created if we have to undo we will have to clean them up!
 						zipOut = new ZipOutputStream(File.Create(zipFile.FullName));
 					}
