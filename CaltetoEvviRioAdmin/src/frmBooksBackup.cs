@@ -406,8 +406,7 @@ namespace Calteto.EvviRio.Admin
 
 				if( item.Checked == true )
 				{
-					ListViewItem.ListViewSubItem subitem = item.SubItems[Sub];
-					this.txtComment.Text = subitem.Text;
+					this.txtComment.Text = item.SubItems[Sub].Text;
 
 					Rectangle rect = item.GetBounds(ItemBoundsPortion.ItemOnly);
 					

@@ -38,8 +38,7 @@ namespace Calteto.EvviRio.Admin
 				int retVal = -99;
 				try
 				{
-					string s = string.Format("IComparer.Compare called with {0} and {1}.",(x as FileInfo).FullName, (y as FileInfo).FullName);
-					CaltetoDiag.TraceInfo(s);
+					CaltetoDiag.TraceInfo(string.Format("IComparer.Compare called with {0} and {1}.",(x as FileInfo).FullName, (y as FileInfo).FullName));
 					//Sort in a case insensitive way...
 					retVal = string.Compare((x as FileInfo).FullName, (y as FileInfo).FullName,true);
 					CaltetoDiag.TraceInfo(string.Format("Compare = {0}", retVal));
@@ -158,8 +157,7 @@ namespace Calteto.EvviRio.Admin
 								{
 									if (retry++ > MAX_RETRIES)
 									{
-										string m = string.Format("Max retry [{0}] reach while trying to set tit data for {1}.\n last error was {2}.", retry, currentFile.FullName, e.Message);
-										CaltetoDiag.TraceError(m);
+										CaltetoDiag.TraceError(string.Format("Max retry [{0}] reach while trying to set tit data for {1}.\n last error was {2}.", retry, currentFile.FullName, e.Message));
 										throw;
 									}
 								}

@@ -325,8 +325,7 @@ namespace Calteto.EvviRio.Admin
 			bool Result = false;
 			try
 			{
-				DialogResult FolderResult = SelectLocation();
-				if (FolderResult == DialogResult.OK)
+				if (SelectLocation() == DialogResult.OK)
 				{
 					if (lvBooks.CheckedItems.Count > 0)
 					{

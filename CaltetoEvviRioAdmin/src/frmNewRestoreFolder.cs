@@ -401,8 +401,7 @@ namespace Calteto.EvviRio.Admin
       CaltetoDiag.ProgTraceEnter();
       try
       {
-        DirectoryInfo[] Folders = _DataRoot.GetDirectories();
-        foreach (DirectoryInfo Folder in Folders)
+        foreach (DirectoryInfo Folder in _DataRoot.GetDirectories())
         {
           ListViewItem LVI = new ListViewItem(Folder.Name);
           lvFolders.Items.Add(LVI);
