@@ -62,7 +62,7 @@ namespace Calteto.EvviRio.Admin
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
-				int RetryCount = 0;
+				int RetryCount = FIRST_RETRY;
 				BinaryWriter FileW = null;
 				BinaryReader ZipR = null;
 
@@ -105,7 +105,7 @@ namespace Calteto.EvviRio.Admin
 					}
 					catch(Exception ex)
 					{
-						if(RetryCount++ > 5)
+						if(RetryCount++ > MAX_RETRIES)
 						{
 							// propagate exception up if retry count reached
 							throw;
@@ -251,7 +251,7 @@ namespace Calteto.EvviRio.Admin
 				RecoveryFiles.AddRange(GetFiles(_BooksFolder, _PackagePrefix+PACKAGE_000_MASK));
 		
 				OnDialogThread(delegate { pbFileProgress.Maximum = RecoveryFiles.Count; });
-				OnDialogThread(delegate { pbFileProgress.Value = 0; });
+				OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
 
 				foreach(object O in RecoveryFiles)
 				{
@@ -273,7 +273,7 @@ namespace Calteto.EvviRio.Admin
 			finally
 			{
 				OnDialogThread(delegate { lblFilesProgress.Text = string.Empty; });
-				OnDialogThread(delegate { pbFileProgress.Value = 0; });
+				OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
 				if (RecoveryFiles != null)
 				{
 					RecoveryFiles.Clear();
@@ -301,7 +301,7 @@ namespace Calteto.EvviRio.Admin
 					{
 						OnDialogThread(delegate { lblBooksProgress.Text = "Extracting...."; });
 						OnDialogThread(delegate { lblBooksProgress.Text = _ZipFile.Name; });
-						OnDialogThread(delegate { pbFileProgress.Value = 0; });
+						OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
 						OnDialogThread(delegate { pbFileProgress.Maximum = _ZipFile.Size; });
 
 						//	Extract zip into temp folder
@@ -321,15 +321,15 @@ namespace Calteto.EvviRio.Admin
 							_FilesToRestore.AddRange(_TempExtractLocation.GetFiles());
 						else
 						{
-							FileInfo[] smt=null;
-							FileInfo[] smt_00=null;
+							FileInfo[] Files=null;
+							FileInfo[] Files000=null;
 
-							smt = GetFiles(_TempExtractLocation, BOOKS_MASK+_BooksSuffix);
-							_FilesToRestore.AddRange(smt);
-							smt = GetFiles(_TempExtractLocation, _PackagePrefix+PACKAGE_MASK);
-							smt_00 = GetFiles(_TempExtractLocation, _PackagePrefix+PACKAGE_000_MASK);
+							Files = GetFiles(_TempExtractLocation, BOOKS_MASK+_BooksSuffix);
+							_FilesToRestore.AddRange(Files);
+							Files = GetFiles(_TempExtractLocation, _PackagePrefix+PACKAGE_MASK);
+							Files000 = GetFiles(_TempExtractLocation, _PackagePrefix+PACKAGE_000_MASK);
 
-							if(smt.Length + smt_00.Length > 0)
+							if(Files.Length + Files000.Length > 0)
 							{
 								if (ShowMessage(
 									this,
@@ -341,13 +341,13 @@ namespace Calteto.EvviRio.Admin
 								)
 								{
 									//	Include shared files to copy from temp folder to books folder
-									if(smt.Length > 0)
+									if(Files.Length > 0)
 									{
-										_FilesToRestore.AddRange(smt);
+										_FilesToRestore.AddRange(Files);
 									}
-									if(smt_00.Length> 0)
+									if(Files000.Length> 0)
 									{
-										_FilesToRestore.AddRange(smt_00);
+										_FilesToRestore.AddRange(Files000);
 									}
 									//	Restore MANPACKS.SMT
 									FileInfo[] Mpack = _TempExtractLocation.GetFiles("MANPACKS.SMT");
@@ -597,7 +597,7 @@ namespace Calteto.EvviRio.Admin
 					{
 
 						OnDialogThread(delegate { lblBooksProgress.Text = _ZipFile.Name; });
-						OnDialogThread(delegate { pbFileProgress.Value = 0; });
+						OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
 						OnDialogThread(delegate { pbFileProgress.Maximum = _FilesToRestore.Count; });
 
 						//	Copy extracted files into books folder

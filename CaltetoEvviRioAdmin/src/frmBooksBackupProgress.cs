@@ -38,8 +38,7 @@ namespace Calteto.EvviRio.Admin
 				int retVal = -99;
 				try
 				{
-					string s = string.Format("IComparer.Compare called with {0} and {1}.",(x as FileInfo).FullName, (y as FileInfo).FullName);
-					CaltetoDiag.TraceInfo(s);
+					CaltetoDiag.TraceInfo(string.Format("IComparer.Compare called with {0} and {1}.",(x as FileInfo).FullName, (y as FileInfo).FullName));
 					//Sort in a case insensitive way...
 					retVal = string.Compare((x as FileInfo).FullName, (y as FileInfo).FullName,true);
 					CaltetoDiag.TraceInfo(string.Format("Compare = {0}", retVal));
@@ -60,14 +59,14 @@ namespace Calteto.EvviRio.Admin
 			SysCol.ArrayList zippedFiles = null;
 			SysCol.ArrayList createdZips = null;
 			SysCol.Hashtable tits2restore = null;
-			FileInfo currentFile = null, tittitInfo = null;
+			FileInfo currentFile = null, titInfo = null;
 
 			try
 			{
 				this.Cursor= System.Windows.Forms.Cursors.WaitCursor;
 				currentFile = null;
-				tittitInfo = null;
-				OnDialogThread(delegate { pbBooksProgress.Value = 0; });
+				titInfo = null;
+				OnDialogThread(delegate { pbBooksProgress.Value = PROGRESS_START; });
 
 				zippedFiles = new SysCol.ArrayList(50); // next to be zipped
 				createdZips = new SysCol.ArrayList(_BooksToProcess.Count);
@@ -81,7 +80,7 @@ namespace Calteto.EvviRio.Admin
 					ZipOutputStream zipOut = null;
 					try
 					{
-						zipFile = new FileInfo(Path.Combine(WinAPI.GetTempPath(), BFR.PackagePrefix + BFR.BooksSuffix + Manlock.ToDosDate().ToString() + ".zip"));
+						zipFile = new FileInfo(Path.Combine(WinAPI.GetTempPath(), BFR.PackagePrefix + BFR.BooksSuffix + Manlock.ToDosDate() + ".zip"));
 						createdZips.Add(zipFile);//keep track of zips created if we have to undo we will have to clean them up!
 						zipOut = new ZipOutputStream(File.Create(zipFile.FullName));
 					}
@@ -118,15 +117,15 @@ namespace Calteto.EvviRio.Admin
 						CaltetoDiag.TraceAlways("Will back up these files"+Environment.NewLine+s	);
 
 						//tit seprate incase of rogue specVersion values, set back up values.
-						tittitInfo = new FileInfo(Path.Combine(_BooksFolder.FullName, BFR.PackagePrefix + "dtit." + BFR.BooksSuffix)); 
+						titInfo = new FileInfo(Path.Combine(_BooksFolder.FullName, BFR.PackagePrefix + "dtit." + BFR.BooksSuffix)); 
 
-						if (tittitInfo.Exists)
+						if (titInfo.Exists)
 						{
 							//should be last in list anyway, but just iterate and remove in case more dtits gets added later.(for some reason?)
 							bool removed = false;
 							foreach(FileInfo fi in zippedFiles)
 							{
-								if (string.Compare(tittitInfo.FullName, fi.FullName, true)==0)
+								if (string.Compare(titInfo.FullName, fi.FullName, true)==0)
 								{
 									zippedFiles.Remove(fi);
 									removed = true;
@@ -134,13 +133,13 @@ namespace Calteto.EvviRio.Admin
 								}
 							}
 
-							System.Diagnostics.Trace.WriteLineIf(!removed, string.Format("TitFile {0} not found in collection", tittitInfo.FullName));
+							System.Diagnostics.Trace.WriteLineIf(!removed, string.Format("TitFile {0} not found in collection", titInfo.FullName));
 
 							//copy tit to temp for amending and adding back to zipped members
-							currentFile = tittitInfo.CopyTo(Path.Combine(WinAPI.GetTempPath(), tittitInfo.Name), true);
+							currentFile = titInfo.CopyTo(Path.Combine(WinAPI.GetTempPath(), titInfo.Name), true);
 
 							CaltetoTIT Bookstit = null;
-							int doit = 0;
+							int retry = FIRST_RETRY;
 							while (true)
 							{
 								try 
@@ -148,7 +147,7 @@ namespace Calteto.EvviRio.Admin
 									Bookstit = new CaltetoTIT(currentFile.FullName);
 									Bookstit.RecordPosition = 1;
 									Bookstit.BackupDateTime = Manlock.ToDosDate();
-									Bookstit.BackupVersion = 1;
+									Bookstit.BackupVersion = frmBackupRestoreBase.BACKUP_VERSION;
 									Bookstit.BackupProgram = Application.ProductName;//backup program
 									Bookstit.WriteRecord();
 									break;
@@ -156,10 +155,9 @@ namespace Calteto.EvviRio.Admin
 								}
 								catch (Exception e)
 								{
-									if (doit++ > 5)
+									if (retry++ > MAX_RETRIES)
 									{
-										string m = string.Format("Max retry [{0}] reach while trying to set tit data for {1}.\n last error was {2}.", doit, currentFile.FullName, e.Message);
-										CaltetoDiag.TraceError(m);
+										CaltetoDiag.TraceError(string.Format("Max retry [{0}] reach while trying to set tit data for {1}.\n last error was {2}.", retry, currentFile.FullName, e.Message));
 										throw;
 									}
 								}
@@ -173,7 +171,7 @@ namespace Calteto.EvviRio.Admin
 								}
 							}
 
-							zippedFiles.Add(currentFile);//add tittit to last item.
+							zippedFiles.Add(currentFile);//add tit to last item.
 							//add manpacks.smt control file
 							FileInfo packageManagerFile = new FileInfo(Path.Combine(_BooksFolder.FullName, "MANPACKS.SMT"));
 							if (packageManagerFile.Exists)
@@ -192,7 +190,7 @@ namespace Calteto.EvviRio.Admin
 							}
 						}
 
-						OnDialogThread(delegate { pbFileProgress.Value = 0; });
+						OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
 						OnDialogThread(delegate { pbFileProgress.Maximum = zippedFiles.Count; });
 
 						foreach(FileInfo fi in zippedFiles)
@@ -219,14 +217,14 @@ namespace Calteto.EvviRio.Admin
 						zipOut.Finish();
 						if (null != currentFile)
 						{
-							tits2restore.Add(currentFile, tittitInfo);
+							tits2restore.Add(currentFile, titInfo);
 						}
 
 					}
 					finally
 					{
 						currentFile = null;
-						tittitInfo = null;
+						titInfo = null;
 						zipOut.Close();
 						zipOut = null;
 					}
@@ -292,7 +290,7 @@ namespace Calteto.EvviRio.Admin
 						{
 							FileInfo zippedfile = de.Key as FileInfo;
 							FileInfo book = de.Value as FileInfo;
-							int retry = 0;
+							int retry = FIRST_RETRY;
 							while (true)
 							{
 								try
@@ -305,7 +303,7 @@ namespace Calteto.EvviRio.Admin
 								catch (System.Exception error)
 								{
 									Calteto.Diagnostics.CaltetoDiag.TraceError(string.Format("Unable to move {0} back to {1}. Reason:-\n{2}", zippedfile.FullName,book.Directory.FullName, error.Message));
-									if (retry++ > 5)
+									if (retry++ > MAX_RETRIES)
 									{
 										break;
 									}
@@ -359,19 +357,19 @@ namespace Calteto.EvviRio.Admin
 			StringCollection deleteFilesList = new StringCollection();
 
 			string zipFilePrefix = string.Empty;
-			string titTitFile = string.Empty;
+			string titFile = string.Empty;
 			string zipFileMask = string.Empty;
 
 			try
 			{
 				zipFilePrefix = CurrentZipFileName.Substring(0,6);
 				zipFileMask = zipFilePrefix + "*.zip";
-				titTitFile = zipFilePrefix.Substring(0,3) + "dtit." + zipFilePrefix.Substring(3,3);
+				titFile = zipFilePrefix.Substring(0,3) + "dtit." + zipFilePrefix.Substring(3,3);
 				zipFiles = _BackupFolder.GetFiles(zipFileMask);
 
 				if (zipFiles.Length > 1) //only 1, current, so nothing previous to delete
 				{
-					using (CaltetoTIT currentTit = new CaltetoTIT(Path.Combine(_BooksFolder.FullName, titTitFile)))
+					using (CaltetoTIT currentTit = new CaltetoTIT(Path.Combine(_BooksFolder.FullName, titFile)))
 					{
 						foreach(FileInfo file in zipFiles)
 						{
@@ -382,14 +380,14 @@ namespace Calteto.EvviRio.Admin
 								{
 									zip = new ZipFile(file.FullName);
 									//get dtit entry
-									ZipEntry dtitEntry = zip.GetEntry(titTitFile);
+									ZipEntry dtitEntry = zip.GetEntry(titFile);
 									if (null != dtitEntry)
 									{
-										using(BinaryReader z = new BinaryReader(zip.GetInputStream(dtitEntry)))
+										using(BinaryReader zipRdr = new BinaryReader(zip.GetInputStream(dtitEntry)))
 										{
-											byte[] tith = new byte[122];
-											z.Read(tith, 0, 122);
-											using(MemoryStream ms = new MemoryStream(tith))
+											byte[] titRecord = new byte[CaltetoTIT.REC_LENGTH];
+											zipRdr.Read(titRecord, 0, CaltetoTIT.REC_LENGTH);
+											using(MemoryStream ms = new MemoryStream(titRecord))
 											{
 												using(CaltetoTIT previous = new CaltetoTIT(ms))
 												{
@@ -445,7 +443,7 @@ namespace Calteto.EvviRio.Admin
 			CaltetoDiag.ProgTraceEnter();
 			long totalSpaceNeeded = 0;
 			long freeSpaceAvailable = 0;
-			long temp1=0, temp2=0;
+			long totalSpace=0, totalFreeSpace=0;
 
 			try
 			{
@@ -463,7 +461,7 @@ namespace Calteto.EvviRio.Admin
 				string msg;
 				do
 				{
-					Calteto.EvviRio.IO.DriveInfo.GetDiskFreeSpaceEx(_BackupFolder.FullName, ref freeSpaceAvailable, ref temp1, ref temp2);					
+					Calteto.EvviRio.IO.DriveInfo.GetDiskFreeSpaceEx(_BackupFolder.FullName, ref freeSpaceAvailable, ref totalSpace, ref totalFreeSpace);					
 					if (freeSpaceAvailable < totalSpaceNeeded)
 					{
 						if (ShowMessage(this, 
@@ -479,7 +477,7 @@ namespace Calteto.EvviRio.Admin
 					{
 						while(true) //keep trying?
 						{
-							OnDialogThread(delegate { pbFileProgress.Value = 0; });
+							OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
 							try
 							{
 								foreach (FileInfo fi in ZippedFiles)

@@ -304,7 +304,7 @@ namespace Calteto.EvviRio.Admin
 				{
 					cmdNewRestore.Enabled = !cmdOK.Enabled;
 				}
-				lblDataFolderTitle.Text = lvBooks.Items[e.Index].SubItems[2].Text + " in :-";
+				lblDataFolderTitle.Text = lvBooks.Items[e.Index].SubItems[COLUMN_BOOKS_TITLE].Text + " in :-";
 			}
 			catch (Exception ex)
 			{
@@ -325,14 +325,13 @@ namespace Calteto.EvviRio.Admin
 			bool Result = false;
 			try
 			{
-				DialogResult FolderResult = SelectLocation();
-				if (FolderResult == DialogResult.OK)
+				if (SelectLocation() == DialogResult.OK)
 				{
 					if (lvBooks.CheckedItems.Count > 0)
 					{
 						BooksFileRecord SelectedBooksRecord = (BooksFileRecord)lvBooks.CheckedItems[0].Tag;
 						frmProgress = new frmBooksRestoreProgress( _RestoreFile, _BooksFolder.FullName
-							, lvBooks.CheckedItems[0].SubItems[2].Text, SelectedBooksRecord.PackagePrefix
+							, lvBooks.CheckedItems[0].SubItems[COLUMN_BOOKS_TITLE].Text, SelectedBooksRecord.PackagePrefix
 							, SelectedBooksRecord.BooksSuffix, SelectedBooksRecord.BooksShortTitle);
 					}
 					else
@@ -399,7 +398,7 @@ namespace Calteto.EvviRio.Admin
 		{
 			CaltetoDiag.ProgTraceEnter();
 			if (lvBooks.CheckedItems.Count > 0 && MessageBox.Show(this
-				, string.Format(ResourcesStrings.GetString("PROMPT_RESTORE_TEXT"), lvBooks.CheckedItems[0].SubItems[2].Text)
+				, string.Format(ResourcesStrings.GetString("PROMPT_RESTORE_TEXT"), lvBooks.CheckedItems[0].SubItems[COLUMN_BOOKS_TITLE].Text)
 				, Operation, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 			{
 				if (Restore())
@@ -573,7 +572,7 @@ namespace Calteto.EvviRio.Admin
 						{
 							BooksFileRecord Record = (BooksFileRecord)lvBooks.CheckedItems[0].Tag;
 							frmFileSel = new frmSelectBackupFile(BackupPath.SelectedPath, Record.PackagePrefix
-								, lvBooks.CheckedItems[0].SubItems[0].Text);
+								, lvBooks.CheckedItems[0].SubItems[COLUMN_BOOKS_SUFFIX].Text);
 						}
 						using (frmFileSel)
 						{

@@ -156,7 +156,7 @@ namespace Calteto.EvviRio.Admin
 							string RefreshedBooksList = string.Empty;
 							foreach(ListViewItem Lvi in lvBooks.CheckedItems)
 							{
-								RefreshedBooksList += Lvi.SubItems[2].Text + Environment.NewLine;
+								RefreshedBooksList += Lvi.SubItems[COLUMN_BOOKS_TITLE].Text + Environment.NewLine;
 							}
 							_Completed = true;
 							MessageBox.Show(
@@ -213,10 +213,10 @@ namespace Calteto.EvviRio.Admin
 			try
 			{
 				base.OnBooksUpdateItemCheck (sender, e);
-				bool rv = false;
+				bool bEnabled = false;
 				if(e.NewValue == CheckState.Checked)
 				{
-					rv = true;
+					bEnabled = true;
 				}
 				else
 				{
@@ -224,12 +224,12 @@ namespace Calteto.EvviRio.Admin
 					{
 						if(Lvi.Checked && Lvi != lvBooks.Items[e.Index])
 						{
-							rv = true;
+							bEnabled = true;
 							break;
 						}
 					}
 				}
-				cmdOK.Enabled = rv;
+				cmdOK.Enabled = bEnabled;
 			}
 			catch(Exception ex)
 			{

@@ -34,7 +34,7 @@ namespace Calteto.EvviRio.Admin
     private System.Windows.Forms.ListView lvFolders;
     private System.Windows.Forms.ColumnHeader chFolderName;
     private System.Windows.Forms.ImageList IL;
-    private System.Windows.Forms.ToolTip FormToolTop;
+    private System.Windows.Forms.ToolTip FormToolTip;
     private System.Windows.Forms.Label lblFolderNameText;
     private System.Windows.Forms.Label lblExtention;
 
@@ -155,7 +155,7 @@ namespace Calteto.EvviRio.Admin
       this.lvFolders = new System.Windows.Forms.ListView();
       this.chFolderName = new System.Windows.Forms.ColumnHeader();
       this.IL = new System.Windows.Forms.ImageList(this.components);
-      this.FormToolTop = new System.Windows.Forms.ToolTip(this.components);
+      this.FormToolTip = new System.Windows.Forms.ToolTip(this.components);
       this.lblExtention = new System.Windows.Forms.Label();
       this.SuspendLayout();
       // 
@@ -401,8 +401,7 @@ namespace Calteto.EvviRio.Admin
       CaltetoDiag.ProgTraceEnter();
       try
       {
-        DirectoryInfo[] Folders = _DataRoot.GetDirectories();
-        foreach (DirectoryInfo Folder in Folders)
+        foreach (DirectoryInfo Folder in _DataRoot.GetDirectories())
         {
           ListViewItem LVI = new ListViewItem(Folder.Name);
           lvFolders.Items.Add(LVI);
@@ -410,12 +409,12 @@ namespace Calteto.EvviRio.Admin
           // Set Icons and tooltips
           if (!frmSelectedFolders.IsReservedFolderName(Folder.Name))
           {
-            if (Folder.Extension == ".trn")
+            if (Folder.Extension == frmRefreshTrainer.TRAINER_FOLDER_EXTENTION)
             {
               LVI.ImageIndex = TRAINER_ICON;
               LVI.Tag = "Trainer Folder";
             }
-            else if (Folder.Extension == ".lst")
+            else if (Folder.Extension == frmCopyToLast.LAST_YEAR_FOLDER_EXTENTION)
             {
               LVI.ImageIndex = LAST_YEAR_ICON;
               LVI.Tag = "Last Year Folder";
@@ -461,7 +460,7 @@ namespace Calteto.EvviRio.Admin
         {
           Point Position = lvFolders.
             PointToClient(new Point(Cursor.Position.X, Cursor.Position.Y));
-          if (Helpers.HitTest(lvFolders.Handle, Position, out SubItemNo, out ItemNo))
+          if (Helpers.HitTest(lvFolders.Handle, Position, out ItemNo, out SubItemNo))
           {
             UpdateText();
           }
@@ -531,7 +530,7 @@ namespace Calteto.EvviRio.Admin
           Text = (string)lvFolders.Items[RowNum].Tag;
         }
         // Set the tooltip - hides empty tip
-        FormToolTop.SetToolTip(lvFolders, Text);
+        FormToolTip.SetToolTip(lvFolders, Text);
       }
       catch (Exception) { }
     }

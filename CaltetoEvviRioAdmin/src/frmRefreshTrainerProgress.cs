@@ -104,7 +104,7 @@ namespace Calteto.EvviRio.Admin
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
-				PrepareBooksTorFolder();
+				PrepareCopyToFolder();
 				LockBooksToCopy();
 				RenameExistingBooksToCopy();		
 				CopyBookFiles();
@@ -135,11 +135,11 @@ namespace Calteto.EvviRio.Admin
 			{
 				if (this._Moved != null)
 				{
-					IDictionaryEnumerator wenu = this._Moved.GetEnumerator();
-					while (wenu.MoveNext()==true)
+					IDictionaryEnumerator itor = this._Moved.GetEnumerator();
+					while (itor.MoveNext()==true)
 					{
-						FileInfo fiSav = (FileInfo)wenu.Value;
-						string fiOriginal = (string)wenu.Key;
+						FileInfo fiSav = (FileInfo)itor.Value;
+						string strOriginal = (string)itor.Key;
 						try
 						{
 							if (fiSav.Exists)
@@ -149,7 +149,7 @@ namespace Calteto.EvviRio.Admin
 						}
 						catch(Exception excp)
 						{
-							CaltetoDiag.TraceWarning (string.Format("Error occured while removing original trainer file {0}, reason :-\n{1}",fiOriginal, excp.Message));
+							CaltetoDiag.TraceWarning (string.Format("Error occured while removing original trainer file {0}, reason :-\n{1}",strOriginal, excp.Message));
 						}
 					}
 					this._Moved.Clear();
@@ -164,7 +164,7 @@ namespace Calteto.EvviRio.Admin
 
 		#region Implementation
 
-		private void PrepareBooksTorFolder()
+		private void PrepareCopyToFolder()
 		{
 			CaltetoDiag.ProgTraceEnter();
 			try
@@ -186,7 +186,7 @@ namespace Calteto.EvviRio.Admin
 			try
 			{
 				OnDialogThread(delegate { lblBooksProgress.Text = "Copying..."; });
-				OnDialogThread(delegate { pbFileProgress.Value = 0; });
+				OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
 				OnDialogThread(delegate { pbFileProgress.Maximum = _FilesToCopy.Count; });
 				foreach (FileInfo fi in _FilesToCopy)
 				{
@@ -210,26 +210,26 @@ namespace Calteto.EvviRio.Admin
 				_Moved = new Hashtable (100);
 				_FilesToCopy = new ArrayList (100);
 				OnDialogThread(delegate { this.pbBooksProgress.Maximum = _BooksToProcess.Count; });
-				OnDialogThread(delegate { this.pbBooksProgress.Value = 0; });
+				OnDialogThread(delegate { this.pbBooksProgress.Value = PROGRESS_START; });
 				OnDialogThread(delegate { this.lblBooksProgress.Text = string.Empty; });
 				OnDialogThread(delegate { this.cmdAbort.Enabled = false; });
-				ArrayList ap = new ArrayList (_BooksToProcess.Count);
+				ArrayList Packages = new ArrayList (_BooksToProcess.Count);
 				foreach (BooksFileRecord bfr in  _BooksToProcess.Values)
 				{
-					if (ap.Contains(bfr.PackagePrefix)!=true)
+					if (Packages.Contains(bfr.PackagePrefix)!=true)
 					{
-						ap.Add (bfr.PackagePrefix);
+						Packages.Add (bfr.PackagePrefix);
 					}
 					OnDialogThread(delegate { lblBooksProgress.Text = "Refreshing " + bfr.BooksShortTitle; });
 					RenameExistingBookFiles(BOOKS_MASK + bfr.BooksSuffix);
 					OnDialogThread(delegate { pbBooksProgress.Value+=1; });
 				}
-				foreach (string strPack in ap)
+				foreach (string strPack in Packages)
 				{
 					RenameExistingBookFiles (strPack + PACKAGE_MASK);
 				}
 
-				foreach (string strPack in ap)
+				foreach (string strPack in Packages)
 				{
 					RenameExistingBookFiles (strPack + PACKAGE_000_MASK);
 				}
@@ -247,7 +247,7 @@ namespace Calteto.EvviRio.Admin
 			try
 			{
 				fis = GetFiles(_BooksFolder, FileMask);
-				OnDialogThread(delegate { this.pbFileProgress.Value = 0; });
+				OnDialogThread(delegate { this.pbFileProgress.Value = PROGRESS_START; });
 				OnDialogThread(delegate { this.pbFileProgress.Maximum = fis.Length; });
 				foreach(FileInfo fi in fis)
 				{
@@ -318,7 +318,7 @@ namespace Calteto.EvviRio.Admin
 				ProcessManLockFile();
 
 				OnDialogThread(delegate { this.pbBooksProgress.Maximum = _BooksToProcess.Count; });
-				OnDialogThread(delegate { this.pbBooksProgress.Value = 0; });
+				OnDialogThread(delegate { this.pbBooksProgress.Value = PROGRESS_START; });
 				OnDialogThread(delegate { this.lblBooksProgress.Text = string.Empty; });
 				foreach (BooksFileRecord bfr in  _BooksToProcess.Values)
 				{
@@ -326,7 +326,7 @@ namespace Calteto.EvviRio.Admin
 					booksLock = new Manlock (_CopyToFolder.FullName);
 					try
 					{
-						booksLock.RecordPosition = (long)Base36.FromBase36(bfr.BooksSuffix);
+						booksLock.RecordPosition = Base36.FromBase36(bfr.BooksSuffix);
 						booksLock.LockRecord();
 						if (booksLock.Occupied == 'A' || booksLock.Occupied == 'D')
 						{
@@ -373,14 +373,14 @@ namespace Calteto.EvviRio.Admin
 				if (this._Moved != null)
 				{
 					int err = 0;
-					IDictionaryEnumerator wenu = this._Moved.GetEnumerator();
-					while (wenu.MoveNext()==true)
+					IDictionaryEnumerator itor = this._Moved.GetEnumerator();
+					while (itor.MoveNext()==true)
 					{
-						FileInfo fiSav = (FileInfo)wenu.Value;
-						string fiOriginal = (string)wenu.Key;
+						FileInfo fiSav = (FileInfo)itor.Value;
+						string strOriginal = (string)itor.Key;
 						try
 						{
-							FileInfo f = new FileInfo (fiOriginal);
+							FileInfo f = new FileInfo (strOriginal);
 							if (f.Exists == true)
 								f.Delete();
 							fiSav.MoveTo (Path.Combine (fiSav.Directory.FullName, f.Name));
