@@ -1,6 +1,5 @@
 using System;
 using System.Resources;
-using System.Reflection;
 using System.Diagnostics;
 using System.Windows.Forms;
 

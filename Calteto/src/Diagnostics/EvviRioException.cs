@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Diagnostics;
-using System.Reflection;
 using System.Resources;
 using System.Windows.Forms;
 
