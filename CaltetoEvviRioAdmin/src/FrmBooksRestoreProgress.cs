@@ -253,9 +253,8 @@ namespace Calteto.EvviRio.Admin
 				OnDialogThread(delegate { pbFileProgress.Maximum = RecoveryFiles.Count; });
 				OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
 
-				foreach(object O in RecoveryFiles)
+				foreach(FileInfo Fi in RecoveryFiles)
 				{
-					FileInfo Fi = (FileInfo)O;
 					
 					OnDialogThread(delegate { lblFilesProgress.Text = Fi.Name; });
 					

@@ -402,9 +402,8 @@ namespace Calteto.EvviRio.Admin
 					if (InactiveBooks.Count > 0)
 					{
 						StringBuilder sb = new StringBuilder(string.Format("There are a number of number which cannot be added as they are alreay in use Portfolio {0} help in path {1}\nThese books will *NOT* be added.\n", _PortfolioTitle, this._DataFolder.FullName));
-						foreach(object o in InactiveBooks)
+						foreach(ListViewItem lvi in InactiveBooks)
 						{
-							ListViewItem lvi = (ListViewItem)o;
 							if (lvi.Tag is BooksFileRecord)
 							{
 								BooksFileRecord bfr = (BooksFileRecord)lvi.Tag;

@@ -624,13 +624,13 @@ namespace Calteto.EvviRio.Admin
 				{
                     if (this._BooksSelected.Count > 0)
                     {
-                        foreach (object ItemKey in this._BooksSelected.Keys)
+                        foreach (string ItemKey in this._BooksSelected.Keys)
                         {
                             try
                             {
                                 // Frees a record only while this user still holds it, so a record
                                 // that someone else has taken meanwhile is left alone.
-                                this._Manlock.RecordPosition = Base36.FromBase36((string) ItemKey);
+                                this._Manlock.RecordPosition = Base36.FromBase36(ItemKey);
                                 if (this._Manlock.LockedBy == CaltetoDiag.ThisUser)
                                 {
                                     // Locked around the write and always unlocked in the finally,
