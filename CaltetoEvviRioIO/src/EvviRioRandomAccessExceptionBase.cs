@@ -20,7 +20,7 @@ namespace Calteto.EvviRio.IO
             // If the lookup throws, the failure is reported and its own message becomes the text,
             // so a string is still returned.
             try
-            { str = ResourcesStrings.GetString(ExceptionType.Name + "_ERROR_TEXT"); }
+            { str = ResourcesStrings.GetString(ExceptionType.Name + ERROR_TEXT_EXTENSION); }
             catch (Exception ex)
             { CaltetoDiag.ProcessTopLevelError(ex); str = ex.Message; }
             return str;
@@ -34,7 +34,7 @@ namespace Calteto.EvviRio.IO
                 // Uses the runtime type, so each subclass gets its own title. If the lookup fails,
                 // it falls back to the active form's caption, and if that also fails it returns
                 // empty.
-                try { str = ResourcesStrings.GetString(this.GetType().Name + "_ERROR_TITLE"); }
+                try { str = ResourcesStrings.GetString(this.GetType().Name + ERROR_TITLE_EXTENSION); }
                 catch (Exception)
                 {
                     try
