@@ -19,7 +19,7 @@ namespace Calteto.EvviRio.IO
 		// --------------------------------------------------------------------
 		// security file info
 		// --------------------------------------------------------------------
-		public const string LOCK_FILENAME = "Evvirio.sec";
+		public const string SEC_FILENAME = "Evvirio.sec";
 
 		// the length in bytes of the physical record on disk -- exclusive
 		// of any padding to word-align on the disk
@@ -246,12 +246,12 @@ namespace Calteto.EvviRio.IO
 		//
 		//        
 		/// <summary>
-		/// We need only the LockFilePath to set up the underlying file.
+		/// We need only the FilePath to set up the underlying file.
 		/// </summary>
-		/// <param name="LockFilePath">Location of the file on disk</param>
-		public CaltetoSec(string LockFilePath)
+		/// <param name="FilePath">Location of the file on disk</param>
+		public CaltetoSec(string FilePath)
 			: base(
-			Path.Combine(LockFilePath,CaltetoSec.LOCK_FILENAME),	// the full path to the target file on disk
+			Path.Combine(FilePath,CaltetoSec.SEC_FILENAME),	// the full path to the target file on disk
 			REC_LENGTH,		// the 'not-well-known' "record" length -- MUST account for relative byte positions to effect record delimitations
 			FileMode.OpenOrCreate)
 		{
