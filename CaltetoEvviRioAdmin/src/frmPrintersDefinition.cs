@@ -68,10 +68,9 @@ namespace Calteto.EvviRio.Admin
 					string PrintersText = null;
 					try
 					{
-						AppSettingsReader reader = new System.Configuration.AppSettingsReader();
 						// GetValue throws when the key is absent, so a missing setting lands in
 						// the catch and leaves PrintersText null.
-						PrintersText = (string) reader.GetValue("PrintersXML", typeof(string));
+						PrintersText = (string) new System.Configuration.AppSettingsReader().GetValue("PrintersXML", typeof(string));
 					}
 					catch(Exception e)
 					{
