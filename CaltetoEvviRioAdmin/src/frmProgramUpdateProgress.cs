@@ -465,8 +465,7 @@ namespace Calteto.EvviRio.Admin
 							//
 							// Create file in Zip
 							//
-							ICSharpCode.SharpZipLib.Zip.ZipEntry TheFileAsZipEntry = new ZipEntry(TheFile.Name);
-							StreamToZip.PutNextEntry(TheFileAsZipEntry);
+							StreamToZip.PutNextEntry(new ZipEntry(TheFile.Name));
 							StreamToZip.Write(TheFileAsBytes, BUFFER_START, TheFileAsBytes.Length);
 
 							TheStreamToZip.Close();
@@ -530,8 +529,7 @@ namespace Calteto.EvviRio.Admin
 					int MaxBackups = DEFAULT_MAX_PROGRAM_BACKUPS;
 					try
 					{
-						AppSettingsReader r = new AppSettingsReader();
-						MaxBackups = (int)r.GetValue("MAX_PROGRAM_BACKUPS", typeof(int));
+						MaxBackups = (int)new AppSettingsReader().GetValue("MAX_PROGRAM_BACKUPS", typeof(int));
 					}
 					catch(Exception)
 					{
