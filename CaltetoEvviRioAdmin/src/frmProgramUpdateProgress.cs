@@ -352,13 +352,13 @@ namespace Calteto.EvviRio.Admin
 								byte[] Buffer = new byte[MAX_BUFFER];
 								while(true)
 								{
-									int BytesRead = OriginalFile.Read(Buffer, 0, Buffer.Length);
+									int BytesRead = OriginalFile.Read(Buffer, BUFFER_START, Buffer.Length);
 									if(BytesRead <= 0)
 									{
 										// Reached end
 										break;
 									}
-									DestinationFile.Write(Buffer, 0, BytesRead);
+									DestinationFile.Write(Buffer, BUFFER_START, BytesRead);
 								}
 							}
 							finally
