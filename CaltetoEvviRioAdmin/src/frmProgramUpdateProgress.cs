@@ -779,11 +779,11 @@ namespace Calteto.EvviRio.Admin
 				OnDialogThread(delegate { this.pbSourceZipFilesProgress.Maximum = DataFolders.Count; });
 
 				// Now check for the need to make a menu update refresh
-				foreach(DirectoryInfo f in DataFolders)
+				foreach(DirectoryInfo DataFolder in DataFolders)
 				{
-					OnDialogThread(delegate { this.lblSourceZipFilesProgress.Text = f.FullName; });
+					OnDialogThread(delegate { this.lblSourceZipFilesProgress.Text = DataFolder.FullName; });
 
-					this.SetMenuForRefresh(f, MenuUpdates);
+					this.SetMenuForRefresh(DataFolder, MenuUpdates);
 					OnDialogThread(delegate { this.pbSourceZipFilesProgress.Value++; });
 				}
 			}
