@@ -420,8 +420,7 @@ namespace Calteto.EvviRio.Admin
 					DR = Select.ShowDialog(this);
 					if (DR == DialogResult.OK)
 					{
-						DirectoryInfo di = new DirectoryInfo(Select.SelectedPath);
-						FileInfo[] UpdateFiles = di.GetFiles("*exe.zip");
+						FileInfo[] UpdateFiles = new DirectoryInfo(Select.SelectedPath).GetFiles("*exe.zip");
 
 						if (UpdateFiles.Length > 0)
 						{
