@@ -460,8 +460,7 @@ namespace Calteto.EvviRio.Admin
               item[this.chBooksSuffix.Index] = BooksSuffix;
               item[this.chPortfolioLocation.Index] = DataFolder.FullName;
 
-              ListViewItem lvItem = new ListViewItem(item);
-              lvLockedBooks.Items.Add(lvItem);
+              lvLockedBooks.Items.Add(new ListViewItem(item));
 
               _Progress.UpdateProgress(DataFolder.FullName, this.lvLockedBooks.Items.Count);
             }
