@@ -497,7 +497,7 @@ namespace Calteto.EvviRio.Admin
       try
       {
         // Get the column in question.
-        SortedColumnHeader AccCol = (SortedColumnHeader)lvLockedBooks.Columns[ColNumber];
+        SortedColumnHeader SortedColumn = (SortedColumnHeader)lvLockedBooks.Columns[ColNumber];
 
         // Tally up the Width of the columns from 0 to the clicked column
         int CurOffSet = 0;
@@ -519,22 +519,22 @@ namespace Calteto.EvviRio.Admin
         lblSortDirection.BringToFront();
 
         //Set sort direction
-        if (AccCol.SortDirection == SortOrder.Ascending)
+        if (SortedColumn.SortDirection == SortOrder.Ascending)
         {
           // Any direction other than Ascending becomes Ascending, and the designer starts columns
           // at Descending, so a column's first click sorts it ascending.
-          AccCol.SortDirection = SortOrder.Descending;
+          SortedColumn.SortDirection = SortOrder.Descending;
         }
         else
         {
-          AccCol.SortDirection = SortOrder.Ascending;
+          SortedColumn.SortDirection = SortOrder.Ascending;
         }
 
         // Perform the sort with these new sort options.
         lvLockedBooks.ListViewItemSorter = new ListViewItemComparer(ColNumber);
         
         // Correct the arrow direction
-        lblSortDirection.ImageIndex = ((AccCol.SortDirection == SortOrder.Descending) ? 1 : 0);
+        lblSortDirection.ImageIndex = ((SortedColumn.SortDirection == SortOrder.Descending) ? 1 : 0);
       }
       finally
       {
