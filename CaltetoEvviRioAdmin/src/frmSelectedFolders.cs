@@ -237,13 +237,13 @@ namespace Calteto.EvviRio.Admin
 
 				// Prune Directories if the user is a librarian and is a user and not the lookup factory.
 
-				if (TheApp.UserType == 'L')
+				if (TheApp.UserType == TheApp.LOOKUP_USER_TYPE)
 				{
 					// For user type 'L' a row survives only when its folder is lookup.lkp under
 					// the network root or a direct child of it, compared without regard to case.
 					for (int i = ManagedFolders.Directory.Rows.Count - 1 ; i >= 0 ; i -- )
 					{
-						string	LookUpPath = Path.Combine(NetworkDataRoot, "lookup.lkp");
+						string	LookUpPath = Path.Combine(NetworkDataRoot, TheApp.LOOKUP_FOLDER_NAME);
 
 						ManagedDirectories.DirectoryRow		row = ManagedFolders.Directory[i];
 						DirectoryInfo Folder = new DirectoryInfo(row.Path);
