@@ -352,13 +352,13 @@ namespace Calteto.EvviRio.Admin
 								byte[] Buffer = new byte[MAX_BUFFER];
 								while(true)
 								{
-									int BytesRead = OriginalFile.Read(Buffer, 0, Buffer.Length);
+									int BytesRead = OriginalFile.Read(Buffer, BUFFER_START, Buffer.Length);
 									if(BytesRead <= 0)
 									{
 										// Reached end
 										break;
 									}
-									DestinationFile.Write(Buffer, 0, BytesRead);
+									DestinationFile.Write(Buffer, BUFFER_START, BytesRead);
 								}
 							}
 							finally
@@ -465,8 +465,7 @@ namespace Calteto.EvviRio.Admin
 							//
 							// Create file in Zip
 							//
-							ICSharpCode.SharpZipLib.Zip.ZipEntry TheFileAsZipEntry = new ZipEntry(TheFile.Name);
-							StreamToZip.PutNextEntry(TheFileAsZipEntry);
+							StreamToZip.PutNextEntry(new ZipEntry(TheFile.Name));
 							StreamToZip.Write(TheFileAsBytes, BUFFER_START, TheFileAsBytes.Length);
 
 							TheStreamToZip.Close();
@@ -530,8 +529,7 @@ namespace Calteto.EvviRio.Admin
 					int MaxBackups = DEFAULT_MAX_PROGRAM_BACKUPS;
 					try
 					{
-						AppSettingsReader r = new AppSettingsReader();
-						MaxBackups = (int)r.GetValue("MAX_PROGRAM_BACKUPS", typeof(int));
+						MaxBackups = (int)new AppSettingsReader().GetValue("MAX_PROGRAM_BACKUPS", typeof(int));
 					}
 					catch(Exception)
 					{
@@ -781,11 +779,11 @@ namespace Calteto.EvviRio.Admin
 				OnDialogThread(delegate { this.pbSourceZipFilesProgress.Maximum = DataFolders.Count; });
 
 				// Now check for the need to make a menu update refresh
-				foreach(DirectoryInfo f in DataFolders)
+				foreach(DirectoryInfo DataFolder in DataFolders)
 				{
-					OnDialogThread(delegate { this.lblSourceZipFilesProgress.Text = f.FullName; });
+					OnDialogThread(delegate { this.lblSourceZipFilesProgress.Text = DataFolder.FullName; });
 
-					this.SetMenuForRefresh(f, MenuUpdates);
+					this.SetMenuForRefresh(DataFolder, MenuUpdates);
 					OnDialogThread(delegate { this.pbSourceZipFilesProgress.Value++; });
 				}
 			}
@@ -815,7 +813,7 @@ namespace Calteto.EvviRio.Admin
 				if(frmSelectedFolders.IsReservedFolderName(DataFolder.Name) == false)
 				{
 					// Must have data files
-					if(File.Exists(Path.Combine(DataFolder.FullName, "manbooks.smt")) == true)
+					if(File.Exists(Path.Combine(DataFolder.FullName, ManBooks.MANBOOKS_FILENAME)) == true)
 					{
 						BookFile = new ManBooks(DataFolder.FullName);
 						OnDialogThread(delegate { this.pbZipFilesProgress.Value = PROGRESS_START; });
