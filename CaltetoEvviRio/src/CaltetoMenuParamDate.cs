@@ -82,8 +82,7 @@ namespace Calteto.EvviRio
 						new StreamReader (Path.Combine(TheApp.UserAppRootFolderForWindows, key));
 					try
 					{
-						string val = reader.ReadLine();
-						DateParam = DateTime.ParseExact (val, "ddMMyy", System.Globalization.CultureInfo.InvariantCulture);
+						DateParam = DateTime.ParseExact (reader.ReadLine(), "ddMMyy", System.Globalization.CultureInfo.InvariantCulture);
 					}
 					finally
 					{
