@@ -164,12 +164,11 @@ namespace Calteto.EvviRio
                 _StartUp.EnvironmentVariables.Add("EVVIRIO-APP_ROOT", WinAPI.ToShortFileName(TheApp.UserAppRootFolderForDOS));
                 _StartUp.EnvironmentVariables.Add("CALTETO-VERSION", Application.ProductVersion);
 
-                string pathVariable = string.Format("{0}{1}{2}",
+                _StartUp.EnvironmentVariables["PATH"] = string.Format("{0}{1}{2}",
                     _StartUp.EnvironmentVariables["PATH"],
                     ';',
                     new System.IO.FileInfo(_ExeName).Directory.FullName
                     );
-                _StartUp.EnvironmentVariables["PATH"] = pathVariable;
                 _SetEnvironentVariables = new Hashtable(5);
                 _SetEnvironentVariables.Add("EVVIRIO-DATA", WinAPI.ToShortFileName(_DataFolder));
                 _SetEnvironentVariables.Add("EVVIRIO-HOME_ROOT", WinAPI.ToShortFileName(LocalDataFolder));
