@@ -313,7 +313,7 @@ namespace Calteto.EvviRio
 				while (en.MoveNext())
 				{
 					sb.Append(string.Format("{0} = {1}{2}",
-						(string)en.Key,(string)en.Value,Environment.NewLine));
+						en.Key,en.Value,Environment.NewLine));
 				}
                 CaltetoDiag.TraceInfo(string.Format("{0} (Process ID={1}) started with {2}{3}{4}", ExeName, Id, _StartUp.Arguments, Environment.NewLine, sb));
                 _SessionsLaunched += 1;
