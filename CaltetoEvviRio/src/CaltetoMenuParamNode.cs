@@ -51,9 +51,9 @@ namespace Calteto.EvviRio
 			get 
 			{
 				string ret = string.Empty;
-				foreach (System.Object o in _Params.Values)
+				foreach (string param in _Params.Values)
 				{
-					ret += (string)o + PARARM_TERMINATER;
+					ret += param + PARARM_TERMINATER;
 				}
 				if (ret != string.Empty)
 					ret = ret.Substring (0, ret.Length - 1);
