@@ -1407,7 +1407,7 @@ namespace Calteto.EvviRio
 				this.ResetMenuLockFileRecord(p.SessionID);
 				this.WindowState = System.Windows.Forms.FormWindowState.Normal;
 				CaltetoProcesses.SetForegroundWindow(this.Handle);
-				if (p.ExitCode != 0)
+				if (p.ExitCode != CaltetoProcess.ERROR_SUCCESS)
 				{
 					throw new CaltetoProcessExitException(p);
 				}
