@@ -1216,7 +1216,7 @@ namespace Calteto.EvviRio
 				}
 				this.Text = WINDOW_TITLE;
 				OnMenuOpenClick(this,null);
-				if (this.MdiChildren.Length == 0)
+				if (this.MdiChildren.Length == NO_OPEN_WINDOWS)
 				{
 					FillMRU();
 				}
@@ -1381,7 +1381,7 @@ namespace Calteto.EvviRio
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
-				mnuList.Enabled = mnuRefreshTrainer.Enabled = (this.MdiChildren.Length > 0);
+				mnuList.Enabled = mnuRefreshTrainer.Enabled = (this.MdiChildren.Length > NO_OPEN_WINDOWS);
 				mnuRecent.Enabled = (mnuRecent.MenuItems.Count > 0);
 				mnuRemoveBatchUser.Enabled = mnuBatchUserBar.Enabled = mnuAddABatchUser.Enabled =
 					ActiveMdiChild is frmMainForm
@@ -1563,7 +1563,7 @@ namespace Calteto.EvviRio
 					int ProcessCount = 0;
 					string selectedPackagePrefix = string.Empty;
 					// first check for any running ledgers,journals or DOS emulations.
-					if (this.MdiChildren.Length > 0)
+					if (this.MdiChildren.Length > NO_OPEN_WINDOWS)
 					{
 						frmMainForm frm = (frmMainForm) this.ActiveMdiChild;
 						if (frm.CurrentPackage != null)
@@ -1929,7 +1929,7 @@ namespace Calteto.EvviRio
 			CaltetoDiag.ProgTraceEnter();
 			try
 			{
-				mnuUnlockBooksAnyPortfolio.Enabled = mnuLockedBooks.Enabled = mnuUnlockBooks.Enabled = mnuShowAllLockedBooks.Enabled = (this.MdiChildren.Length > 0);
+				mnuUnlockBooksAnyPortfolio.Enabled = mnuLockedBooks.Enabled = mnuUnlockBooks.Enabled = mnuShowAllLockedBooks.Enabled = (this.MdiChildren.Length > NO_OPEN_WINDOWS);
 				UpdateShownCopy(sender, mnuUtilities);
 			}
 			catch(Exception ex)
