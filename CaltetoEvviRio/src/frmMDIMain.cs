@@ -1182,7 +1182,7 @@ namespace Calteto.EvviRio
 				if (!File.Exists(
 					Path.Combine(
 					Path.Combine(TheApp.UserAppRootFolderForWindows,SelectedRootDataSpecTitle),
-					@"folders.dat"
+					frmSelectedFolders.FOLDERS_FILE_NAME
 					)
 					))
 				{
