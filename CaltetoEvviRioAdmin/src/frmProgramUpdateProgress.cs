@@ -813,7 +813,7 @@ namespace Calteto.EvviRio.Admin
 				if(frmSelectedFolders.IsReservedFolderName(DataFolder.Name) == false)
 				{
 					// Must have data files
-					if(File.Exists(Path.Combine(DataFolder.FullName, ManBooks.MANBOOKS_FILENAME)) == true)
+					if(File.Exists(Path.Combine(DataFolder.FullName, "manbooks.smt")) == true)
 					{
 						BookFile = new ManBooks(DataFolder.FullName);
 						OnDialogThread(delegate { this.pbZipFilesProgress.Value = PROGRESS_START; });

@@ -175,7 +175,7 @@ namespace Calteto.EvviRio.Admin
 				{
 					if (ManagedFolders.Directory.Select("Path='" + Folder.FullName.Replace("'", "''") + "'").Length == 0 &&
 							!IsReservedFolderName(Folder.Name) &&
-							Folder.GetFiles(ManBooks.MANBOOKS_FILENAME).Length > 0)
+							Folder.GetFiles("manbooks.smt").Length > 0)
 					{
 						ManagedDirectories.DirectoryRow	row = ManagedFolders.Directory.NewDirectoryRow();
 						row.Path = Folder.FullName;
@@ -192,7 +192,7 @@ namespace Calteto.EvviRio.Admin
 							if (ManagedFolders.Directory.Select("Path='" + SubFolder.FullName.Replace("'", "''") + "'").Length == 0 &&
 									!IsReservedFolderName(Folder.Name) &&
 									!IsReservedFolderName(SubFolder.Name) &&
-									SubFolder.GetFiles(ManBooks.MANBOOKS_FILENAME).Length > 0)
+									SubFolder.GetFiles("manbooks.smt").Length > 0)
 							{
 								ManagedDirectories.DirectoryRow	row = ManagedFolders.Directory.NewDirectoryRow();
 								row.Path = SubFolder.FullName;
@@ -222,7 +222,7 @@ namespace Calteto.EvviRio.Admin
 					// the root row included.
 					DirectoryInfo FolderInfo = new DirectoryInfo(ManagedFolders.Directory[i].Path);
 					if (!FolderInfo.Exists || 
-									FolderInfo.GetFiles(ManBooks.MANBOOKS_FILENAME).Length == 0)
+									FolderInfo.GetFiles("manbooks.smt").Length == 0)
 					{
 						ManagedFolders.Directory.Rows[i].Delete();
 					}
