@@ -949,7 +949,7 @@ namespace Calteto.EvviRio
 						SelectedRootDataSpec.FullName.Replace("'", "''"))
 						);
 
-				if (TheApp.UserType != 'L' && !OpenedFromMenu && Items.Length == 1)
+				if (TheApp.UserType != TheApp.LOOKUP_USER_TYPE && !OpenedFromMenu && Items.Length == 1)
 				{
 					// No selection available, just open root.
 					SelectDataFolderPath = Items[0].Path;

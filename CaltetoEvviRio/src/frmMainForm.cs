@@ -1904,13 +1904,13 @@ namespace Calteto.EvviRio
 						DirectoryInfo dest = new DirectoryInfo(_DataFolderPath);
 						DialogResult SelectOption;
 						if (string.Compare(_DataFolderPath, frmMDIMain.SelectedRootDataSpec.FullName, true) == 0
-							&& src.GetDirectories("lookup.lkp").Length == 1)
+							&& src.GetDirectories(TheApp.LOOKUP_FOLDER_NAME).Length == 1)
 						{
 							SelectOption = MessageBox.Show(this, @"Last Year Books are usually placed under Root where they are available for master access. They may also be placed under Lookup for 'read only' Managers to view. Select Yes-Root     No-Lookup", "Copy To Last", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
 							if (SelectOption == DialogResult.No)
 							{
 								TargetDesc = "Lookup";
-								dest = new DirectoryInfo(Path.Combine(_DataFolderPath, "lookup.lkp"));
+								dest = new DirectoryInfo(Path.Combine(_DataFolderPath, TheApp.LOOKUP_FOLDER_NAME));
 							}
 						}
 						else
