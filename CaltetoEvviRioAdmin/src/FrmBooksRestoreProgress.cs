@@ -236,14 +236,14 @@ namespace Calteto.EvviRio.Admin
 		void SaveCopy()
 		{
 			CaltetoDiag.ProgTraceEnter();
-			string Directory = string.Empty;
+			string RecoveryFolderName = string.Empty;
 			ArrayList RecoveryFiles = null;
 
 			try
 			{
-				Directory = DateTime.Now.ToLongDateString()+" "+DateTime.Now.ToLongTimeString().Replace(':', '_');
+				RecoveryFolderName = DateTime.Now.ToLongDateString()+" "+DateTime.Now.ToLongTimeString().Replace(':', '_');
 
-				_RecoveryFolder = _BooksFolder.CreateSubdirectory(Directory);
+				_RecoveryFolder = _BooksFolder.CreateSubdirectory(RecoveryFolderName);
 				RecoveryFiles = new ArrayList(100);
 
 				RecoveryFiles.AddRange(GetFiles(_BooksFolder, BOOKS_MASK+_BooksSuffix));
