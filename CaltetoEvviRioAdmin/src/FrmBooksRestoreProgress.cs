@@ -220,13 +220,11 @@ namespace Calteto.EvviRio.Admin
 				}
 				catch(Exception ex)
 				{
-					string Mess = string.Format(
+					CaltetoDiag.TraceError(string.Format(
 						"Unable to remove temp location {0} after restore, reason: -\n{1}", 
 						_RecoveryFolder.FullName,
 						ex.Message
-					);
-
-					CaltetoDiag.TraceError(Mess);
+					));
 				}
 			}
 
