@@ -519,7 +519,7 @@ namespace Calteto.EvviRio.Admin
     /// </summary>
     private void OnFoldersMouseMove(object sender, MouseEventArgs e)
     {
-      string Text = string.Empty;
+      string TipText = string.Empty;
       int ColNum = 0, RowNum = 0;
 
       try
@@ -527,10 +527,10 @@ namespace Calteto.EvviRio.Admin
         if (Helpers.HitTest(lvFolders.Handle, new Point(e.X, e.Y), 
           out RowNum, out ColNum))
         {
-          Text = (string)lvFolders.Items[RowNum].Tag;
+          TipText = (string)lvFolders.Items[RowNum].Tag;
         }
         // Set the tooltip - hides empty tip
-        FormToolTip.SetToolTip(lvFolders, Text);
+        FormToolTip.SetToolTip(lvFolders, TipText);
       }
       catch (Exception) { }
     }
