@@ -333,12 +333,12 @@ namespace Calteto.EvviRio.Admin
                     _ValidZipFiles = new Hashtable( _ZipFiles.Length );
 
                     CaltetoTIT.TITFileRecord Rec;
-                    foreach (FileInfo ZipFile in _ZipFiles)
+                    foreach (FileInfo BackupFile in _ZipFiles)
                     {
-                        if (IsZipFileValid(ZipFile, out Rec))
+                        if (IsZipFileValid(BackupFile, out Rec))
                         {
                             if( _BooksSuffix == string.Empty || Rec.BooksSuffix == _BooksSuffix)
-                            _ValidZipFiles.Add(ZipFile.FullName, Rec); 
+                            _ValidZipFiles.Add(BackupFile.FullName, Rec); 
                         }
                     }
                 }
