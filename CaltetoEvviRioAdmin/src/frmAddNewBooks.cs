@@ -274,17 +274,17 @@ namespace Calteto.EvviRio.Admin
 				_AllZipFiles = _SelectedFolder.GetFiles("SM*.zip");
 				foreach(FileInfo fi in _AllZipFiles)
 				{
-					ZipFile ZipFile = new ZipFile(fi.FullName);
+					ZipFile UpdateZip = new ZipFile(fi.FullName);
 					BooksFile Portfolio = new BooksFile(System.IO.Path.Combine(this._DataFolder.FullName, "manbooks.smt"));
 					try
 					{
-						if (ZipFile.FindEntry("smupdate.smt", true) != -1)
+						if (UpdateZip.FindEntry("smupdate.smt", true) != -1)
 						{
 							ListViewItem lvifile = new ListViewItem();
 							lvifile.Text = fi.Name;
 							lvifile.SubItems.Add(fi.LastWriteTime.ToString("ddd dd MMM yyyy HH:mm"));
-							lvifile.SubItems.Add(ZipFile.ZipFileComment);
-							SMUpdate UpdateFile = new SMUpdate(ZipFile.GetInputStream(ZipFile.GetEntry("smupdate.smt")));
+							lvifile.SubItems.Add(UpdateZip.ZipFileComment);
+							SMUpdate UpdateFile = new SMUpdate(UpdateZip.GetInputStream(UpdateZip.GetEntry("smupdate.smt")));
 							try
 							{
 								ArrayList SMUpdateFileContents = new ArrayList();
@@ -328,7 +328,7 @@ namespace Calteto.EvviRio.Admin
 					finally
 					{
 						if (Portfolio != null) {Portfolio.Dispose();}
-						ZipFile.Close();
+						UpdateZip.Close();
 					}
 				}
 			}
