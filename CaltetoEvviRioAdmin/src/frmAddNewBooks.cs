@@ -298,10 +298,10 @@ namespace Calteto.EvviRio.Admin
 									lviUpdateContents.SubItems.Add(UpdateFile.ShortTitle);
 									lviUpdateContents.SubItems.Add(UpdateFile.PackageTitle);
 									lviUpdateContents.ForeColor = System.Drawing.Color.DarkGreen;
-									long Suffix = Base36.FromBase36(UpdateFile.Suffix);
-									if (Suffix <= Portfolio.RecordCount)
+									long RecordNumber = Base36.FromBase36(UpdateFile.Suffix);
+									if (RecordNumber <= Portfolio.RecordCount)
 									{
-										Portfolio.RecordPosition = Suffix;
+										Portfolio.RecordPosition = RecordNumber;
 										if (Portfolio.Ignore == 'N')
 										{
 											lviUpdateContents.Font = new System.Drawing.Font(lviUpdateContents.Font, FontStyle.Strikeout);
