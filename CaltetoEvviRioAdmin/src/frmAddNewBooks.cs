@@ -348,13 +348,13 @@ namespace Calteto.EvviRio.Admin
 				{
 					ArrayList Books = (ArrayList)this.lvUpdates.SelectedItems[0].Tag;
 					cmdOK.Enabled = false;
-					foreach (Object o in Books)
+					foreach (ListViewItem lvi in Books)
 					{
 						if (!cmdOK.Enabled)
 						{
-							if (!((ListViewItem)o).Font.Strikeout) {cmdOK.Enabled = true;}
+							if (!lvi.Font.Strikeout) {cmdOK.Enabled = true;}
 						}
-						lvBooks.Items.Add((ListViewItem)o);
+						lvBooks.Items.Add(lvi);
 					}
 				}
 				else
