@@ -156,9 +156,8 @@ namespace Calteto.EvviRio.Admin
 								sBooksCopied += li.SubItems[COLUMN_BOOKS_TITLE].Text + Environment.NewLine;
 							}
 
-							string sm = string.Format(ResourcesStrings.GetString("RESTORE_TRAINER_COMPLETED_TEXT"), sBooksCopied, Path.Combine(_BooksFolder.FullName, this.DestinationFolderName));
 							this._Completed = true;
-							MessageBox.Show(this, sm, Operation, MessageBoxButtons.OK, MessageBoxIcon.Information);
+							MessageBox.Show(this, string.Format(ResourcesStrings.GetString("RESTORE_TRAINER_COMPLETED_TEXT"), sBooksCopied, Path.Combine(_BooksFolder.FullName, this.DestinationFolderName)), Operation, MessageBoxButtons.OK, MessageBoxIcon.Information);
 							base.Close();
 						}
 					}
