@@ -458,7 +458,6 @@ namespace Calteto.EvviRio.Admin
 					totalSpaceNeeded += fi.Length;
 				}
 
-				string msg;
 				do
 				{
 					Calteto.EvviRio.IO.DriveInfo.GetDiskFreeSpaceEx(_BackupFolder.FullName, ref freeSpaceAvailable, ref totalSpace, ref totalFreeSpace);					
@@ -494,9 +493,8 @@ namespace Calteto.EvviRio.Admin
 							}
 							catch(System.IO.IOException e)
 							{
-								msg = string.Format(ResourcesStrings.GetString("BACKUP_MEDIA_WRITE_ERROR_TEXT"), _BackupFolder.FullName, e.Message);
 								if (ShowMessage(
-									this, msg , 
+									this, string.Format(ResourcesStrings.GetString("BACKUP_MEDIA_WRITE_ERROR_TEXT"), _BackupFolder.FullName, e.Message), 
 									ResourcesStrings.GetString("BACKUP_MEDIA_WRITE_ERROR_CAPTION"), 
 									MessageBoxButtons.RetryCancel, 
 									MessageBoxIcon.Question) == DialogResult.Cancel)
