@@ -100,21 +100,21 @@ namespace Calteto.EvviRio.Admin
 						zippedFiles.AddRange(GetFiles(_BooksFolder, BFR.PackagePrefix + PACKAGE_MASK));
 						zippedFiles.AddRange(GetFiles(_BooksFolder, BFR.PackagePrefix + PACKAGE_000_MASK));
 
-						string s = string.Empty;
+						string fileList = string.Empty;
 						foreach (FileInfo fi in zippedFiles)
 						{
 							try
 							{
-								s += fi.FullName;
+								fileList += fi.FullName;
 							}
 							catch(Exception ex)
 							{
-								s += ex.Message;
+								fileList += ex.Message;
 							}
-							s += Environment.NewLine;
+							fileList += Environment.NewLine;
 						}
 
-						CaltetoDiag.TraceAlways("Will back up these files"+Environment.NewLine+s	);
+						CaltetoDiag.TraceAlways("Will back up these files"+Environment.NewLine+fileList	);
 
 						//tit seprate incase of rogue specVersion values, set back up values.
 						titInfo = new FileInfo(Path.Combine(_BooksFolder.FullName, BFR.PackagePrefix + "dtit." + BFR.BooksSuffix)); 
