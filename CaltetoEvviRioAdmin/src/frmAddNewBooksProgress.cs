@@ -12,7 +12,7 @@ namespace Calteto.EvviRio.Admin
     {
         #region Private Fields
 
-        private readonly string _ZipFile;
+        private readonly string _ZipFileName;
         private int _FailedCount = 0;
         private System.ComponentModel.Container components = null;
         private DirectoryInfo _Temp = null;
@@ -23,10 +23,10 @@ namespace Calteto.EvviRio.Admin
         public frmAddNewBooksProgress(Hashtable BooksToProcess,
                                       string BooksFolder, 
                                       string DataFolderTitle,
-                                      string ZipFile) 
+                                      string ZipFileName) 
             : base(BooksToProcess, BooksFolder, DataFolderTitle)
         {
-            _ZipFile = ZipFile;
+            _ZipFileName = ZipFileName;
             _Temp = new DirectoryInfo(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
             _Temp.Create();
 
@@ -139,7 +139,7 @@ namespace Calteto.EvviRio.Admin
 
                 OnDialogThread(delegate { pbBooksProgress.Maximum = _BooksToProcess.Count; });
                 OnDialogThread(delegate { pbBooksProgress.Value = PROGRESS_START; });
-                zf = new ZipFile(_ZipFile);
+                zf = new ZipFile(_ZipFileName);
                 OnDialogThread(delegate { pbFileProgress.Value = PROGRESS_START; });
                 OnDialogThread(delegate { pbFileProgress.Maximum = zf.Size; }); // may not be accurate, but its the best we have
                 foreach (ZipEntry ze in zf)
