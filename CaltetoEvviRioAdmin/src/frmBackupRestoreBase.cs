@@ -596,7 +596,7 @@ namespace Calteto.EvviRio.Admin
             {
                 // KeyChar 13 is Enter. Only the first selected row is toggled, and changing
                 // Checked raises ItemCheck, where the lock work happens.
-                if (e.KeyChar == 13 && lvBooks.Items.Count > 0 && lvBooks.SelectedItems.Count > 0)
+                if (e.KeyChar == 13 && lvBooks.Items.Count > NO_BOOKS && lvBooks.SelectedItems.Count > NO_BOOKS_SELECTED)
                 {
                     ListViewItem lvItem = lvBooks.SelectedItems[0];
                     lvItem.Checked = !lvItem.Checked;

@@ -460,7 +460,7 @@ namespace Calteto.EvviRio.Admin
 
 		private void OnCommentKeyDown(object sender, KeyEventArgs e)
 		{
-			if( lvBooks.Items.Count > 0 && lvBooks.FocusedItem != null )
+			if( lvBooks.Items.Count > NO_BOOKS && lvBooks.FocusedItem != null )
 			{
 				bool move = false;
 				int index = lvBooks.FocusedItem.Index;
