@@ -393,20 +393,20 @@ namespace Calteto.EvviRio.Admin
 
 		private void OnBooksClick(object sender, System.EventArgs e)
 		{
-			int Item, Sub;
+			int ItemNo, SubItemNo;
 
 			// Mono 6.8 has no native list view to answer Helpers.HitTest's message: ask the list itself.
 			ListViewHitTestInfo Hit = this.lvBooks.HitTest( BooksX, BooksY );
-			Item = Hit.Item == null ? -1 : Hit.Item.Index;
-			Sub = Hit.Item == null ? -1 : Hit.Item.SubItems.IndexOf( Hit.SubItem );
+			ItemNo = Hit.Item == null ? -1 : Hit.Item.Index;
+			SubItemNo = Hit.Item == null ? -1 : Hit.Item.SubItems.IndexOf( Hit.SubItem );
 			
-			if( Sub == COLUMN_ZIP_COMMENT )
+			if( SubItemNo == COLUMN_ZIP_COMMENT )
 			{
-				ListViewItem item = lvBooks.Items[Item];
+				ListViewItem item = lvBooks.Items[ItemNo];
 
 				if( item.Checked == true )
 				{
-					this.txtComment.Text = item.SubItems[Sub].Text;
+					this.txtComment.Text = item.SubItems[SubItemNo].Text;
 
 					Rectangle rect = item.GetBounds(ItemBoundsPortion.ItemOnly);
 					
