@@ -220,13 +220,11 @@ namespace Calteto.EvviRio.Admin
 				}
 				catch(Exception ex)
 				{
-					string Mess = string.Format(
+					CaltetoDiag.TraceError(string.Format(
 						"Unable to remove temp location {0} after restore, reason: -\n{1}", 
 						_RecoveryFolder.FullName,
 						ex.Message
-					);
-
-					CaltetoDiag.TraceError(Mess);
+					));
 				}
 			}
 
@@ -236,14 +234,14 @@ namespace Calteto.EvviRio.Admin
 		void SaveCopy()
 		{
 			CaltetoDiag.ProgTraceEnter();
-			string Directory = string.Empty;
+			string RecoveryFolderName = string.Empty;
 			ArrayList RecoveryFiles = null;
 
 			try
 			{
-				Directory = DateTime.Now.ToLongDateString()+" "+DateTime.Now.ToLongTimeString().Replace(':', '_');
+				RecoveryFolderName = DateTime.Now.ToLongDateString()+" "+DateTime.Now.ToLongTimeString().Replace(':', '_');
 
-				_RecoveryFolder = _BooksFolder.CreateSubdirectory(Directory);
+				_RecoveryFolder = _BooksFolder.CreateSubdirectory(RecoveryFolderName);
 				RecoveryFiles = new ArrayList(100);
 
 				RecoveryFiles.AddRange(GetFiles(_BooksFolder, BOOKS_MASK+_BooksSuffix));

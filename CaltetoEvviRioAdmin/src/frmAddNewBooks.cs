@@ -274,17 +274,17 @@ namespace Calteto.EvviRio.Admin
 				_AllZipFiles = _SelectedFolder.GetFiles("SM*.zip");
 				foreach(FileInfo fi in _AllZipFiles)
 				{
-					ZipFile ZipFile = new ZipFile(fi.FullName);
+					ZipFile UpdateZip = new ZipFile(fi.FullName);
 					BooksFile Portfolio = new BooksFile(System.IO.Path.Combine(this._DataFolder.FullName, "manbooks.smt"));
 					try
 					{
-						if (ZipFile.FindEntry("smupdate.smt", true) != -1)
+						if (UpdateZip.FindEntry("smupdate.smt", true) != -1)
 						{
 							ListViewItem lvifile = new ListViewItem();
 							lvifile.Text = fi.Name;
 							lvifile.SubItems.Add(fi.LastWriteTime.ToString("ddd dd MMM yyyy HH:mm"));
-							lvifile.SubItems.Add(ZipFile.ZipFileComment);
-							SMUpdate UpdateFile = new SMUpdate(ZipFile.GetInputStream(ZipFile.GetEntry("smupdate.smt")));
+							lvifile.SubItems.Add(UpdateZip.ZipFileComment);
+							SMUpdate UpdateFile = new SMUpdate(UpdateZip.GetInputStream(UpdateZip.GetEntry("smupdate.smt")));
 							try
 							{
 								ArrayList SMUpdateFileContents = new ArrayList();
@@ -298,10 +298,10 @@ namespace Calteto.EvviRio.Admin
 									lviUpdateContents.SubItems.Add(UpdateFile.ShortTitle);
 									lviUpdateContents.SubItems.Add(UpdateFile.PackageTitle);
 									lviUpdateContents.ForeColor = System.Drawing.Color.DarkGreen;
-									long Suffix = Base36.FromBase36(UpdateFile.Suffix);
-									if (Suffix <= Portfolio.RecordCount)
+									long RecordNumber = Base36.FromBase36(UpdateFile.Suffix);
+									if (RecordNumber <= Portfolio.RecordCount)
 									{
-										Portfolio.RecordPosition = Suffix;
+										Portfolio.RecordPosition = RecordNumber;
 										if (Portfolio.Ignore == 'N')
 										{
 											lviUpdateContents.Font = new System.Drawing.Font(lviUpdateContents.Font, FontStyle.Strikeout);
@@ -328,7 +328,7 @@ namespace Calteto.EvviRio.Admin
 					finally
 					{
 						if (Portfolio != null) {Portfolio.Dispose();}
-						ZipFile.Close();
+						UpdateZip.Close();
 					}
 				}
 			}
@@ -348,13 +348,13 @@ namespace Calteto.EvviRio.Admin
 				{
 					ArrayList Books = (ArrayList)this.lvUpdates.SelectedItems[0].Tag;
 					cmdOK.Enabled = false;
-					foreach (Object o in Books)
+					foreach (ListViewItem lvi in Books)
 					{
 						if (!cmdOK.Enabled)
 						{
-							if (!((ListViewItem)o).Font.Strikeout) {cmdOK.Enabled = true;}
+							if (!lvi.Font.Strikeout) {cmdOK.Enabled = true;}
 						}
-						lvBooks.Items.Add((ListViewItem)o);
+						lvBooks.Items.Add(lvi);
 					}
 				}
 				else
